@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Security;
+using Microsoft.SharePoint.Client;
+using System.Collections.ObjectModel;
+using Microsoft.SharePoint.Client.UserProfiles;
+using System.Security.Principal;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using System.IO;
+using System.Web.Script.Serialization;
+
+
+namespace SPMP
+{
+    public partial class SPManagerPlus:SPMP
+    {
+		public static void copyPermssionForListItems(ClientContext context, List list, Web web, string serverUrl, Principal objUser1, Boolean isSharePointGroup1, Principal objUser2, Boolean isSharePointGroup2, String version, List<ManagementActionResult> managementActionResult, long operationId)
+		{
+			ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+			StringBuilder message = new StringBuilder();
+			log_mgmt("copying permission for ListItems");
+			string weburl = serverUrl + web.ServerRelativeUrl;
+			string roleDefinitionsAppended = "";
+			try
+			{
+				
+				CamlQuery query = new CamlQuery();
+				query.ViewXml = "<View Scope='RecursiveAll' />";
+				var itemcol = context.LoadQuery(list.GetItems(query).Where(items => items.HasUniqueRoleAssignments == true).Include(i => i.File, i => i.DisplayName, i => i.ContentType, i => i.ParentList));
+				context.ExecuteQuery();
+				foreach (var item in itemcol)
+				{
+					StringBuilder obj_mgmt_failure_details = new StringBuilder();
+					log_mgmt("inside foreach for listItem: " + item.DisplayName);
+					ManagementActionResult manageListItemResult = new ManagementActionResult();
+					try
+					{
+						manageListItemResult.setSiteUrl(weburl);
+						manageListItemResult.setUserName(objUser2.LoginName);
+						manageListItemResult.setoperationId(operationId);
+						manageListItemResult.setOccured(getCurrentTime());
+						if (item.ParentList.BaseType == BaseType.DocumentLibrary)
+						{
+							if (item.ContentType.Group.Equals("Document Content Types"))
+							{
+								manageListItemResult.setobjectType("Document");
+							}
+							else
+							{
+								manageListItemResult.setobjectType("Folder");
+							}
+
+						}
+						else
+						{
+							manageListItemResult.setobjectType("List item");
+						}
+						var roleAssignments = context.LoadQuery(item.RoleAssignments.Where(roleAssg => (roleAssg.Member.Id == objUser1.Id)));
+						context.ExecuteQuery();
+						RoleDefinitionBindingCollection roleDefinitions = new RoleDefinitionBindingCollection(context);
+						if (roleAssignments.ToList().Count != 0)
+						{
+							roleDefinitions = roleAssignments.FirstOrDefault().RoleDefinitionBindings;
+							item.RoleAssignments.Add(objUser2, roleDefinitions);
+							context.Load(roleDefinitions);
+							context.ExecuteQuery();
+							roleDefinitionsAppended = getRoleDefinitionsAppended(roleDefinitions);
+						}
+						obj_mgmt_failure_details.Append(roleDefinitionsAppended);
+						obj_mgmt_failure_details.Append("  permissions copied to ListItem ");
+						obj_mgmt_failure_details.Append(item.DisplayName.ToString());
+						obj_mgmt_failure_details.Append(" from ");
+						obj_mgmt_failure_details.Append(objUser1.LoginName);
+						obj_mgmt_failure_details.Append(" sucessfully.");
+						manageListItemResult.setStatus("Success");
+						manageListItemResult.setDetails(obj_mgmt_failure_details.ToString());
+						managementActionResult.Add(manageListItemResult);
+					}
+					catch (Exception e)
+					{
+						manageListItemResult.setStatus("Failed");
+						manageListItemResult.setDetails(e.Message);
+						managementActionResult.Add(manageListItemResult);
+						log_mgmt("copyPermissionTo ListItem Exception: " + e.Message + "stack trace:" + e.StackTrace);
+					}
+
+				}
+
+
+			}
+			catch (Exception e)
+			{
+				obj_mag_action_result.setSiteUrl(context.Url);
+				obj_mag_action_result.setoperationId(operationId);
+				obj_mag_action_result.setOccured(getCurrentTime());
+				obj_mag_action_result.setobjectType("List Item Collection");
+				obj_mag_action_result.setStatus("Failed");
+				obj_mag_action_result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
+				managementActionResult.Add(obj_mag_action_result);
+				log_mgmt("copyPermissionsForList ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+			}
+		}
+
+	public static object movePermissions(String siteUrl, String userName, String password, String version, Boolean isServerSide, String user1, Boolean isSharePointGroup1, Boolean isCascadeToSubsite, Boolean isCascadeToList, Boolean isCascadeToListItem, Boolean isCopyGroupMems, long operationId)
+	{
+		log_mgmt("in movePermissions");
+		List<ManagementActionResult> managementActionResult = new List<ManagementActionResult>();
+		bool isOnPremise = true;
+		try
+		{
+		isOnPremise = checkIsOnPremise(version);
+		ClientContext context = getClientContext(siteUrl, userName, password, isServerSide, isOnPremise);
+		Web web = context.Web;
+		Site oSite = context.Site;
+		context.Load(web);
+		context.Load(oSite);
+		context.ExecuteQuery();
+		string serverUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+		Principal objUser1 = getObjUser(context, user1, isSharePointGroup1,version);
+		movePermissionsHelper(context, web, version, objUser1, isSharePointGroup1, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true, serverUrl,managementActionResult, operationId);
+		if (isCopyGroupMems && (!isSharePointGroup1))
+		{
+			moveGroupMembership(context, web, version, objUser1, serverUrl, managementActionResult, operationId);
+		}
+			if(isCascadeToSubsite ||  isCascadeToList || isCascadeToListItem)
+			{
+			var webcol = oSite.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => w.HasUniqueRoleAssignments);
+			context.ExecuteQuery();
+			foreach (Web subweb in webcol)
+			{
+				movePermissionsHelper(context, subweb, version, objUser1, isSharePointGroup1,isCascadeToSubsite, isCascadeToList, isCascadeToListItem, false, serverUrl, managementActionResult, operationId);
+			}
+			}
+		}catch (Exception e)
+		{
+			log_mgmt("movePermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+			return managementActionResult;
+		}
+		return managementActionResult;
+	}
+
+	public static void movePermissionsForWeb(ClientContext context, Web web, String version, Principal objUser1, Boolean isSharepointGroup1, Boolean isTopSite, String serverUrl, List<ManagementActionResult> managementActionResult, long operationId)
+	{
+
+		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+		StringBuilder message = new StringBuilder();
+		string weburl = serverUrl + web.ServerRelativeUrl;
+		string roleDefinitionsAppended = "";
+		log_mgmt("moving permission for web:" + weburl);
+		try
+		{
+			obj_mag_action_result.setSiteUrl(weburl);
+			obj_mag_action_result.setUserName(objUser1.LoginName);
+			obj_mag_action_result.setobjectType("Site");
+			obj_mag_action_result.setoperationId(operationId);
+			obj_mag_action_result.setOccured(getCurrentTime());
+			log_mgmt("principals received");
+			log_mgmt("id1:" + objUser1.Id + "  " + objUser1.LoginName);
+			var roleAssignments = context.LoadQuery(web.RoleAssignments.Where(roleAssg => (roleAssg.Member.Id == objUser1.Id)));
+			context.ExecuteQuery();
+			log_mgmt("role assignments query executed");
+			RoleDefinitionBindingCollection roleDefinitions = new RoleDefinitionBindingCollection(context);
+			if (roleAssignments.ToList().Count != 0)
+			{
+				roleDefinitions = roleAssignments.FirstOrDefault().RoleDefinitionBindings;
+				context.Load(roleDefinitions);
+				context.ExecuteQuery();
+				roleDefinitionsAppended = getRoleDefinitionsAppended(roleDefinitions);
+				RoleAssignment ra = roleAssignments.FirstOrDefault();
+				ra.RoleDefinitionBindings.RemoveAll();
+				ra.Update();
+				web.Update();
+				context.ExecuteQuery();
+			}
+			log_mgmt("permissions removed");
+			message.Append(roleDefinitionsAppended);
+			message.Append("  permissions moved from ");
+			message.Append(objUser1.LoginName);
+			message.Append(" successfully.");
+			obj_mag_action_result.setStatus("Success");
+			obj_mag_action_result.setDetails(message.ToString());
+			managementActionResult.Add(obj_mag_action_result);
+		}
+		catch (Exception e)
+		{
+			obj_mag_action_result.setStatus("Failed");
+			obj_mag_action_result.setDetails(e.Message);
+			managementActionResult.Add(obj_mag_action_result);
+			log_mgmt("movePermissionsForWeb ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+		}
+
+
+	}
+
+	public static void movePermssionForList(ClientContext context, List list, Web web, String serverUrl, Principal objUser1, Boolean isSharePointGroup1, String version, List<ManagementActionResult> managementActionResult, long operationId)
+	{
+		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+		StringBuilder message = new StringBuilder();
+		log_mgmt("moving permission for List");
+		string weburl = serverUrl + web.ServerRelativeUrl;
+		string roleDefinitionsAppended = "";
+		try
+		{
+			obj_mag_action_result.setSiteUrl(weburl);
+			obj_mag_action_result.setUserName(objUser1.LoginName);
+			obj_mag_action_result.setobjectType("List");
+			obj_mag_action_result.setoperationId(operationId);
+			obj_mag_action_result.setOccured(getCurrentTime());
+			var roleAssignments = context.LoadQuery(list.RoleAssignments.Where(roleAssg => (roleAssg.Member.Id == objUser1.Id)));
+			context.ExecuteQuery();
+			RoleDefinitionBindingCollection roleDefinitions = new RoleDefinitionBindingCollection(context);
+			if (roleAssignments.ToList().Count != 0)
+			{
+				roleDefinitions = roleAssignments.FirstOrDefault().RoleDefinitionBindings;
+				context.Load(roleDefinitions);
+				context.ExecuteQuery();
+				roleDefinitionsAppended = getRoleDefinitionsAppended(roleDefinitions);
+				RoleAssignment ra = roleAssignments.FirstOrDefault();
+				ra.RoleDefinitionBindings.RemoveAll();
+				ra.Update();
+				list.Update();
+				context.ExecuteQuery();
+
+			}
+			message.Append(roleDefinitionsAppended);
+			message.Append("  permissions moved from List ");
+			message.Append(list.Title.ToString());
+			message.Append(" sucessfully.");
+			obj_mag_action_result.setStatus("Success");
+			obj_mag_action_result.setDetails(message.ToString());
+			managementActionResult.Add(obj_mag_action_result);
+		}
+		catch (Exception e)
+		{
+			obj_mag_action_result.setStatus("Failed");
+			obj_mag_action_result.setDetails(e.Message);
+			managementActionResult.Add(obj_mag_action_result);
+			log_mgmt("movePermissionsForList ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+		}
+	}
+
+	public static void movePermssionForListItems(ClientContext context, List list, Web web, String serverUrl, Principal objUser1, Boolean isSharePointGroup1, String version, List<ManagementActionResult> managementActionResult, long operationId)
+	{
+		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+		StringBuilder message = new StringBuilder();
+		string weburl = serverUrl + web.ServerRelativeUrl;
+		string roleDefinitionsAppended = "";
+
+		log_mgmt("moving permission for List");
+		try
+		{
+			CamlQuery query = new CamlQuery();
+			query.ViewXml = "<View Scope='RecursiveAll' />";
+			var itemcol = context.LoadQuery(list.GetItems(query).Where(items => items.HasUniqueRoleAssignments == true).Include(i => i.File, i => i.DisplayName, i => i.ContentType, i => i.ParentList));
+			context.ExecuteQuery();
+			foreach (var item in itemcol)
+			{
+				StringBuilder obj_mgmt_failure_details = new StringBuilder();
+				ManagementActionResult manageListItemResult = new ManagementActionResult();
+				try
+				{
+					manageListItemResult.setSiteUrl(weburl);
+					manageListItemResult.setUserName(objUser1.LoginName);
+					manageListItemResult.setoperationId(operationId);
+					manageListItemResult.setOccured(getCurrentTime());
+					if (item.ParentList.BaseType == BaseType.DocumentLibrary)
+					{
+						if (item.ContentType.Group.Equals("Document Content Types"))
+						{
+							manageListItemResult.setobjectType("Document");
+						}
+						else
+						{
+							manageListItemResult.setobjectType("Folder");
+						}
+
+					}
+					else
+					{
+						manageListItemResult.setobjectType("List item");
+					}
+					var roleAssignments = context.LoadQuery(item.RoleAssignments.Where(roleAssg => (roleAssg.Member.Id == objUser1.Id)));
+					context.ExecuteQuery();
+					RoleDefinitionBindingCollection roleDefinitions = new RoleDefinitionBindingCollection(context);
+					if (roleAssignments.ToList().Count != 0)
+					{
+						roleDefinitions = roleAssignments.FirstOrDefault().RoleDefinitionBindings;
+						context.Load(roleDefinitions);
+						context.ExecuteQuery();
+						roleDefinitionsAppended = getRoleDefinitionsAppended(roleDefinitions);
+						RoleAssignment ra = roleAssignments.FirstOrDefault();
+						ra.RoleDefinitionBindings.RemoveAll();
+						ra.Update();
+						item.Update();
+						context.ExecuteQuery();
+					}
+					obj_mgmt_failure_details.Append(roleDefinitionsAppended);
+					obj_mgmt_failure_details.Append("  permissions moved from ListItem ");
+					obj_mgmt_failure_details.Append(item.DisplayName.ToString());
+					obj_mgmt_failure_details.Append(" sucessfully.");
+					manageListItemResult.setStatus("Success");
+					manageListItemResult.setDetails(obj_mgmt_failure_details.ToString());
+					managementActionResult.Add(manageListItemResult);
+				}
+				catch (Exception e)
+				{
+					manageListItemResult.setStatus("Failed");
+					manageListItemResult.setDetails(e.Message);
+					managementActionResult.Add(manageListItemResult);
+					log_mgmt("movePermissionTo ListItem Exception: " + e.Message + "stack trace:" + e.StackTrace);
+				}
+
+			}
+
+
+		}
+		catch (Exception e)
+		{
+			obj_mag_action_result.setSiteUrl(context.Url);
+			obj_mag_action_result.setoperationId(operationId);
+			obj_mag_action_result.setOccured(getCurrentTime());
+			obj_mag_action_result.setobjectType("List Item Collection");
+			obj_mag_action_result.setStatus("Failed");
+			obj_mag_action_result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
+			managementActionResult.Add(obj_mag_action_result);
+			log_mgmt("copyPermissionsForList ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+		}
+	}
+
+    }
+}

@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+using System.Text;
+using Microsoft.SharePoint.Client.UserProfiles;
+using File = Microsoft.SharePoint.Client.File;
+using System.Security;
+using Microsoft.Online.SharePoint.TenantAdministration;
+using System.IO;
+using static SPMP.SPMP;
+
+namespace SPMP
+{
+    public partial class SPManagerPlus : SPMP
+    {
+        public static Object addPermissions(string siteUrl, string userName, string password, string version, Boolean isServerSide, string user,
+              Boolean isSharePointGroup, string permissionLevels, Boolean isCascadeToSubsite, Boolean isCascadeToList, Boolean isCascadeToListItem, Int64 operationId)
+        {
+
+            List<ManagementActionResult> ltvMgmResult = new List<ManagementActionResult>();
+            ManagementActionResult spmpResult = new ManagementActionResult();
+            bool isOnPremise = true;
+            try
+            {
+                isOnPremise = checkIsOnPremise(version);
+                ClientContext context = getClientContext(siteUrl, userName, password, isServerSide, isOnPremise);
+                Web web = context.Web;
+                Site site = context.Site;
+                context.Load(web);
+                context.Load(site);
+                context.ExecuteQuery();
+                String serverUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+                Principal objUser = getObjUser(context, user, isSharePointGroup, version);
+                addPermissionsHelper(context, web, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true,
+                  serverUrl, ltvMgmResult, operationId);
+
+                if (isCascadeToSubsite == true || isCascadeToList == true || isCascadeToListItem == true)
+                {
+                    List<Web> subsites = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => (Object)w.HasUniqueRoleAssignments);
+                    context.ExecuteQuery();
+                    foreach (Web subsite in subsites)
+                    {
+                        addPermissionsHelper(context, subsite, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, false,
+                 serverUrl, ltvMgmResult, operationId);
+                    }
+                }
+                return ltvMgmResult;
+            }
+            catch (Exception e)
+            {
+                spmpResult.setoperationId(operationId);
+                spmpResult.setOccured(getCurrentTime());
+                spmpResult.setSiteUrl(siteUrl);
+                spmpResult.setUserName(user);
+                spmpResult.setobjectType("Site Collection");
+                spmpResult.setStatus("Failed");
+                spmpResult.setDetails(e.Message);
+                ltvMgmResult.Add(spmpResult);
+                log_mgmt("addPermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+                return ltvMgmResult;
+            }
+        }
+
+        public static void addPermissionToWeb(ClientContext context, Web web, string version, Principal objUser,
+         bool isSharePointGroup, string permLevels, bool isTopSite, string serverUrl, List<ManagementActionResult> spmpResult, Int64 operationId)
+        {
+            ManagementActionResult tvResult = new ManagementActionResult();
+            StringBuilder detailsMsg = new StringBuilder();
+            String siteUrl = serverUrl + web.ServerRelativeUrl;
+            try
+            {
+
+                tvResult.setoperationId(operationId);
+                tvResult.setOccured(getCurrentTime());
+                tvResult.setSiteUrl(siteUrl);
+                tvResult.setUserName(objUser.LoginName);
+                tvResult.setobjectType("Site");
+                RoleDefinitionBindingCollection collRoleDefinitionBinding = new RoleDefinitionBindingCollection(context);
+                log_mgmt("add to site" + siteUrl);
+                string[] permissionLevels = permLevels.Split(',');
+                for (int i = 0; i < permissionLevels.Length; i++)
+                {
+                    log_mgmt("adding permission level" + permissionLevels[i] + permissionLevels.Length);
+                    collRoleDefinitionBinding.Add(context.Web.RoleDefinitions.GetByName(permissionLevels[i]));
+                    detailsMsg.Append(permissionLevels[i] + ",");
+                }
+                web.RoleAssignments.Add(objUser, collRoleDefinitionBinding);
+                context.ExecuteQuery();
+                detailsMsg.Append(" permissions assigned to ");
+                detailsMsg.Append(siteUrl);
+                detailsMsg.Append(" successfully.");
+                tvResult.setStatus("Success");
+                tvResult.setDetails(detailsMsg.ToString());
+                spmpResult.Add(tvResult);
+            }
+            catch (Exception e)
+            {
+                tvResult.setStatus("Failed");
+                tvResult.setDetails(e.Message);
+                spmpResult.Add(tvResult);
+                log_mgmt("addPermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+
+
+            }
+        }
+        public static void addPermissionToList(ClientContext context, List list, Web web, string serverUrl, Principal objUser,
+         bool isSharePointGroup, string version, string permLevels, List<ManagementActionResult> spmpResult, Int64 operationId)
+        {
+            ManagementActionResult tvResult = new ManagementActionResult();
+            StringBuilder detailsMsg = new StringBuilder();
+            String siteUrl = serverUrl + web.ServerRelativeUrl;
+            try
+            {
+                tvResult.setoperationId(operationId);
+                tvResult.setOccured(getCurrentTime());
+                tvResult.setSiteUrl(siteUrl);
+                tvResult.setUserName(objUser.LoginName);
+                tvResult.setobjectType("List");
+                RoleDefinitionBindingCollection collRoleDefinitionBinding = new RoleDefinitionBindingCollection(context);
+                log_mgmt("adding to List: " + list.Title);
+                string[] permissionLevels = permLevels.Split(',');
+                for (int i = 0; i < permissionLevels.Length; i++)
+                {
+                    log_mgmt("adding permission level" + permissionLevels[i] + permissionLevels.Length);
+                    detailsMsg.Append(permissionLevels[i]);
+                    detailsMsg.Append(",");
+                    collRoleDefinitionBinding.Add(context.Web.RoleDefinitions.GetByName(permissionLevels[i]));
+                }
+                detailsMsg.Append(" permissions assigned to List ");
+                detailsMsg.Append(list.Title.ToString());
+                detailsMsg.Append(" sucessfully.");
+                list.RoleAssignments.Add(objUser, collRoleDefinitionBinding);
+                context.ExecuteQuery();
+                tvResult.setStatus("Success");
+                tvResult.setDetails(detailsMsg.ToString());
+                spmpResult.Add(tvResult);
+            }
+            catch (Exception e)
+            {
+                tvResult.setStatus("Failed");
+                tvResult.setDetails(e.Message);
+                spmpResult.Add(tvResult);
+                log_mgmt("addPermissionTo List Exception: " + e.Message + "stack trace:" + e.StackTrace);
+
+            }
+        }
+        public static void addPermissionToListItems(ClientContext context, List list, Web web, string serverUrl, Principal objUser,
+         bool isSharePointGroup, string version, string permLevels, List<ManagementActionResult> spmpResult, Int64 operationId)
+        {
+            ManagementActionResult tvResult = new ManagementActionResult();
+            StringBuilder detailsMsg = new StringBuilder();
+            String siteUrl = serverUrl + web.ServerRelativeUrl;
+            try
+            {
+                CamlQuery camlQuery = new CamlQuery();
+                camlQuery.ViewXml = "<View Scope='RecursiveAll' />";
+                IEnumerable<ListItem> items = context.LoadQuery(list.GetItems(camlQuery).Where(listItem =>
+                listItem.HasUniqueRoleAssignments == true).Include(i => i.File, i => i.DisplayName, i => i.ContentType, i => i.ParentList));
+
+                context.ExecuteQuery();
+                RoleDefinitionBindingCollection collRoleDefinitionBinding = new RoleDefinitionBindingCollection(context);
+                log_mgmt("adding to List: " + list.Title);
+                string[] permissionLevels = permLevels.Split(',');
+                for (int i = 0; i < permissionLevels.Length; i++)
+                {
+                    log_mgmt("adding permission level" + permissionLevels[i] + permissionLevels.Length);
+                    detailsMsg.Append(permissionLevels[i]);
+                    detailsMsg.Append(",");
+                    collRoleDefinitionBinding.Add(context.Web.RoleDefinitions.GetByName(permissionLevels[i]));
+                }
+                foreach (ListItem item in items)
+                {
+                    StringBuilder detailsItemMsg = new StringBuilder();
+                    ManagementActionResult tvItemResult = new ManagementActionResult();
+                    try
+                    {
+                        tvItemResult.setSiteUrl(siteUrl);
+                        tvItemResult.setUserName(objUser.LoginName);
+                        tvItemResult.setoperationId(operationId);
+                        tvItemResult.setOccured(getCurrentTime());
+                        if (item.ParentList.BaseType != BaseType.DocumentLibrary)
+                        {
+                            tvItemResult.setobjectType("List item");
+                        }
+                        else
+                        {
+                            if (item.ContentType.Group.Equals("Document Content Types"))
+                            {
+                                tvItemResult.setobjectType("Document");
+                            }
+                            else
+                            {
+                                tvItemResult.setobjectType("Folder");
+                            }
+                        }
+                        detailsItemMsg.Append(detailsMsg.ToString());
+                        detailsItemMsg.Append(" permissions assigned to List ");
+                        detailsItemMsg.Append(list.Title.ToString());
+                        detailsItemMsg.Append(" sucessfully.");
+                        item.RoleAssignments.Add(objUser, collRoleDefinitionBinding);
+                        context.ExecuteQuery();
+                        tvItemResult.setStatus("Success");
+                        tvItemResult.setDetails(detailsItemMsg.ToString());
+                        spmpResult.Add(tvItemResult);
+                    }
+                    catch (Exception e)
+                    {
+                        tvItemResult.setStatus("Failed");
+                        tvItemResult.setDetails(e.Message);
+                        spmpResult.Add(tvItemResult);
+                        log("addPermissionTo ListItem Exception: " + e.Message + "stack trace:" + e.StackTrace);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+
+                tvResult.setSiteUrl(context.Url);
+                tvResult.setOccured(getCurrentTime());
+                tvResult.setoperationId((Int32)operationId);
+                tvResult.setobjectType("List Item Collection");
+                tvResult.setStatus("Failed");
+                tvResult.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
+                spmpResult.Add(tvResult);
+                log("addPermissions ListItem Collection Exception: " + e.Message + " stack trace: " + e.StackTrace);
+            }
+        }
+        public static Object removePermissions(string siteUrl, string userName, string password, string version, Boolean isServerSide, string user,
+          Boolean isSharePointGroup, string permissionLevels, Boolean isCascadeToSubsite, Boolean isCascadeToList, Boolean isCascadeToListItem,
+          Boolean isRemoveAllPerms, Int64 operationId)
+        {
+
+            List<ManagementActionResult> ltvMgmResult = new List<ManagementActionResult>();
+            ManagementActionResult spmpResult = new ManagementActionResult();
+            bool isOnPremise = true;
+
+            try
+            {
+                isOnPremise = checkIsOnPremise(version);
+                ClientContext context = getClientContext(siteUrl, userName, password, isServerSide, isOnPremise);
+                Web web = context.Web;
+                Site site = context.Site;
+                context.Load(web);
+                context.Load(site);
+                context.ExecuteQuery();
+                String serverUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+                Principal objUser = getObjUser(context, user, isSharePointGroup, version);
+                removePermissionsHelper(context, web, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true,
+                  isRemoveAllPerms, serverUrl, ltvMgmResult, operationId);
+
+                if (isCascadeToSubsite == true || isCascadeToList == true || isCascadeToListItem == true)
+                {
+                    List<Web> subsites = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => (Object)w.HasUniqueRoleAssignments);
+                    context.ExecuteQuery();
+                    foreach (Web subsite in subsites)
+                    {
+                        removePermissionsHelper(context, subsite, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem,
+                         false, isRemoveAllPerms, serverUrl, ltvMgmResult, operationId);
+                    }
+                }
+                log_mgmt("Removing permissions finished");
+                return ltvMgmResult;
+            }
+            catch (Exception e)
+            {
+                spmpResult.setoperationId(operationId);
+                spmpResult.setOccured(getCurrentTime());
+                spmpResult.setSiteUrl(siteUrl);
+                spmpResult.setUserName(user);
+                spmpResult.setobjectType("Site Collection");
+                spmpResult.setStatus("Failed");
+                spmpResult.setDetails(e.Message);
+                ltvMgmResult.Add(spmpResult);
+                log_mgmt("removePermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
+                return ltvMgmResult;
+            }
+        }
+    }
+}
