@@ -7,16 +7,12 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using Microsoft.SharePoint.Client.Taxonomy;
 using Microsoft.SharePoint.Client;
 using System.Security;
 using System.Runtime.Serialization.Json;
 
 using System.Security.Cryptography.X509Certificates;
 
-using SPMPExport;
-using SPMPExport.Web.Helper;
-using SPMPExport.Schema;
 using Microsoft.SharePoint.Client.UserProfiles;
 using Microsoft.Online.SharePoint.TenantAdministration;
 

@@ -4,7 +4,6 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using Microsoft.SharePoint.Client;
 using System.Security;
-using Microsoft.Online.SharePoint.Client.Tenant;
 using System.Security.Cryptography;
 
 namespace SPMP

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Client;
-using System.Json;
 using Microsoft.SharePoint.Client.UserProfiles;
-using Microsoft.SharePoint.Client.Taxonomy;
 using System.Management.Automation;
 using System.Collections.ObjectModel;
 using Microsoft.Online.SharePoint.TenantAdministration;
-using Microsoft.SharePoint.Client.WebParts;
 namespace SPMP
 {
     public partial class SPManagerPlus:SPMP

@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public partial class Web : ClientObject<W.Web>
+    public partial class Web : SecurableObject
     {
         internal Web(ClientRuntimeContext context, Func<W.Web> resolver) : base(context, resolver)
         {

@@ -343,7 +343,7 @@ namespace SharePointWorld
     }
 
     /// <summary>One entry of a site collection's change log; its Number is the change token's sequence number.</summary>
-    public class ChangeEntry
+    public partial class ChangeEntry
     {
         public long Number { get; set; }
         public DateTime Time { get; set; }

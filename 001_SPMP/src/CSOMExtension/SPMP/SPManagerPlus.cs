@@ -9,7 +9,6 @@ using System.Security;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
-using Microsoft.SharePoint.Client.WebParts;
 
 namespace SPMP
 {

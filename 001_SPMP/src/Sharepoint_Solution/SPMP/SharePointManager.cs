@@ -8,7 +8,6 @@ using Microsoft.SharePoint.Client;
 using System.Security.Principal;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Microsoft.Online.SharePoint.TenantManagement;
 using System.IO;
 using Microsoft.SharePoint.Client.UserProfiles;
 using ClientOM = Microsoft.SharePoint.Client;

@@ -9,7 +9,7 @@ namespace SPMPAdapter
 {
     public class Adapter
     {
-        private static string assemblyPath = @"sub\SPMP.dll";
+        private static string assemblyPath = Path.Combine("sub", "SPMP.dll");
         private static string nameSpace = "SPMP.SPManagerPlus";
 
         public static void log(string message)

@@ -1,0 +1,265 @@
+// Stand-in for CSOM's change log types: ChangeQuery, ChangeToken ("1;3;<siteId>;<ticks>;<number>"),
+// Change and its kinds, over the change log of a site collection in the stand-in's world.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SharePointWorld;
+
+namespace Microsoft.SharePoint.Client
+{
+    public enum ChangeType
+    {
+        NoChange = 0,
+        Add = 1,
+        Update = 2,
+        DeleteObject = 3,
+        Rename = 4,
+        MoveAway = 5,
+        MoveInto = 6,
+        Restore = 7,
+        RoleAdd = 8,
+        RoleDelete = 9,
+        RoleUpdate = 10,
+        AssignmentAdd = 11,
+        AssignmentDelete = 12,
+        MemberAdd = 13,
+        MemberDelete = 14,
+        SystemUpdate = 15,
+        Navigation = 16,
+        ScopeAdd = 17,
+        ScopeDelete = 18,
+    }
+
+    public class ChangeToken
+    {
+        public string StringValue { get; set; }
+
+        /// <summary>The change-log sequence number the token stands at (0 for an empty token).</summary>
+        internal long Number
+        {
+            get
+            {
+                string[] parts = (StringValue ?? "").Split(';');
+                return parts.Length == 5 && long.TryParse(parts[4], out long n) ? n : 0;
+            }
+        }
+
+        internal static ChangeToken For(SiteCollection site, long number, DateTime time)
+        {
+            return new ChangeToken { StringValue = "1;3;" + site.Id + ";" + time.Ticks + ";" + number };
+        }
+    }
+
+    public class ChangeQuery
+    {
+        public ChangeQuery()
+        {
+        }
+
+        public ChangeQuery(bool allChangeTypes, bool allObjectTypes)
+        {
+            Add = Update = DeleteObject = Rename = Move = Restore = GroupMembershipAdd = GroupMembershipDelete =
+                RoleAssignmentAdd = RoleAssignmentDelete = SystemUpdate = allChangeTypes;
+            Site = Web = List = Item = File = Folder = Group = User = SecurityPolicy = allObjectTypes;
+        }
+
+        public bool Add { get; set; }
+        public bool Update { get; set; }
+        public bool DeleteObject { get; set; }
+        public bool Rename { get; set; }
+        public bool Move { get; set; }
+        public bool Restore { get; set; }
+        public bool GroupMembershipAdd { get; set; }
+        public bool GroupMembershipDelete { get; set; }
+        public bool RoleAssignmentAdd { get; set; }
+        public bool RoleAssignmentDelete { get; set; }
+        public bool SystemUpdate { get; set; }
+        public bool Site { get; set; }
+        public bool Web { get; set; }
+        public bool List { get; set; }
+        public bool Item { get; set; }
+        public bool File { get; set; }
+        public bool Folder { get; set; }
+        public bool Group { get; set; }
+        public bool User { get; set; }
+        public bool SecurityPolicy { get; set; }
+        public ChangeToken ChangeTokenStart { get; set; }
+        public ChangeToken ChangeTokenEnd { get; set; }
+
+        /// <summary>Whether the query selects the entry. Role assignment entries (and breaking/resetting inheritance) count as
+        /// changes of the web, list or item they were made on, and are selected by that object type or SecurityPolicy.</summary>
+        internal bool Selects(ChangeEntry entry)
+        {
+            bool changeType;
+            switch (entry.ChangeType)
+            {
+                case "Add": changeType = Add; break;
+                case "Update": changeType = Update; break;
+                case "DeleteObject": changeType = DeleteObject; break;
+                case "Rename": changeType = Rename; break;
+                case "MoveAway":
+                case "MoveInto": changeType = Move; break;
+                case "Restore": changeType = Restore; break;
+                case "MemberAdd": changeType = GroupMembershipAdd; break;
+                case "MemberDelete": changeType = GroupMembershipDelete; break;
+                case "AssignmentAdd":
+                case "ScopeAdd": changeType = RoleAssignmentAdd; break;
+                case "AssignmentDelete":
+                case "ScopeDelete": changeType = RoleAssignmentDelete; break;
+                case "SystemUpdate": changeType = SystemUpdate; break;
+                default: changeType = false; break;
+            }
+            string scope = Change.ScopeOf(entry);
+            bool objectType;
+            switch (scope)
+            {
+                case "Site": objectType = Site; break;
+                case "Web": objectType = Web; break;
+                case "List": objectType = List; break;
+                case "Item": objectType = Item; break;
+                case "File": objectType = File || Item; break;
+                case "Folder": objectType = Folder || Item; break;
+                case "Group": objectType = Group; break;
+                case "User": objectType = User; break;
+                default: objectType = false; break;
+            }
+            bool security = entry.ChangeType.StartsWith("Assignment") || entry.ChangeType.StartsWith("Scope");
+            return changeType && (objectType || (security && SecurityPolicy));
+        }
+    }
+
+    public class Change : ClientObject
+    {
+        internal Change(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, () => entry)
+        {
+            Entry = entry;
+            ChangeToken = ChangeToken.For(site, entry.Number, entry.Time);
+            SiteId = site.Id;
+        }
+
+        internal ChangeEntry Entry { get; private set; }
+
+        public ChangeToken ChangeToken { get; private set; }
+
+        public ChangeType ChangeType
+        {
+            get { return (ChangeType)Enum.Parse(typeof(ChangeType), Entry.ChangeType); }
+        }
+
+        public DateTime Time
+        {
+            get { return Entry.Time; }
+        }
+
+        public Guid SiteId { get; private set; }
+
+        /// <summary>The kind of object the entry is about; a role assignment entry is about the item, list or web it was made on.</summary>
+        internal static string ScopeOf(ChangeEntry entry)
+        {
+            if (entry.ObjectType != "RoleAssignment") return entry.ObjectType;
+            return entry.ItemId != 0 ? "Item" : entry.ListId != Guid.Empty ? "List" : "Web";
+        }
+
+        internal static Change Of(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry)
+        {
+            switch (ScopeOf(entry))
+            {
+                case "Web": return new ChangeWeb(context, site, entry);
+                case "List": return new ChangeList(context, site, entry);
+                case "Item":
+                case "File":
+                case "Folder": return new ChangeItem(context, site, entry);
+                case "Group": return new ChangeGroup(context, site, entry);
+                case "User": return new ChangeUser(context, site, entry);
+                default: return new Change(context, site, entry);
+            }
+        }
+    }
+
+    public class ChangeWeb : Change
+    {
+        internal ChangeWeb(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, site, entry)
+        {
+        }
+
+        public Guid WebId
+        {
+            get { return Entry.WebId; }
+        }
+    }
+
+    public class ChangeList : Change
+    {
+        internal ChangeList(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, site, entry)
+        {
+        }
+
+        public Guid ListId
+        {
+            get { return Entry.ListId; }
+        }
+
+        public Guid WebId
+        {
+            get { return Entry.WebId; }
+        }
+    }
+
+    public class ChangeItem : Change
+    {
+        internal ChangeItem(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, site, entry)
+        {
+        }
+
+        public int ItemId
+        {
+            get { return Entry.ItemId; }
+        }
+
+        public Guid UniqueId
+        {
+            get { return Entry.UniqueId; }
+        }
+
+        public Guid ListId
+        {
+            get { return Entry.ListId; }
+        }
+
+        public Guid WebId
+        {
+            get { return Entry.WebId; }
+        }
+    }
+
+    public class ChangeGroup : Change
+    {
+        internal ChangeGroup(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, site, entry)
+        {
+        }
+
+        public int GroupId
+        {
+            get { return Entry.GroupId; }
+        }
+    }
+
+    public class ChangeUser : Change
+    {
+        internal ChangeUser(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, site, entry)
+        {
+        }
+
+        public int UserId
+        {
+            get { return Entry.UserId; }
+        }
+    }
+
+    public class ChangeCollection : ClientObjectCollection<Change>
+    {
+        internal ChangeCollection(ClientContext context, Func<IEnumerable<Change>> changes) : base(context, changes)
+        {
+        }
+    }
+}

@@ -1,0 +1,285 @@
+// Stand-in for CSOM's list items (see ClientContext.cs): ListItem with the field values the project
+// reads, ListItemCollection with paging, and CamlQuery with the CAML the project sends (Scope,
+// <Where><Eq> on one field, <OrderBy> on ID, <RowLimit>).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using SharePointWorld;
+using W = SharePointWorld;
+
+namespace Microsoft.SharePoint.Client
+{
+    public enum FileSystemObjectType
+    {
+        Invalid = -1,
+        File = 0,
+        Folder = 1,
+        Web = 2,
+    }
+
+    public class FieldLookupValue
+    {
+        public int LookupId { get; set; }
+        public string LookupValue { get; set; }
+    }
+
+    public class FieldUserValue : FieldLookupValue
+    {
+        public string Email { get; set; }
+
+        internal static FieldUserValue Of(SiteCollection site, string login)
+        {
+            SiteUser u = site.FindUser(login);
+            return u == null ? null : new FieldUserValue { LookupId = u.Id, LookupValue = u.Title, Email = u.Email };
+        }
+    }
+
+    public partial class ListItem : SecurableObject
+    {
+        private readonly Func<SPList> list;
+
+        internal ListItem(ClientRuntimeContext context, Func<W.ListItem> resolver, Func<SPList> list) : base(context, resolver)
+        {
+            this.list = list;
+        }
+
+        internal W.ListItem Data
+        {
+            get { return (W.ListItem)Resolve(); }
+        }
+
+        internal SPList ListData
+        {
+            get { return list(); }
+        }
+
+        internal override SecurableObject ParentScope
+        {
+            get
+            {
+                W.ListItem folder = ListData.Items.FirstOrDefault(i => i.FSObjType == 1 && SiteCollection.SameUrl(i.ServerRelativeUrl, SiteCollection.ParentUrl(Data.ServerRelativeUrl)));
+                return folder == null ? (SecurableObject)ParentList : new ListItem(Context, () => folder, list);
+            }
+        }
+
+        internal override IEnumerable<ISecurable> SubScopes
+        {
+            get { return Data.FSObjType == 1 ? ListData.DescendantsOf(Data.ServerRelativeUrl) : Enumerable.Empty<ISecurable>(); }
+        }
+
+        internal override string ChangeObjectType
+        {
+            get { return "Item"; }
+        }
+
+        internal override Guid ChangeWebId
+        {
+            get { return Ctx.SiteData.WebOf(ListData).Id; }
+        }
+
+        internal override Guid ChangeListId
+        {
+            get { return ListData.Id; }
+        }
+
+        internal override int ChangeItemId
+        {
+            get { return Data.Id; }
+        }
+
+        public int Id
+        {
+            get { return Data.Id; }
+        }
+
+        public Dictionary<string, object> FieldValues
+        {
+            get { return Values(Ctx.SiteData, Data); }
+        }
+
+        public object this[string fieldName]
+        {
+            get
+            {
+                object value;
+                return FieldValues.TryGetValue(fieldName, out value) ? value : null;
+            }
+        }
+
+        internal static Dictionary<string, object> Values(SiteCollection site, W.ListItem d)
+        {
+            SPList list = site.ListOf(d);
+            string dir = SiteCollection.ParentUrl(d.ServerRelativeUrl);
+            W.ListItem parent = list == null ? null : list.Items.FirstOrDefault(i => i.FSObjType == 1 && SiteCollection.SameUrl(i.ServerRelativeUrl, dir));
+            var children = list == null || d.FSObjType != 1 ? new List<W.ListItem>() : list.ChildrenOf(d.ServerRelativeUrl).ToList();
+            int dot = d.Name.LastIndexOf('.');
+            var values = new Dictionary<string, object>
+            {
+                { "ID", d.Id },
+                { "Title", d.Title },
+                { "FileLeafRef", d.Name },
+                { "FileRef", d.ServerRelativeUrl },
+                { "FileDirRef", dir },
+                { "ParentUniqueId", (parent != null ? parent.UniqueId : list != null ? list.Id : Guid.Empty).ToString("B").ToUpper() },
+                { "File_x0020_Type", d.FSObjType == 0 && dot > 0 ? d.Name.Substring(dot + 1) : null },
+                { "FolderChildCount", children.Count(i => i.FSObjType == 1).ToString() },
+                { "ItemChildCount", children.Count(i => i.FSObjType == 0).ToString() },
+                { "FSObjType", d.FSObjType.ToString() },
+                { "Created", d.Created },
+                { "Modified", d.Modified },
+                { "Author", FieldUserValue.Of(site, d.AuthorLogin) },
+                { "Editor", FieldUserValue.Of(site, d.EditorLogin) },
+                { "Modified_x0020_By", site.FindUser(d.EditorLogin)?.LoginName ?? d.EditorLogin },
+                { "UniqueId", d.UniqueId },
+                { "File_x0020_Size", d.Size.ToString() },
+                { "ContentTypeId", new ContentTypeId(ContentTypeOf(site, d)?.Id) },
+                { "_UIVersionString", d.VersionLabel },
+                { "SharedWithUsers", d.SharedWith.Select(l => FieldUserValue.Of(site, l)).Where(u => u != null).ToArray() },
+            };
+            foreach (var extra in d.Extra) values[extra.Key] = extra.Value;
+            return values;
+        }
+
+        internal static ContentTypeInfo ContentTypeOf(SiteCollection site, W.ListItem d)
+        {
+            return site.ContentTypes.FirstOrDefault(c => c.Name == d.ContentType);
+        }
+
+        public string DisplayName
+        {
+            get
+            {
+                W.ListItem d = Data;
+                if (ListData.BaseType != 1 || d.FSObjType == 1) return d.FSObjType == 1 ? d.Name : d.Title;
+                int dot = d.Name.LastIndexOf('.');
+                return dot > 0 ? d.Name.Substring(0, dot) : d.Name;
+            }
+        }
+
+        public FileSystemObjectType FileSystemObjectType
+        {
+            get { return (FileSystemObjectType)Data.FSObjType; }
+        }
+
+        public ContentType ContentType
+        {
+            get { return new ContentType(Context, () => ContentTypeOf(Ctx.SiteData, Data)); }
+        }
+
+        public List ParentList
+        {
+            get { return new List(Context, list); }
+        }
+
+        public File File
+        {
+            get { return new File(Context, () => Data.FSObjType == 0 ? Data : null, list); }
+        }
+
+        public Folder Folder
+        {
+            get { return new Folder(Context, () => Data.FSObjType == 1 ? FolderData.Find(Ctx.SiteData, Data.ServerRelativeUrl) : null); }
+        }
+
+        public void Update()
+        {
+            Ctx.Enqueue(() => LogChange("Item", "Update"));
+        }
+
+        public void DeleteObject()
+        {
+            Ctx.Enqueue(() =>
+            {
+                W.ListItem d = Data;
+                SPList l = ListData;
+                LogChange("Item", "DeleteObject");
+                if (l.BaseType == 1) LogChange(d.FSObjType == 1 ? "Folder" : "File", "DeleteObject");
+                RecycleBinItemCollection.Recycle(Ctx, l.BaseType != 1 ? d.Title : d.Name, l.BaseType != 1 ? "ListItem" : d.FSObjType == 1 ? "Folder" : "File", SiteCollection.ParentUrl(d.ServerRelativeUrl));
+                foreach (W.ListItem gone in l.DescendantsOf(d.ServerRelativeUrl).ToList()) l.Items.Remove(gone);
+                l.Items.Remove(d);
+                l.LastItemDeletedDate = DateTime.UtcNow;
+            });
+        }
+    }
+
+    public class ListItemCollectionPosition
+    {
+        public string PagingInfo { get; set; }
+    }
+
+    public class CamlQuery
+    {
+        public string ViewXml { get; set; }
+        public string FolderServerRelativeUrl { get; set; }
+        public ListItemCollectionPosition ListItemCollectionPosition { get; set; }
+
+        public static CamlQuery CreateAllItemsQuery()
+        {
+            return new CamlQuery { ViewXml = "<View Scope=\"RecursiveAll\">\r\n    <Query>\r\n    </Query>\r\n</View>" };
+        }
+    }
+
+    public class ListItemCollection : ClientObjectCollection<ListItem>
+    {
+        private readonly Lazy<Page> page;
+
+        internal class Page
+        {
+            internal List<W.ListItem> Items;
+            internal ListItemCollectionPosition Position;
+        }
+
+        internal ListItemCollection(List list, CamlQuery query) : this(list, Select(list, query.ViewXml, query.FolderServerRelativeUrl, query.ListItemCollectionPosition == null ? null : query.ListItemCollectionPosition.PagingInfo))
+        {
+        }
+
+        private ListItemCollection(List list, Lazy<Page> page)
+            : base(list.Context, () => page.Value.Items.Select(i => new ListItem(list.Context, () => i, () => list.Data)))
+        {
+            this.page = page;
+        }
+
+        public ListItemCollectionPosition ListItemCollectionPosition
+        {
+            get { return page.Value.Position; }
+        }
+
+        /// <summary>The items the query selects, read when first used (after the ExecuteQuery), from the query as it was when GetItems was called.</summary>
+        private static Lazy<Page> Select(List list, string viewXml, string folderUrl, string pagingInfo)
+        {
+            return new Lazy<Page>(() =>
+            {
+                SPList l = list.Data;
+                SiteCollection site = list.Ctx.SiteData;
+                XElement view = string.IsNullOrEmpty(viewXml) ? new XElement("View") : XElement.Parse(viewXml);
+                string scope = (string)view.Attribute("Scope");
+                string folder = folderUrl ?? l.RootFolder;
+                IEnumerable<W.ListItem> items = scope == "RecursiveAll" ? l.DescendantsOf(folder)
+                    : scope == "Recursive" ? l.DescendantsOf(folder).Where(i => i.FSObjType == 0)
+                    : l.ChildrenOf(folder);
+                foreach (XElement eq in view.Descendants("Where").Descendants("Eq"))
+                {
+                    string field = (string)eq.Element("FieldRef").Attribute("Name");
+                    string value = (string)eq.Element("Value");
+                    items = items.Where(i => Convert.ToString(ListItem.Values(site, i)[field]) == value);
+                }
+                items = items.OrderBy(i => i.Id);
+                if (pagingInfo != null)
+                {
+                    int last = int.Parse(pagingInfo.Split('&').First(p => p.StartsWith("p_ID=")).Substring(5));
+                    items = items.Where(i => i.Id > last);
+                }
+                var all = items.ToList();
+                var result = new Page { Items = all };
+                int limit;
+                if (int.TryParse((string)view.Element("RowLimit"), out limit) && all.Count > limit)
+                {
+                    result.Items = all.Take(limit).ToList();
+                    result.Position = new ListItemCollectionPosition { PagingInfo = "Paged=TRUE&p_ID=" + result.Items.Last().Id };
+                }
+                return result;
+            });
+        }
+    }
+}
