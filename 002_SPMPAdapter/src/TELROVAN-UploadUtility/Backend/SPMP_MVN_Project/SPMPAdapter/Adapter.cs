@@ -319,7 +319,7 @@ namespace SPMPAdapter
                 String methodName = MethodBase.GetCurrentMethod().Name;
                 Type[] theTypes = new Type[] { typeof(string), typeof(string), typeof(string), typeof(string) };
                 object[] theParams = new object[] { remoteIpAddress, userName, password, command };
-                Type spmpAssembly = getAssemblyType("SPMP.dll", nameSpace);
+                Type spmpAssembly = getAssemblyType(assemblyPath, nameSpace);
 
                 object result = invokeMethodAdapter(spmpAssembly, methodName, theTypes, theParams);
                 if (result != null) { return Convert.ToInt32(result); }
