@@ -95,8 +95,8 @@ namespace Microsoft.SharePoint.Client
         }
 
         public Guid Id { get { return Data.Id; } }
-        public string Title { get { return Data.Title; } set { Data.Title = value; } }
-        public string Description { get { return Data.Description; } set { Data.Description = value; } }
+        public string Title { get { return Data.Title; } }
+        public string Description { get { return Data.Description; } }
         public BaseType BaseType { get { return (BaseType)Data.BaseType; } }
         public int BaseTemplate { get { return Data.BaseTemplate; } }
         public bool Hidden { get { return Data.Hidden; } }
@@ -200,21 +200,5 @@ namespace Microsoft.SharePoint.Client
 
         public string Name { get { return Data.Name; } }
         public string Group { get { return Data.Group; } }
-        public ContentTypeId Id { get { return new ContentTypeId(Data.Id); } }
-    }
-
-    public class ContentTypeId
-    {
-        internal ContentTypeId(string value)
-        {
-            StringValue = value;
-        }
-
-        public string StringValue { get; private set; }
-
-        public override string ToString()
-        {
-            return StringValue;
-        }
     }
 }

@@ -133,8 +133,6 @@ namespace Microsoft.SharePoint.Client
                 { "Modified_x0020_By", site.FindUser(d.EditorLogin)?.LoginName ?? d.EditorLogin },
                 { "UniqueId", d.UniqueId },
                 { "File_x0020_Size", d.Size.ToString() },
-                { "ContentTypeId", new ContentTypeId(ContentTypeOf(site, d)?.Id) },
-                { "_UIVersionString", d.VersionLabel },
                 { "SharedWithUsers", d.SharedWith.Select(l => FieldUserValue.Of(site, l)).Where(u => u != null).ToArray() },
             };
             foreach (var extra in d.Extra) values[extra.Key] = extra.Value;

@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint.Administration
         public ProductList Products => new ProductList(Data.Products);
         public long Version => Data.Version;
         public List<SPWebApplication> WebApplications => Data.WebApplications.Select(a => new SPWebApplication(this, a)).ToList();
-        public List<SPDeletedSite> DeletedSites => Data.DeletedSites.Select(d => new SPDeletedSite { SiteId = d.SiteId, WebApplicationId = d.WebApplicationId, Path = d.Url, DeletionTime = d.DeletionTime }).ToList();
+        public List<SPDeletedSite> DeletedSites => Data.DeletedSites.Select(d => new SPDeletedSite { SiteId = d.SiteId, WebApplicationId = d.WebApplicationId }).ToList();
     }
 
     /// <summary>The farm's products; written as text, they are listed with ';'.</summary>
@@ -72,8 +72,6 @@ namespace Microsoft.SharePoint.Administration
     {
         public Guid SiteId { get; set; }
         public Guid WebApplicationId { get; set; }
-        public string Path { get; set; }
-        public DateTime DeletionTime { get; set; }
     }
 
     public class SPWebApplication

@@ -164,8 +164,6 @@ namespace Microsoft.SharePoint
             Data = data;
         }
 
-        public Guid ID => Data.Id;
-        public string Title => Data.Title;
         public SPBaseType BaseType => (SPBaseType)Data.BaseType;
         public bool Hidden => Data.Hidden;
     }
@@ -183,11 +181,8 @@ namespace Microsoft.SharePoint
         }
 
         public int ID => Data.Id;
-        public string LoginName => Data.LoginName;
-        public string Name => Data.Title;
         public string DisplayName => Data.Title;
         public string Title => Data.Title;
-        public string Email => Data.Email;
         public bool IsSiteAdmin { get; set; }
 
         public void Update()
@@ -248,30 +243,21 @@ namespace Microsoft.SharePoint
 
         public List<SPAuditEntry> GetEntries(SPAuditQuery query)
         {
-            return site.Data.AuditEntries.Where(e => e.Occurred >= query.Start && e.Occurred <= query.End).OrderBy(e => e.Occurred)
-                .Take(query.RowLimit == 0 ? int.MaxValue : (int)query.RowLimit).Select(e => new SPAuditEntry(site, e)).ToList();
+            return site.Data.AuditEntries.Where(e => e.Occurred >= query.Start).OrderBy(e => e.Occurred).Select(e => new SPAuditEntry(site, e)).ToList();
         }
     }
 
     public class SPAuditQuery
     {
         internal DateTime Start = DateTime.MinValue;
-        internal DateTime End = DateTime.MaxValue;
 
         public SPAuditQuery(SPSite site)
         {
         }
 
-        public uint RowLimit { get; set; }
-
         public void SetRangeStart(DateTime start)
         {
             Start = start;
-        }
-
-        public void SetRangeEnd(DateTime end)
-        {
-            End = end;
         }
     }
 
