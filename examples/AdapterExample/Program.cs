@@ -33,6 +33,8 @@ public static class Program
         Directory.CreateDirectory(Path.Combine(temp, "mgmt"));
         File.Copy(Path.Combine(AppContext.BaseDirectory, "SPMP.dll"), Path.Combine(bin, "sub", "SPMP.dll"), true);
         Directory.SetCurrentDirectory(bin);
+        string httpPort = Environment.GetEnvironmentVariable("SPMP_STANDIN_HTTP_PORT");
+        if (httpPort != null) SharePointWorld.StandInHttpServer.Start(int.Parse(httpPort));
 
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = new object[parameters.Length];

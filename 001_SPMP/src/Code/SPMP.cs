@@ -424,7 +424,7 @@ namespace SPMP
                         "$web.last_item_modified_date=convertToMilliseconds($temp.LastItemModifiedDate)\n" +
                         "$web.description=$temp.Description\n" +
                         "$web.sites_count=$temp.Webs.Count\n" +
-                        "$lists = $temp.webs | Select -ExpandProperty Lists \n" +
+                        "$lists = $temp | Select -ExpandProperty Lists \n" +
                         "$cnt=0; $cnt+=($lists| Where { $_.BaseType -ne \"DocumentLibrary\" -and -not $_.hidden}).Count \n" +
                         "$web.lists_count= $cnt \n" +
                         "$cnt=0; $cnt+=($lists| Where { $_.BaseType -eq \"DocumentLibrary\" -and -not $_.hidden}).Count \n" +

@@ -80,12 +80,9 @@ namespace SPMP
             try
             {
                 ulong mask = 0;
-                foreach (PermissionKind kind in Enum.GetValues(typeof(PermissionKind)))
-                {
-                    int bit = (int)kind - 1;
-                    if (bit >= 0 && bit < 64 && permissions.Has(kind))
+                for (int bit = 0; bit < 64; bit++)
+                    if (permissions.Has((PermissionKind)(bit + 1)))
                         mask |= 1UL << bit;
-                }
                 return mask.ToString();
             }
             catch (Exception e)

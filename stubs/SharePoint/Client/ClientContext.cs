@@ -66,7 +66,7 @@ namespace Microsoft.SharePoint.Client
         {
             var actions = pending.ToList();
             pending.Clear();
-            Authenticate();
+            try { Authenticate(); } catch { World.Discard(); throw; }
             foreach (Action action in actions) action();
             if (Changed)
             {

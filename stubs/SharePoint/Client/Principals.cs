@@ -36,11 +36,6 @@ namespace Microsoft.SharePoint.Client
         public string Title
         {
             get { return Data is SiteUser u ? u.Title : ((SiteGroup)Data).Title; }
-            set
-            {
-                if (Data is SiteUser u) u.Title = value;
-                else ((SiteGroup)Data).Title = value;
-            }
         }
 
         public string LoginName
@@ -78,7 +73,6 @@ namespace Microsoft.SharePoint.Client
         public string Email
         {
             get { return UserData.Email; }
-            set { UserData.Email = value; }
         }
 
         public bool IsSiteAdmin
@@ -137,7 +131,6 @@ namespace Microsoft.SharePoint.Client
         public string Description
         {
             get { return GroupData.Description; }
-            set { GroupData.Description = value; }
         }
 
         public Principal Owner
@@ -266,11 +259,6 @@ namespace Microsoft.SharePoint.Client
         public User GetByLoginName(string loginName)
         {
             return new User(Context, () => Members.FirstOrDefault(u => string.Equals(World.StripClaims(u.LoginName), World.StripClaims(loginName), StringComparison.OrdinalIgnoreCase)));
-        }
-
-        public User GetByEmail(string emailAddress)
-        {
-            return new User(Context, () => Members.FirstOrDefault(u => string.Equals(u.Email, emailAddress, StringComparison.OrdinalIgnoreCase)));
         }
 
         private User AddSiteUser(Func<SiteUser> find)

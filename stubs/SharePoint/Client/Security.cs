@@ -95,12 +95,6 @@ namespace Microsoft.SharePoint.Client
             else High &= ~(1u << (bit - 32));
         }
 
-        public void ClearAll()
-        {
-            Low = 0;
-            High = 0;
-        }
-
         public bool Has(PermissionKind perm)
         {
             if (perm == PermissionKind.EmptyMask) return true;
@@ -139,13 +133,11 @@ namespace Microsoft.SharePoint.Client
         public string Name
         {
             get { return Data.Name; }
-            set { Data.Name = value; }
         }
 
         public string Description
         {
             get { return Data.Description; }
-            set { Data.Description = value; }
         }
 
         public RoleType RoleTypeKind
@@ -161,7 +153,6 @@ namespace Microsoft.SharePoint.Client
         public int Order
         {
             get { return Data.Order; }
-            set { Data.Order = value; }
         }
 
         public BasePermissions BasePermissions

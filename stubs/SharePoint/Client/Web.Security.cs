@@ -52,7 +52,6 @@ namespace Microsoft.SharePoint.Client
         public string Description
         {
             get { return Data.Description; }
-            set { Data.Description = value; }
         }
 
         public string ServerRelativeUrl
@@ -191,6 +190,17 @@ namespace Microsoft.SharePoint.Client
             {
                 Ctx.Changed = true;
                 Ctx.World.LogChange(Ctx.SiteData, "Web", "Update", Data.Id);
+            });
+        }
+
+        public void DeleteObject()
+        {
+            Ctx.Enqueue(() =>
+            {
+                W.Web web = Data;
+                Ctx.SiteData.ParentOf(web).Webs.Remove(web);
+                Ctx.Changed = true;
+                Ctx.World.LogChange(Ctx.SiteData, "Web", "DeleteObject", web.Id);
             });
         }
     }

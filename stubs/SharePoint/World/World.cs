@@ -66,6 +66,12 @@ namespace SharePointWorld
             }
         }
 
+        /// <summary>Forgets the changes made in memory and not saved (a refused request), so the data file is read again.</summary>
+        public static void Discard()
+        {
+            lock (gate) current = null;
+        }
+
         public IEnumerable<SiteCollection> AllSites()
         {
             return Farms.SelectMany(f => f.WebApplications).SelectMany(w => w.ContentDatabases).SelectMany(d => d.Sites)

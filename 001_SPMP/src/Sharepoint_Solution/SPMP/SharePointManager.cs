@@ -48,6 +48,7 @@ namespace SPMP
                         webId = web.Id,
                         siteId = site.Id,
                         itemCount = folder.ItemCount,
+                        name = folder.Name,
                         parentFolderName = folder.ParentFolder.Name,
                         serverRelativeUrl = folder.ServerRelativeUrl,
                         filesCount = folder.Files.Count,
