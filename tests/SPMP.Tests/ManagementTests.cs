@@ -5,22 +5,20 @@ using Xunit;
 
 namespace SPMP.Tests
 {
-    /// <summary>The management jobs (issue 3). Result rows: siteUrl~userName~objectType~operationId~occured~status~details;
-    /// check rows: objectType~objectUrl~operationId~siteUrl~siteName~objectTitle~isInherited~givenBy~permissions.</summary>
+    // Result rows: siteUrl~userName~objectType~operationId~occured~status~details;
+    // Check rows: objectType~objectUrl~operationId~siteUrl~siteName~objectTitle~isInherited~givenBy~permissions.
     public class ManagementTests
     {
         private const string Team = "http://sp2013.contoso.local/sites/team", Projects = Team + "/projects";
         private const string Legacy = "http://sp2013.contoso.local/sites/legacy", Marketing = "https://contoso.sharepoint.com/sites/marketing";
         private const string Admin = "CONTOSO\\spadmin", Pw = "P@ssw0rd", V = "sp2013";
         private const string Mary = "CONTOSO\\mlee", Bob = "CONTOSO\\bjones", John = "CONTOSO\\jdoe", Alice = "CONTOSO\\asmith", Nobody = "CONTOSO\\nobody";
-        private const string Members = "Team Site Members";
+        private const string Members = "Team Site Members", R = "Result";
 
-        private static string[][] Rows(Work w) { return w.Rows("mgmt/Result", "~"); }
+        private static string[][] Rows(Work w) => w.Rows("mgmt/" + R, "~");
 
-        private static void Has(string[][] rows, params string[] cells)
-        {
+        private static void Has(string[][] rows, params string[] cells) =>
             Assert.True(rows.Any(r => cells.All(r.Contains)), "no row with " + string.Join(", ", cells) + " in\n" + string.Join("\n", rows.Select(r => string.Join("~", r))));
-        }
 
         private static string[][] Check(Work w, string user, bool direct, bool byGroup, bool isGroup = false)
         {
@@ -28,7 +26,7 @@ namespace SPMP.Tests
             return w.Rows("mgmt/Check", "~");
         }
 
-        private static SiteCollection Site(Work w, string url = Team) { return w.World.FindSite(url); }
+        private static SiteCollection Site(Work w, string url = Team) => w.World.FindSite(url);
 
         private static ISecurable[] Scopes(Work w)
         {
@@ -38,21 +36,19 @@ namespace SPMP.Tests
                 lists.First(l => l.Title == "Policies").Items.First(i => i.Title == "Code of Conduct"), lists.First(l => l.Title == "Announcements").Items.First(i => i.Title == "Board minutes") };
         }
 
-        private static string Roles(ISecurable o, int principalId)
-        {
-            return string.Join(",", o.RoleAssignments.Where(a => a.PrincipalId == principalId).SelectMany(a => a.RoleDefinitions));
-        }
+        private static string Roles(ISecurable o, int principalId) =>
+            string.Join(",", o.RoleAssignments.Where(a => a.PrincipalId == principalId).SelectMany(a => a.RoleDefinitions));
 
-        private static int[] Group(Work w, string title, string url = Team) { return Site(w, url).Groups.First(g => g.Title == title).UserIds.ToArray(); }
+        private static int[] Group(Work w, string title, string url = Team) => Site(w, url).Groups.First(g => g.Title == title).UserIds.ToArray();
 
-        private static int Id(Work w, string login) { return Site(w).FindUser(login).Id; }
+        private static int Id(Work w, string login) => Site(w).FindUser(login).Id;
 
         [Fact]
         public void addPermissionsCascadesToSubsiteListAndItemsAndCheckPermissionsShowsTheLevel()
         {
             using (var w = new Work())
             {
-                Adapter.addPermissions(Team, Admin, Pw, V, false, Mary, false, "Design", true, true, true, 5, "Result", "~");
+                Adapter.addPermissions(Team, Admin, Pw, V, false, Mary, false, "Design", true, true, true, 5, R, "~");
                 string[][] rows = Rows(w);
                 Has(rows, Team, Mary, "Site", "5", "Success");
                 Has(rows, Projects, Mary, "Site", "Success", "Design, permissions assigned to " + Projects + " successfully.");
@@ -67,7 +63,7 @@ namespace SPMP.Tests
                 foreach (string title in new[] { "Team Site", "Projects", "Tasks", "Code of Conduct", "Board minutes" })
                     Has(check, title, "directly", "Design");
 
-                Adapter.addPermissions(Team, Admin, Pw, V, false, Nobody, false, "Design", false, false, false, 6, "Result", "~");
+                Adapter.addPermissions(Team, Admin, Pw, V, false, Nobody, false, "Design", false, false, false, 6, R, "~");
                 Has(Rows(w), Team, "6", "Failed");
                 Assert.Contains("The user does not exist or is not unique.", w.Log());
             }
@@ -78,15 +74,11 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                ISecurable[] o = Scopes(w);
-                Adapter.removePermissions(Team, Admin, Pw, V, false, Bob, false, "Contribute", true, true, true, false, 5, "Result", "~");
+                Adapter.removePermissions(Team, Admin, Pw, V, false, Bob, false, "Contribute", true, true, true, false, 5, R, "~");
                 Has(Rows(w), Team, Bob, "Site", "Success", "Contribute,  permissions   removed from " + Team + "  successfully.");
-                o = Scopes(w);
-                Assert.Equal("", Roles(o[0], 9));
-                Assert.Equal("", Roles(o[4], 9));
-                Assert.Equal("Read", Roles(o[3], 9));
+                Assert.Equal(new[] { "", "Read", "" }, new[] { 0, 3, 4 }.Select(i => Roles(Scopes(w)[i], 9)));
 
-                Adapter.removePermissions(Team, Admin, Pw, V, false, Bob, false, "", true, true, true, true, 6, "Result", "~");
+                Adapter.removePermissions(Team, Admin, Pw, V, false, Bob, false, "", true, true, true, true, 6, R, "~");
                 Has(Rows(w), Team, Bob, "Document", "Success");
                 Assert.Equal("", Roles(Scopes(w)[3], 9));
             }
@@ -97,16 +89,12 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.copyPermissions(Team, Admin, Pw, V, false, Bob, false, Mary, false, true, true, true, true, 5, "Result", "~");
+                Adapter.copyPermissions(Team, Admin, Pw, V, false, Bob, false, Mary, false, true, true, true, true, 5, R, "~");
                 string[][] rows = Rows(w);
                 Has(rows, Team, Mary, "Site", "Success", "Contribute  permissions copied from " + Bob + " successfully.");
                 Has(rows, Team, "Team Site Visitors", "SharePoint Group", "Success", Mary + " added to Group Team Site Visitors successfully.");
-                ISecurable[] o = Scopes(w);
-                int mary = Id(w, Mary);
-                Assert.Equal("Contribute", Roles(o[0], mary));
-                Assert.Equal("Read", Roles(o[3], mary));
-                Assert.Equal("Contribute", Roles(o[4], mary));
-                Assert.Contains(mary, Group(w, "Team Site Visitors"));
+                Assert.Equal(new[] { "Contribute", "Read", "Contribute" }, new[] { 0, 3, 4 }.Select(i => Roles(Scopes(w)[i], Id(w, Mary))));
+                Assert.Contains(Id(w, Mary), Group(w, "Team Site Visitors"));
             }
         }
 
@@ -115,7 +103,7 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.movePermissions(Team, Admin, Pw, V, false, John, false, true, false, false, true, 5, "Result", "~");
+                Adapter.movePermissions(Team, Admin, Pw, V, false, John, false, true, false, false, true, 5, R, "~");
                 string[][] rows = Rows(w);
                 Has(rows, Projects, John, "Site", "Success", "Contribute  permissions moved from " + John + " successfully.");
                 Has(rows, Team, Members, "SharePoint Group", "Success", John + " removed from Group " + Members + " successfully.");
@@ -147,15 +135,15 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.addUserToSharePointGroup(Team, Admin, Pw, V, false, Members, Mary, 5, "Result", "~");
+                Adapter.addUserToSharePointGroup(Team, Admin, Pw, V, false, Members, Mary, 5, R, "~");
                 Has(Rows(w), Team, Members, "SharePoint Group", "Success", Mary + " added to Group " + Members + " successfully.");
                 Assert.Contains(Id(w, Mary), Group(w, Members));
 
-                Adapter.addUserToSharePointGroup(Team, Admin, Pw, V, false, Members, Nobody, 6, "Result", "~");
+                Adapter.addUserToSharePointGroup(Team, Admin, Pw, V, false, Members, Nobody, 6, R, "~");
                 Has(Rows(w), Members, "Failed", "Error message: The user does not exist or is not unique.");
-                Adapter.addUserToSharePointGroup(Team, Admin, Pw, V, false, "No Such Group", Mary, 7, "Result", "~");
+                Adapter.addUserToSharePointGroup(Team, Admin, Pw, V, false, "No Such Group", Mary, 7, R, "~");
                 Has(Rows(w), "No Such Group", "Failed", "Error message: SharePoint group not found");
-                Adapter.addUserToSharePointGroup(Legacy, Admin, Pw, "sp2010", false, "Legacy Site Members", Mary, 8, "Result", "~");
+                Adapter.addUserToSharePointGroup(Legacy, Admin, Pw, "sp2010", false, "Legacy Site Members", Mary, 8, R, "~");
                 Has(Rows(w), Legacy, "8", "Success");
                 Assert.Contains(Site(w, Legacy).FindUser(Mary).Id, Group(w, "Legacy Site Members", Legacy));
             }
@@ -166,14 +154,14 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.removeUserFromSharePointGroup(Team, Admin, Pw, V, false, Members, John, 5, "Result", "~");
+                Adapter.removeUserFromSharePointGroup(Team, Admin, Pw, V, false, Members, John, 5, R, "~");
                 Has(Rows(w), Team, Members, "Success", John + " removed from Group " + Members + " successfully.");
                 Assert.Equal(new[] { 8 }, Group(w, Members));
 
-                Adapter.removeUserFromSharePointGroup(Team, Admin, Pw, V, false, Members, Bob, 6, "Result", "~");
+                Adapter.removeUserFromSharePointGroup(Team, Admin, Pw, V, false, Members, Bob, 6, R, "~");
                 Has(Rows(w), Members, "Success", "Message : User not available in the SharePoint group");
                 Assert.Contains("Can not find the user.", w.Log());
-                Adapter.removeUserFromSharePointGroup(Team, Admin, Pw, V, false, "No Such Group", Bob, 7, "Result", "~");
+                Adapter.removeUserFromSharePointGroup(Team, Admin, Pw, V, false, "No Such Group", Bob, 7, R, "~");
                 Has(Rows(w), "No Such Group", "Failed", "Error message: SharePoint Group not available");
             }
         }
@@ -183,12 +171,12 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.copySharePointGroupUsers(Team, Legacy, Admin, Pw, V, false, Members, "Legacy Site Visitors", Alice + "," + Nobody, false, 5, "Result", "~");
+                Adapter.copySharePointGroupUsers(Team, Legacy, Admin, Pw, V, false, Members, "Legacy Site Visitors", Alice + "," + Nobody, false, 5, R, "~");
                 Has(Rows(w), Legacy, "Legacy Site Visitors", "Success", "Users are copied from " + Members + " to Legacy Site Visitors. Successfully copied the follwing users: "
                     + Alice + ",  Failed for the follwing users: " + Nobody + ",");
                 Assert.Equal(new[] { Site(w, Legacy).FindUser(Alice).Id }, Group(w, "Legacy Site Visitors", Legacy));
 
-                Adapter.moveSharePointGroupUsers(Team, Legacy, Admin, Pw, V, false, Members, "Legacy Site Visitors", John + "," + Alice, true, 6, "Result", "~");
+                Adapter.moveSharePointGroupUsers(Team, Legacy, Admin, Pw, V, false, Members, "Legacy Site Visitors", John + "," + Alice, true, 6, R, "~");
                 Has(Rows(w), Team, Members, "Success", "Users are moved from " + Members + ". Successfully copied the follwing users: " + John + ", " + Alice + ", ");
                 Assert.Empty(Group(w, Members));
             }
@@ -201,8 +189,7 @@ namespace SPMP.Tests
             {
                 string json = Adapter.sharePointGroupUsers(Team, Admin, Pw, V, "Team Site Visitors", false);
                 Assert.Contains("\"loginName\":\"CONTOSO\\\\bjones\",\"userId\":9,\"name\":\"Bob Jones\",\"email\":\"bjones@contoso.local\",\"userType\":\"User\"", json);
-                Assert.Contains("\"userId\":10,\"name\":\"Domain Users\"", json);
-                Assert.Contains("\"userType\":\"SecurityGroup\"", json);
+                Assert.Contains("\"userId\":10,\"name\":\"Domain Users\",\"email\":\"\",\"userType\":\"SecurityGroup\"", json);
                 Assert.Null(Adapter.sharePointGroupUsers(Team, Admin, Pw, V, "No Such Group", false));
             }
         }
@@ -212,16 +199,16 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.createSharePointGroup(Team, Admin, Pw, V, false, "Auditors", "Audit team", Alice, true, true, false, true, "audit@contoso.local", 5, "Result", "~");
+                Adapter.createSharePointGroup(Team, Admin, Pw, V, false, "Auditors", "Audit team", Alice, true, true, false, true, "audit@contoso.local", 5, R, "~");
                 Has(Rows(w), Team, "Auditors", "SharePoint Group", "Success", "SharePoint group created successfully.  Group Owner : " + Alice);
                 SiteGroup g = Site(w).Groups.Single(x => x.Title == "Auditors");
                 Assert.Equal(("Audit team", 8, true, true, false, true, "audit@contoso.local"), (g.Description, g.OwnerId, g.AllowMembersEditMembership,
                     g.AllowRequestToJoinLeave, g.OnlyAllowMembersViewMembership, g.AutoAcceptRequestToJoinLeave, g.RequestToJoinLeaveEmailSetting));
 
-                Adapter.deleteSharePointGroup(Team, Admin, Pw, V, false, "Auditors", 6, "Result", "~");
+                Adapter.deleteSharePointGroup(Team, Admin, Pw, V, false, "Auditors", 6, R, "~");
                 Has(Rows(w), Team, "Auditors", "Success", "SharePoint group deleted successfully. Group Name : Auditors");
                 Assert.DoesNotContain(Site(w).Groups, x => x.Title == "Auditors");
-                Adapter.deleteSharePointGroup(Team, Admin, Pw, V, false, "Auditors", 7, "Result", "~");
+                Adapter.deleteSharePointGroup(Team, Admin, Pw, V, false, "Auditors", 7, R, "~");
                 Has(Rows(w), "Auditors", "Failed", "Error message: Group not found!");
             }
         }
@@ -233,7 +220,7 @@ namespace SPMP.Tests
             {
                 Assert.Equal("[{\"id\":\"0a9f4bf8-3a97-56c3-a14a-b73026de4725\",\"siteCollectionUrl\":\"" + Team + "\",\"siteUrl\":\"" + Projects
                     + "\",\"siteName\":\"Projects\",\"isInherited\":true}]", Adapter.nonInheritingWebs(Team, Admin, Pw, V, false));
-                Adapter.restoreInheritanceForweb(Projects, Admin, Pw, V, false, 5, "Result", "~");
+                Adapter.restoreInheritanceForweb(Projects, Admin, Pw, V, false, 5, R, "~");
                 Has(Rows(w), Projects, "-", "Site", "Success", "Inheritance restored for " + Projects + " successfully.");
                 Assert.False(Scopes(w)[1].HasUniqueRoleAssignments);
                 Assert.Equal("[]", Adapter.nonInheritingWebs(Team, Admin, Pw, V, false));
@@ -261,11 +248,11 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.addSiteCollectionAdministrator(Team, Admin, Pw, V, "SP2013APP", false, false, Bob, false, 5, "Result", "~");
+                Adapter.addSiteCollectionAdministrator(Team, Admin, Pw, V, "SP2013APP", false, false, Bob, false, 5, R, "~");
                 Has(Rows(w), Team, Bob, "Site Collection", "Success", "Added to Site Collection Administrators.");
                 Assert.True(Site(w).FindUser(Bob).IsSiteAdmin);
 
-                Adapter.addSiteCollectionAdministrator(Team, Admin, Pw, V, "SP2013APP", false, false, Nobody, false, 6, "Result", "~");
+                Adapter.addSiteCollectionAdministrator(Team, Admin, Pw, V, "SP2013APP", false, false, Nobody, false, 6, R, "~");
                 Has(Rows(w), Team, Nobody, "Failed");
                 Assert.Null(Site(w).FindUser(Nobody));
             }
@@ -276,12 +263,12 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
-                Adapter.enableAuditing(Marketing, "admin@contoso.onmicrosoft.com", Pw, "online", "", false, false, "View,Delete,Update", "45", true, 5, "Result", "~");
+                Adapter.enableAuditing(Marketing, "admin@contoso.onmicrosoft.com", Pw, "online", "", false, false, "View,Delete,Update", "45", true, 5, R, "~");
                 Has(Rows(w), Marketing, "-", "Site Collection", "Success", "Audit Settings changed successfully.");
                 SiteCollection s = Site(w, Marketing);
                 Assert.Equal((4 | 64 | 8 | 16, true, 45), (s.AuditFlags, s.TrimAuditLog, s.AuditLogTrimmingRetention));
 
-                Adapter.enableAuditing(Marketing, "admin@contoso.onmicrosoft.com", "wrong", "online", "", false, false, "View", "45", true, 6, "Result", "~");
+                Adapter.enableAuditing(Marketing, "admin@contoso.onmicrosoft.com", "wrong", "online", "", false, false, "View", "45", true, 6, R, "~");
                 Has(Rows(w), Marketing, "Failed", "The remote server returned an error: (401) Unauthorized.");
                 Assert.Equal(4 | 64 | 8 | 16, Site(w, Marketing).AuditFlags);
             }
