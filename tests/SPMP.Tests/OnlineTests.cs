@@ -94,14 +94,15 @@ namespace SPMP.Tests
                 var marketing = work.World.FindSite(Marketing);
                 var team = work.World.FindSite("http://sp2013.contoso.local/sites/team");
                 work.World.LogChange(marketing, "List", "Add", marketing.RootWeb.Id);
+                work.World.LogChange(marketing, "Web", "Update", marketing.RootWeb.Id);
                 work.World.LogChange(team, "Web", "Update", team.RootWeb.Id);
                 work.World.Save();
                 string next = Adapter.onlineSiteCollectionsChangeToken(AdminUrl, Marketing, User, Password, MarketingToken);
-                Assert.EndsWith(";21", next);
+                Assert.EndsWith(";22", next);
                 Assert.StartsWith("1;3;" + MarketingId + ";", next);
                 Assert.Equal(next, Adapter.siteCollectionsChangeToken("farm", Marketing, User, Password, MarketingToken, false));
                 string teamToken = "1;3;" + team.Id + ";638771364000000000;20";
-                Assert.EndsWith(";22", Adapter.siteCollectionsChangeToken("farm", team.Url, "CONTOSO\\spadmin", Password, teamToken, true));
+                Assert.EndsWith(";23", Adapter.siteCollectionsChangeToken("farm", team.Url, "CONTOSO\\spadmin", Password, teamToken, true));
                 Assert.Null(Adapter.siteCollectionsChangeToken("farm", team.Url, "CONTOSO\\spadmin", "wrong", teamToken, true));
             }
         }
