@@ -32,7 +32,8 @@ namespace SPMP
         {
             try
             {
-                Dictionary<String, String> changeTokens = JsonSerializer.Deserialize<Dictionary<String, String>>(changeTokensJson);
+                Dictionary<String, String> changeTokens = String.IsNullOrEmpty(changeTokensJson) ? new Dictionary<String, String>()
+                    : JsonSerializer.Deserialize<Dictionary<String, String>>(changeTokensJson);
                 List<SPMPSiteCollectionUrl> results = new List<SPMPSiteCollectionUrl>();
                 List<SiteProperties> sites = new List<SiteProperties>();
                 if (!tenantSites(getClientContext(adminUrl, userName, password, false, false), PersonalSiteFilter.Exclude, null, sites))

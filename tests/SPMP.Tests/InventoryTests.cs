@@ -18,7 +18,7 @@ namespace SPMP.Tests
         private static readonly Dictionary<string, Type> RowTypes = new Dictionary<string, Type>
         {
             { "SiteCollections", typeof(M.SPMPSite) }, { "Sites", typeof(M.SPMPWeb) }, { "Lists", typeof(M.SPMPList) }, { "DocumentLibraries", typeof(M.SPMPList) },
-            { "Groups", typeof(M.SPMPGroup) }, { "MgmtGroups", typeof(M.SPMPGroup) }, { "Users", typeof(M.SPMPUser) }, { "Folders", typeof(M.SPMPFolder) },
+            { "Groups", typeof(M.SPMPGroup) }, { "Users", typeof(M.SPMPUser) }, { "Folders", typeof(M.SPMPFolder) },
             { "Files", typeof(M.SPMPFile) }, { "RoleDefinitions", typeof(M.SPMPRoleDefinition) }, { "RoleAssignments", typeof(M.SPMPRoleAssignment) },
             { "ListRoleAssignments", typeof(M.SPMPListRoleAssignment) }, { "UserAndPermissions", typeof(M.SPMPUserPermissions) },
             { "SPMPUserAndGroup", typeof(M.SPMPUserAndGroup) }, { "SiteUsersInformation", typeof(M.SiteUsersInformation) },
@@ -55,7 +55,6 @@ namespace SPMP.Tests
         [InlineData("sp2013", Team, "Lists", "title,itemCount", "Tasks|2;Announcements|2")]
         [InlineData("sp2013", Team, "DocumentLibraries", LibCols, "Policies|Team Site|6;Site Assets|Team Site|0;Documents|Team Site|5;Project Documents|Projects|1")]
         [InlineData("sp2013", Team, "Groups", "title,groupMembers", TeamGroups)]
-        [InlineData("sp2013", Team, "MgmtGroups", "title,groupMembers", TeamGroups)]
         [InlineData("sp2013", Team, "Users", "userId,groups", "1|Team Site Owners;7|Team Site Members;8|Team Site Members;9|Team Site Visitors;10|Team Site Visitors")]
         [InlineData("sp2013", Team, "Folders", "name,parentFolderName,itemCount", "Policies||2;HR|Policies|2;Leave|HR|1;Finance|Policies|1;SiteAssets||0;TaxonomyHiddenList|Lists|0;Shared Documents||3;Contracts|Shared Documents|1;Reports|Shared Documents|1;Tasks|Lists|2;Announcements|Lists|2")]
         [InlineData("sp2013", Team, "Files", FileCols, "Code of Conduct.pdf|CONTOSO\\spadmin|0;Leave Policy.docx|CONTOSO\\asmith|2;Expenses.xlsx|CONTOSO\\jdoe|1;Welcome.docx|CONTOSO\\spadmin|0;Supplier Agreement.docx|CONTOSO\\jdoe|2;Q1 Report.xlsx|CONTOSO\\asmith|1")]

@@ -6,7 +6,15 @@ namespace SPMP
     {
         public static string toString(object value)
         {
-            return value == null ? "" : value.ToString();
+            try
+            {
+                return value == null ? "" : value.ToString();
+            }
+            catch (Exception e)
+            {
+                SPMP.log("toString Exception : " + e);
+                return "";
+            }
         }
 
         public static int toInt(object value)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -11,24 +13,12 @@ namespace SPMP
         {
             try
             {
-                Runspace runspace = RunspaceFactory.CreateRunspace();
-                using (runspace)
+                Collection<PSObject> output = runScript(RunspaceFactory.CreateRunspace(), snapInAndHelpers + "(Get-SPFarm).BuildVersion", "isSharePointAvailable");
+                if (output != null && output.Count > 0 && output[0] != null)
                 {
-                    runspace.Open();
-                    Pipeline pipeline = runspace.CreatePipeline();
-                    pipeline.Commands.AddScript("if((Get-PSSnapin -Name Microsoft.SharePoint.PowerShell -ErrorAction SilentlyContinue) -eq $null)\n" +
-                        "{\n" +
-                        "\tAdd-PsSnapin Microsoft.SharePoint.PowerShell\n" +
-                        "}\n" +
-                        "(Get-SPFarm).BuildVersion");
-                    var output = pipeline.Invoke();
-                    runspace.Close();
-                    if (output.Count > 0 && output[0] != null)
-                    {
-                        string buildVersion = output[0].ToString();
-                        if (check == 0 || Version.Parse(buildVersion).Major == check)
-                            return buildVersion;
-                    }
+                    string buildVersion = output[0].ToString();
+                    if (check == 0 || Version.Parse(buildVersion).Major == check)
+                        return buildVersion;
                 }
             }
             catch (Exception e)
@@ -65,18 +55,8 @@ namespace SPMP
         {
             try
             {
-                Runspace runspace = RunspaceFactory.CreateRunspace();
-                using (runspace)
-                {
-                    runspace.Open();
-                    Pipeline pipeline = runspace.CreatePipeline();
-                    pipeline.Commands.AddScript(command);
-                    pipeline.Invoke();
-                    runspace.Close();
-                    if (!pipeline.HadErrors)
-                        return 1;
-                    log("localPowerShellExecute Error : " + pipeline.Error.Read());
-                }
+                if (runScript(RunspaceFactory.CreateRunspace(), command, "localPowerShellExecute") != null)
+                    return 1;
             }
             catch (Exception e)
             {
@@ -89,18 +69,8 @@ namespace SPMP
         {
             try
             {
-                Runspace runspace = RunspaceFactory.CreateRunspace(openWsManConnection(userName, password, remoteIpAddress, false));
-                using (runspace)
-                {
-                    runspace.Open();
-                    Pipeline pipeline = runspace.CreatePipeline();
-                    pipeline.Commands.AddScript(command);
-                    pipeline.Invoke();
-                    runspace.Close();
-                    if (!pipeline.HadErrors)
-                        return 1;
-                    log("remotePowerShellExecute Error : " + pipeline.Error.Read());
-                }
+                if (runScript(RunspaceFactory.CreateRunspace(openWsManConnection(userName, password, remoteIpAddress, false)), command, "remotePowerShellExecute") != null)
+                    return 1;
             }
             catch (Exception e)
             {
@@ -113,16 +83,7 @@ namespace SPMP
         {
             try
             {
-                Runspace runspace = RunspaceFactory.CreateRunspace();
-                using (runspace)
-                {
-                    runspace.Open();
-                    Pipeline pipeline = runspace.CreatePipeline();
-                    pipeline.Commands.AddScript("$PSVersionTable.PSVersion.Major");
-                    var output = pipeline.Invoke();
-                    runspace.Close();
-                    return Convert.ToInt32(output[0].BaseObject);
-                }
+                return Convert.ToInt32(runScript(RunspaceFactory.CreateRunspace(), "$PSVersionTable.PSVersion.Major", "localPowershellVersion")[0].BaseObject);
             }
             catch (Exception e)
             {
@@ -135,20 +96,35 @@ namespace SPMP
         {
             try
             {
-                Runspace runspace = RunspaceFactory.CreateRunspace();
-                using (runspace)
-                {
-                    runspace.Open();
-                    Pipeline pipeline = runspace.CreatePipeline();
-                    pipeline.Commands.AddScript("(Get-Item WSMan:\\localhost\\Client\\TrustedHosts -ErrorAction Stop).Value");
-                    var output = pipeline.Invoke();
-                    runspace.Close();
-                    return output.Count > 0 && output[0] != null ? output[0].ToString() : "";
-                }
+                Collection<PSObject> output = runScript(RunspaceFactory.CreateRunspace(), "(Get-Item WSMan:\\localhost\\Client\\TrustedHosts -ErrorAction Stop).Value", "getTrustedHosts " + remoteIpAddress);
+                return output.Count > 0 && output[0] != null ? output[0].ToString() : "";
             }
             catch (Exception e)
             {
                 log("getTrustedHosts " + remoteIpAddress + " Exception : " + e);
+            }
+            return null;
+        }
+
+        public static Collection<PSObject> runScript(Runspace runspace, string script, string name)
+        {
+            try
+            {
+                using (runspace)
+                {
+                    runspace.Open();
+                    Pipeline pipeline = runspace.CreatePipeline();
+                    pipeline.Commands.AddScript(script);
+                    Collection<PSObject> output = pipeline.Invoke();
+                    runspace.Close();
+                    if (!pipeline.HadErrors)
+                        return output;
+                    log(name + " Error : " + pipeline.Error.Read());
+                }
+            }
+            catch (Exception e)
+            {
+                log(name + " Exception : " + e);
             }
             return null;
         }

@@ -2,31 +2,19 @@
 // Change and its kinds, over the change log of a site collection in the stand-in's world.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SharePointWorld;
 
 namespace Microsoft.SharePoint.Client
 {
     public enum ChangeType
     {
-        NoChange = 0,
         Add = 1,
         Update = 2,
         DeleteObject = 3,
-        Rename = 4,
-        MoveAway = 5,
-        MoveInto = 6,
-        Restore = 7,
-        RoleAdd = 8,
-        RoleDelete = 9,
-        RoleUpdate = 10,
         AssignmentAdd = 11,
         AssignmentDelete = 12,
         MemberAdd = 13,
         MemberDelete = 14,
-        SystemUpdate = 15,
-        Navigation = 16,
-        ScopeAdd = 17,
         ScopeDelete = 18,
     }
 
@@ -44,50 +32,39 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        internal static ChangeToken For(SiteCollection site, long number, DateTime time)
+        /// <summary>The token at the change-log entry (at none: the empty log, now).</summary>
+        internal static ChangeToken For(SiteCollection site, ChangeEntry entry)
         {
-            return new ChangeToken { StringValue = "1;3;" + site.Id + ";" + time.Ticks + ";" + number };
+            return new ChangeToken { StringValue = "1;3;" + site.Id + ";" + (entry == null ? DateTime.UtcNow : entry.Time).Ticks + ";" + (entry == null ? 0 : entry.Number) };
         }
     }
 
     public class ChangeQuery
     {
-        public ChangeQuery()
-        {
-        }
+        /// <summary>The change and object types that have no property here (group membership; site, file, folder, security policy) follow these.</summary>
+        private readonly bool allChangeTypes, allObjectTypes;
 
         public ChangeQuery(bool allChangeTypes, bool allObjectTypes)
         {
-            Add = Update = DeleteObject = Rename = Move = Restore = GroupMembershipAdd = GroupMembershipDelete =
-                RoleAssignmentAdd = RoleAssignmentDelete = SystemUpdate = allChangeTypes;
-            Site = Web = List = Item = File = Folder = Group = User = SecurityPolicy = allObjectTypes;
+            Add = Update = DeleteObject = RoleAssignmentAdd = RoleAssignmentDelete = this.allChangeTypes = allChangeTypes;
+            Web = List = Item = Group = User = this.allObjectTypes = allObjectTypes;
         }
 
         public bool Add { get; set; }
         public bool Update { get; set; }
         public bool DeleteObject { get; set; }
-        public bool Rename { get; set; }
-        public bool Move { get; set; }
-        public bool Restore { get; set; }
-        public bool GroupMembershipAdd { get; set; }
-        public bool GroupMembershipDelete { get; set; }
         public bool RoleAssignmentAdd { get; set; }
         public bool RoleAssignmentDelete { get; set; }
-        public bool SystemUpdate { get; set; }
-        public bool Site { get; set; }
         public bool Web { get; set; }
         public bool List { get; set; }
         public bool Item { get; set; }
-        public bool File { get; set; }
-        public bool Folder { get; set; }
         public bool Group { get; set; }
         public bool User { get; set; }
-        public bool SecurityPolicy { get; set; }
         public ChangeToken ChangeTokenStart { get; set; }
         public ChangeToken ChangeTokenEnd { get; set; }
 
         /// <summary>Whether the query selects the entry. Role assignment entries (and breaking/resetting inheritance) count as
-        /// changes of the web, list or item they were made on, and are selected by that object type or SecurityPolicy.</summary>
+        /// changes of the web, list or item they were made on, and are selected by that object type or by all object types.</summary>
         internal bool Selects(ChangeEntry entry)
         {
             bool changeType;
@@ -96,35 +73,27 @@ namespace Microsoft.SharePoint.Client
                 case "Add": changeType = Add; break;
                 case "Update": changeType = Update; break;
                 case "DeleteObject": changeType = DeleteObject; break;
-                case "Rename": changeType = Rename; break;
-                case "MoveAway":
-                case "MoveInto": changeType = Move; break;
-                case "Restore": changeType = Restore; break;
-                case "MemberAdd": changeType = GroupMembershipAdd; break;
-                case "MemberDelete": changeType = GroupMembershipDelete; break;
-                case "AssignmentAdd":
-                case "ScopeAdd": changeType = RoleAssignmentAdd; break;
+                case "MemberAdd":
+                case "MemberDelete": changeType = allChangeTypes; break;
+                case "AssignmentAdd": changeType = RoleAssignmentAdd; break;
                 case "AssignmentDelete":
                 case "ScopeDelete": changeType = RoleAssignmentDelete; break;
-                case "SystemUpdate": changeType = SystemUpdate; break;
                 default: changeType = false; break;
             }
             string scope = Change.ScopeOf(entry);
             bool objectType;
             switch (scope)
             {
-                case "Site": objectType = Site; break;
+                case "Site": objectType = allObjectTypes; break;
                 case "Web": objectType = Web; break;
                 case "List": objectType = List; break;
                 case "Item": objectType = Item; break;
-                case "File": objectType = File || Item; break;
-                case "Folder": objectType = Folder || Item; break;
                 case "Group": objectType = Group; break;
                 case "User": objectType = User; break;
                 default: objectType = false; break;
             }
             bool security = entry.ChangeType.StartsWith("Assignment") || entry.ChangeType.StartsWith("Scope");
-            return changeType && (objectType || (security && SecurityPolicy));
+            return changeType && (objectType || (security && allObjectTypes));
         }
     }
 
@@ -133,7 +102,7 @@ namespace Microsoft.SharePoint.Client
         internal Change(ClientRuntimeContext context, SiteCollection site, ChangeEntry entry) : base(context, () => entry)
         {
             Entry = entry;
-            ChangeToken = ChangeToken.For(site, entry.Number, entry.Time);
+            ChangeToken = ChangeToken.For(site, entry);
             SiteId = site.Id;
         }
 
@@ -144,11 +113,6 @@ namespace Microsoft.SharePoint.Client
         public ChangeType ChangeType
         {
             get { return (ChangeType)Enum.Parse(typeof(ChangeType), Entry.ChangeType); }
-        }
-
-        public DateTime Time
-        {
-            get { return Entry.Time; }
         }
 
         public Guid SiteId { get; private set; }
@@ -166,9 +130,7 @@ namespace Microsoft.SharePoint.Client
             {
                 case "Web": return new ChangeWeb(context, site, entry);
                 case "List": return new ChangeList(context, site, entry);
-                case "Item":
-                case "File":
-                case "Folder": return new ChangeItem(context, site, entry);
+                case "Item": return new ChangeItem(context, site, entry);
                 case "Group": return new ChangeGroup(context, site, entry);
                 case "User": return new ChangeUser(context, site, entry);
                 default: return new Change(context, site, entry);

@@ -18,7 +18,6 @@ namespace Microsoft.SharePoint.Client
 
         public string Url { get; protected set; }
         public ICredentials Credentials { get; set; }
-        public int RequestTimeout { get; set; }
 
         internal World World
         {
@@ -41,8 +40,7 @@ namespace Microsoft.SharePoint.Client
         {
             if (Credentials == null) return;
             string password = Credentials is SharePointOnlineCredentials online ? online.Password : ((NetworkCredential)Credentials).Password;
-            Account account = World.FindAccount(LoginName);
-            if (account == null || account.Password != password)
+            if (!World.Authenticates(LoginName, password))
                 throw new WebException("The remote server returned an error: (401) Unauthorized.");
         }
 
@@ -90,10 +88,6 @@ namespace Microsoft.SharePoint.Client
             Url = webFullUrl;
         }
 
-        public ClientContext(Uri webFullUrl) : this(webFullUrl.ToString())
-        {
-        }
-
         internal SiteCollection SiteData
         {
             get
@@ -108,10 +102,7 @@ namespace Microsoft.SharePoint.Client
         {
             get
             {
-                SiteCollection s = SiteData;
-                string path = new Uri(Url).AbsolutePath.TrimEnd('/');
-                return s.AllWebs().Where(w => path.StartsWith(w.ServerRelativeUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
-                    .OrderByDescending(w => w.ServerRelativeUrl.Length).First();
+                return SiteData.WebAt(new Uri(Url).AbsolutePath);
             }
         }
 
@@ -168,20 +159,6 @@ namespace Microsoft.SharePoint.Client
 
         /// <summary>Called for each member that a Load asks for; a stand-in type refuses one the server lacks.</summary>
         internal virtual void CheckRetrieval(Expression member)
-        {
-        }
-
-        public bool IsPropertyAvailable(string propertyName)
-        {
-            return true;
-        }
-
-        public bool IsObjectPropertyInstantiated(string propertyName)
-        {
-            return true;
-        }
-
-        public void RefreshLoad()
         {
         }
     }
@@ -262,8 +239,6 @@ namespace Microsoft.SharePoint.Client
         public ServerException(string message) : base(message)
         {
         }
-
-        public string ServerErrorTypeName { get; set; } = "Microsoft.SharePoint.SPException";
     }
 
     public class SharePointOnlineCredentials : ICredentials

@@ -9,33 +9,24 @@ using W = SharePointWorld;
 
 namespace Microsoft.SharePoint.Client
 {
-    public enum CheckOutType
-    {
-        Online = 0,
-        Offline = 1,
-        None = 2,
-    }
-
-    /// <summary>A folder of the world: the web it is in, and the list and list item it is, when it is one.</summary>
+    /// <summary>A folder of the world: the web it is in, and the list it is in, when it is in one.</summary>
     internal class FolderData
     {
         internal W.Web Web;
         internal SPList List;
-        internal W.ListItem Item;
         internal string Url;
 
         internal static FolderData Find(SiteCollection site, string url)
         {
             url = url.TrimEnd('/');
-            W.Web web = site.AllWebs().Where(w => SiteCollection.SameUrl(w.ServerRelativeUrl, url) || url.StartsWith(w.ServerRelativeUrl.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(w => w.ServerRelativeUrl.Length).FirstOrDefault();
+            W.Web web = site.WebAt(url);
             if (web == null) return null;
             if (SiteCollection.SameUrl(web.ServerRelativeUrl, url)) return new FolderData { Web = web, Url = url };
             SPList list = web.Lists.FirstOrDefault(l => SiteCollection.SameUrl(l.RootFolder, url) || url.StartsWith(l.RootFolder + "/", StringComparison.OrdinalIgnoreCase));
             if (list == null) return null;
             if (SiteCollection.SameUrl(list.RootFolder, url)) return new FolderData { Web = web, List = list, Url = list.RootFolder };
-            W.ListItem item = list.Items.FirstOrDefault(i => i.FSObjType == 1 && SiteCollection.SameUrl(i.ServerRelativeUrl, url));
-            return item == null ? null : new FolderData { Web = web, List = list, Item = item, Url = item.ServerRelativeUrl };
+            W.ListItem item = list.FolderAt(url);
+            return item == null ? null : new FolderData { Web = web, List = list, Url = item.ServerRelativeUrl };
         }
     }
 
@@ -70,21 +61,6 @@ namespace Microsoft.SharePoint.Client
             get { return Data.List == null ? 0 : Data.List.ChildrenOf(Data.Url).Count(); }
         }
 
-        public DateTime TimeCreated
-        {
-            get { return Data.Item != null ? Data.Item.Created : Data.List != null ? Data.List.Created : Data.Web.Created; }
-        }
-
-        public DateTime TimeLastModified
-        {
-            get { return Data.Item != null ? Data.Item.Modified : Data.List != null ? Data.List.LastItemModifiedDate : Data.Web.LastItemModifiedDate; }
-        }
-
-        public Guid UniqueId
-        {
-            get { return Data.Item != null ? Data.Item.UniqueId : Data.List != null ? Data.List.Id : Data.Web.Id; }
-        }
-
         public Folder ParentFolder
         {
             get
@@ -102,7 +78,7 @@ namespace Microsoft.SharePoint.Client
                 FolderData d = Data;
                 return new FolderCollection(Context, () => d.List == null
                     ? d.Web.Lists.Where(l => SiteCollection.SameUrl(SiteCollection.ParentUrl(l.RootFolder), d.Url)).Select(l => new FolderData { Web = d.Web, List = l, Url = l.RootFolder })
-                    : d.List.ChildrenOf(d.Url).Where(i => i.FSObjType == 1).Select(i => new FolderData { Web = d.Web, List = d.List, Item = i, Url = i.ServerRelativeUrl }));
+                    : d.List.ChildrenOf(d.Url).Where(i => i.FSObjType == 1).Select(i => new FolderData { Web = d.Web, List = d.List, Url = i.ServerRelativeUrl }));
             }
         }
 
@@ -111,13 +87,8 @@ namespace Microsoft.SharePoint.Client
             get
             {
                 FolderData d = Data;
-                return new FileCollection(Context, () => d.List == null || d.List.BaseType != 1 ? Enumerable.Empty<W.ListItem>() : d.List.ChildrenOf(d.Url).Where(i => i.FSObjType == 0), () => d.List);
+                return new FileCollection(Context, () => d.List == null || d.List.BaseType != 1 ? Enumerable.Empty<W.ListItem>() : d.List.ChildrenOf(d.Url).Where(i => i.FSObjType == 0));
             }
-        }
-
-        public ListItem ListItemAllFields
-        {
-            get { return new ListItem(Context, () => Data.Item, () => Data.List); }
         }
     }
 
@@ -131,11 +102,8 @@ namespace Microsoft.SharePoint.Client
 
     public class File : ClientObject<W.ListItem>
     {
-        private readonly Func<SPList> list;
-
-        internal File(ClientRuntimeContext context, Func<W.ListItem> resolver, Func<SPList> list) : base(context, resolver)
+        internal File(ClientRuntimeContext context, Func<W.ListItem> resolver) : base(context, resolver)
         {
-            this.list = list;
         }
 
         internal override string NotFoundMessage
@@ -154,7 +122,6 @@ namespace Microsoft.SharePoint.Client
         public long Length { get { return Data.Size; } }
         public DateTime TimeCreated { get { return Data.Created; } }
         public DateTime TimeLastModified { get { return Data.Modified; } }
-        public Guid UniqueId { get { return Data.UniqueId; } }
         public bool Exists { get { return true; } }
         public string CheckInComment { get { return Data.CheckInComment ?? ""; } }
         public string UIVersionLabel { get { return Data.VersionLabel; } }
@@ -163,26 +130,19 @@ namespace Microsoft.SharePoint.Client
         public int UIVersion { get { return MajorVersion * 512 + MinorVersion; } }
         public string ETag { get { return "\"{" + Data.UniqueId.ToString().ToUpper() + "}," + (Data.Versions.Count + 1) + "\""; } }
         public string ContentTag { get { return "{" + Data.UniqueId.ToString().ToUpper() + "}," + (Data.Versions.Count + 1) + "," + (Data.Versions.Count + 1); } }
-        public CheckOutType CheckOutType { get { return Data.CheckedOutByLogin == null ? CheckOutType.None : CheckOutType.Online; } }
         public User Author { get { return UserOf(Context, Data.AuthorLogin); } }
         public User ModifiedBy { get { return UserOf(Context, Data.EditorLogin); } }
-        public User CheckedOutByUser { get { return UserOf(Context, Data.CheckedOutByLogin); } }
 
         public FileVersionCollection Versions
         {
             get { return new FileVersionCollection(Context, () => Data.Versions.Select(v => new FileVersion(Context, v))); }
         }
-
-        public ListItem ListItemAllFields
-        {
-            get { return new ListItem(Context, () => Data, list); }
-        }
     }
 
     public class FileCollection : ClientObjectCollection<File>
     {
-        internal FileCollection(ClientRuntimeContext context, Func<IEnumerable<W.ListItem>> files, Func<SPList> list)
-            : base(context, () => files().Select(f => new File(context, () => f, list)))
+        internal FileCollection(ClientRuntimeContext context, Func<IEnumerable<W.ListItem>> files)
+            : base(context, () => files().Select(f => new File(context, () => f)))
         {
         }
     }
@@ -192,12 +152,6 @@ namespace Microsoft.SharePoint.Client
         internal FileVersion(ClientRuntimeContext context, W.FileVersion version) : base(context, () => version)
         {
         }
-
-        public int ID { get { return Data.Id; } }
-        public string VersionLabel { get { return Data.VersionLabel; } }
-        public DateTime Created { get { return Data.Created; } }
-        public int Size { get { return (int)Data.Size; } }
-        public User CreatedBy { get { return File.UserOf(Context, Data.CreatedByLogin); } }
     }
 
     public class FileVersionCollection : ClientObjectCollection<FileVersion>

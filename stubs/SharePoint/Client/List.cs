@@ -10,13 +10,8 @@ namespace Microsoft.SharePoint.Client
 {
     public enum BaseType
     {
-        UnspecifiedBaseType = -1,
         GenericList = 0,
         DocumentLibrary = 1,
-        Unused = 2,
-        DiscussionBoard = 3,
-        Survey = 4,
-        Issue = 5,
     }
 
     public class ListCollection : ClientObjectCollection<List>
@@ -74,11 +69,6 @@ namespace Microsoft.SharePoint.Client
             get { return ParentWeb; }
         }
 
-        internal override IEnumerable<ISecurable> SubScopes
-        {
-            get { return Data.Items; }
-        }
-
         internal override string ChangeObjectType
         {
             get { return "List"; }
@@ -98,7 +88,6 @@ namespace Microsoft.SharePoint.Client
         public string Title { get { return Data.Title; } }
         public string Description { get { return Data.Description; } }
         public BaseType BaseType { get { return (BaseType)Data.BaseType; } }
-        public int BaseTemplate { get { return Data.BaseTemplate; } }
         public bool Hidden { get { return Data.Hidden; } }
         public DateTime Created { get { return Data.Created; } }
         public DateTime LastItemModifiedDate { get { return Data.LastItemModifiedDate; } }
@@ -108,7 +97,6 @@ namespace Microsoft.SharePoint.Client
         public string DocumentTemplateUrl { get { return Data.DocumentTemplateUrl; } }
         public bool EnableVersioning { get { return Data.EnableVersioning; } }
         public bool EnableMinorVersions { get { return Data.EnableMinorVersions; } }
-        public int MajorVersionLimit { get { return Data.MajorVersionLimit; } }
         public int MajorWithMinorVersionsLimit { get { return Data.MajorWithMinorVersionsLimit; } }
         public bool EnableAttachments { get { return Data.EnableAttachments; } }
         public bool EnableFolderCreation { get { return Data.EnableFolderCreation; } }
@@ -120,11 +108,6 @@ namespace Microsoft.SharePoint.Client
         public bool IsCatalog { get { return Data.IsCatalog; } }
         public bool IsPrivate { get { return Data.IsPrivate; } }
         public bool IsSiteAssetsLibrary { get { return Data.IsSiteAssetsLibrary; } }
-
-        public string ParentWebUrl
-        {
-            get { return WebData.ServerRelativeUrl; }
-        }
 
         public Web ParentWeb
         {
@@ -167,7 +150,7 @@ namespace Microsoft.SharePoint.Client
             {
                 SPList list = Data;
                 LogChange("List", "DeleteObject");
-                RecycleBinItemCollection.Recycle(Ctx, list.Title, "List", SiteCollection.ParentUrl(list.RootFolder));
+                RecycleBinItemCollection.Recycle(Ctx, SiteCollection.ParentUrl(list.RootFolder));
                 WebData.Lists.Remove(list);
             });
         }
@@ -185,11 +168,6 @@ namespace Microsoft.SharePoint.Client
         internal Field(ClientRuntimeContext context, string internalName) : base(context, () => internalName)
         {
         }
-
-        public string InternalName
-        {
-            get { return Data; }
-        }
     }
 
     public class ContentType : ClientObject<ContentTypeInfo>
@@ -197,8 +175,6 @@ namespace Microsoft.SharePoint.Client
         internal ContentType(ClientRuntimeContext context, Func<ContentTypeInfo> resolver) : base(context, resolver)
         {
         }
-
-        public string Name { get { return Data.Name; } }
         public string Group { get { return Data.Group; } }
     }
 }

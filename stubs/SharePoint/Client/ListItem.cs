@@ -1,6 +1,6 @@
 // Stand-in for CSOM's list items (see ClientContext.cs): ListItem with the field values the project
-// reads, ListItemCollection with paging, and CamlQuery with the CAML the project sends (Scope,
-// <Where><Eq> on one field, <OrderBy> on ID, <RowLimit>).
+// reads, ListItemCollection with paging, and CamlQuery with the CAML the project sends (Scope
+// RecursiveAll, <Where><Eq> on one field, <OrderBy> on ID, <RowLimit>).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,28 +10,17 @@ using W = SharePointWorld;
 
 namespace Microsoft.SharePoint.Client
 {
-    public enum FileSystemObjectType
-    {
-        Invalid = -1,
-        File = 0,
-        Folder = 1,
-        Web = 2,
-    }
-
     public class FieldLookupValue
     {
-        public int LookupId { get; set; }
         public string LookupValue { get; set; }
     }
 
     public class FieldUserValue : FieldLookupValue
     {
-        public string Email { get; set; }
-
         internal static FieldUserValue Of(SiteCollection site, string login)
         {
             SiteUser u = site.FindUser(login);
-            return u == null ? null : new FieldUserValue { LookupId = u.Id, LookupValue = u.Title, Email = u.Email };
+            return u == null ? null : new FieldUserValue { LookupValue = u.Title };
         }
     }
 
@@ -58,14 +47,9 @@ namespace Microsoft.SharePoint.Client
         {
             get
             {
-                W.ListItem folder = ListData.Items.FirstOrDefault(i => i.FSObjType == 1 && SiteCollection.SameUrl(i.ServerRelativeUrl, SiteCollection.ParentUrl(Data.ServerRelativeUrl)));
+                W.ListItem folder = ListData.FolderAt(SiteCollection.ParentUrl(Data.ServerRelativeUrl));
                 return folder == null ? (SecurableObject)ParentList : new ListItem(Context, () => folder, list);
             }
-        }
-
-        internal override IEnumerable<ISecurable> SubScopes
-        {
-            get { return Data.FSObjType == 1 ? ListData.DescendantsOf(Data.ServerRelativeUrl) : Enumerable.Empty<ISecurable>(); }
         }
 
         internal override string ChangeObjectType
@@ -93,17 +77,12 @@ namespace Microsoft.SharePoint.Client
             get { return Data.Id; }
         }
 
-        public Dictionary<string, object> FieldValues
-        {
-            get { return Values(Ctx.SiteData, Data); }
-        }
-
         public object this[string fieldName]
         {
             get
             {
                 object value;
-                return FieldValues.TryGetValue(fieldName, out value) ? value : null;
+                return Values(Ctx.SiteData, Data).TryGetValue(fieldName, out value) ? value : null;
             }
         }
 
@@ -111,7 +90,7 @@ namespace Microsoft.SharePoint.Client
         {
             SPList list = site.ListOf(d);
             string dir = SiteCollection.ParentUrl(d.ServerRelativeUrl);
-            W.ListItem parent = list == null ? null : list.Items.FirstOrDefault(i => i.FSObjType == 1 && SiteCollection.SameUrl(i.ServerRelativeUrl, dir));
+            W.ListItem parent = list == null ? null : list.FolderAt(dir);
             var children = list == null || d.FSObjType != 1 ? new List<W.ListItem>() : list.ChildrenOf(d.ServerRelativeUrl).ToList();
             int dot = d.Name.LastIndexOf('.');
             var values = new Dictionary<string, object>
@@ -120,7 +99,6 @@ namespace Microsoft.SharePoint.Client
                 { "Title", d.Title },
                 { "FileLeafRef", d.Name },
                 { "FileRef", d.ServerRelativeUrl },
-                { "FileDirRef", dir },
                 { "ParentUniqueId", (parent != null ? parent.UniqueId : list != null ? list.Id : Guid.Empty).ToString("B").ToUpper() },
                 { "File_x0020_Type", d.FSObjType == 0 && dot > 0 ? d.Name.Substring(dot + 1) : null },
                 { "FolderChildCount", children.Count(i => i.FSObjType == 1).ToString() },
@@ -133,7 +111,6 @@ namespace Microsoft.SharePoint.Client
                 { "Modified_x0020_By", site.FindUser(d.EditorLogin)?.LoginName ?? d.EditorLogin },
                 { "UniqueId", d.UniqueId },
                 { "File_x0020_Size", d.Size.ToString() },
-                { "SharedWithUsers", d.SharedWith.Select(l => FieldUserValue.Of(site, l)).Where(u => u != null).ToArray() },
             };
             foreach (var extra in d.Extra) values[extra.Key] = extra.Value;
             return values;
@@ -155,11 +132,6 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        public FileSystemObjectType FileSystemObjectType
-        {
-            get { return (FileSystemObjectType)Data.FSObjType; }
-        }
-
         public ContentType ContentType
         {
             get { return new ContentType(Context, () => ContentTypeOf(Ctx.SiteData, Data)); }
@@ -172,12 +144,7 @@ namespace Microsoft.SharePoint.Client
 
         public File File
         {
-            get { return new File(Context, () => Data.FSObjType == 0 ? Data : null, list); }
-        }
-
-        public Folder Folder
-        {
-            get { return new Folder(Context, () => Data.FSObjType == 1 ? FolderData.Find(Ctx.SiteData, Data.ServerRelativeUrl) : null); }
+            get { return new File(Context, () => Data.FSObjType == 0 ? Data : null); }
         }
 
         public void Update()
@@ -192,8 +159,7 @@ namespace Microsoft.SharePoint.Client
                 W.ListItem d = Data;
                 SPList l = ListData;
                 LogChange("Item", "DeleteObject");
-                if (l.BaseType == 1) LogChange(d.FSObjType == 1 ? "Folder" : "File", "DeleteObject");
-                RecycleBinItemCollection.Recycle(Ctx, l.BaseType != 1 ? d.Title : d.Name, l.BaseType != 1 ? "ListItem" : d.FSObjType == 1 ? "Folder" : "File", SiteCollection.ParentUrl(d.ServerRelativeUrl));
+                RecycleBinItemCollection.Recycle(Ctx, SiteCollection.ParentUrl(d.ServerRelativeUrl));
                 foreach (W.ListItem gone in l.DescendantsOf(d.ServerRelativeUrl).ToList()) l.Items.Remove(gone);
                 l.Items.Remove(d);
                 l.LastItemDeletedDate = DateTime.UtcNow;
@@ -209,7 +175,6 @@ namespace Microsoft.SharePoint.Client
     public class CamlQuery
     {
         public string ViewXml { get; set; }
-        public string FolderServerRelativeUrl { get; set; }
         public ListItemCollectionPosition ListItemCollectionPosition { get; set; }
 
         public static CamlQuery CreateAllItemsQuery()
@@ -228,7 +193,7 @@ namespace Microsoft.SharePoint.Client
             internal ListItemCollectionPosition Position;
         }
 
-        internal ListItemCollection(List list, CamlQuery query) : this(list, Select(list, query.ViewXml, query.FolderServerRelativeUrl, query.ListItemCollectionPosition == null ? null : query.ListItemCollectionPosition.PagingInfo))
+        internal ListItemCollection(List list, CamlQuery query) : this(list, Select(list, query.ViewXml, query.ListItemCollectionPosition == null ? null : query.ListItemCollectionPosition.PagingInfo))
         {
         }
 
@@ -244,18 +209,14 @@ namespace Microsoft.SharePoint.Client
         }
 
         /// <summary>The items the query selects, read when first used (after the ExecuteQuery), from the query as it was when GetItems was called.</summary>
-        private static Lazy<Page> Select(List list, string viewXml, string folderUrl, string pagingInfo)
+        private static Lazy<Page> Select(List list, string viewXml, string pagingInfo)
         {
             return new Lazy<Page>(() =>
             {
                 SPList l = list.Data;
                 SiteCollection site = list.Ctx.SiteData;
                 XElement view = string.IsNullOrEmpty(viewXml) ? new XElement("View") : XElement.Parse(viewXml);
-                string scope = (string)view.Attribute("Scope");
-                string folder = folderUrl ?? l.RootFolder;
-                IEnumerable<W.ListItem> items = scope == "RecursiveAll" ? l.DescendantsOf(folder)
-                    : scope == "Recursive" ? l.DescendantsOf(folder).Where(i => i.FSObjType == 0)
-                    : l.ChildrenOf(folder);
+                IEnumerable<W.ListItem> items = l.DescendantsOf(l.RootFolder);
                 foreach (XElement eq in view.Descendants("Where").Descendants("Eq"))
                 {
                     string field = (string)eq.Element("FieldRef").Attribute("Name");

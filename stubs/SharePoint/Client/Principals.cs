@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Client.Utilities;
 using SharePointWorld;
-using W = SharePointWorld;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -101,13 +100,8 @@ namespace Microsoft.SharePoint.Client
             SiteCollection site = context.SiteData;
             SiteUser user = site.FindUser(logonName);
             if (user != null) return user;
-            Account account = context.World.FindAccount(logonName);
-            if (account == null) throw new ServerException("The user does not exist or is not unique.");
-            string login = context.World.TenantOf(site) != null ? "i:0#.f|membership|" + account.LoginName : account.LoginName;
-            user = new SiteUser { Id = site.NextPrincipalId++, LoginName = login, Title = account.Title, Email = account.Email, Created = DateTime.UtcNow };
-            site.Users.Add(user);
+            user = site.AddUser(context.World, logonName) ?? throw new ServerException("The user does not exist or is not unique.");
             context.Changed = true;
-            context.World.LogChange(site, "User", "Add", userId: user.Id);
             return user;
         }
     }
@@ -222,13 +216,6 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public class UserCreationInformation
-    {
-        public string LoginName { get; set; }
-        public string Title { get; set; }
-        public string Email { get; set; }
-    }
-
     public class GroupCreationInformation
     {
         public string Title { get; set; }
@@ -256,11 +243,6 @@ namespace Microsoft.SharePoint.Client
             return new User(Context, () => Members.FirstOrDefault(u => u.Id == userId));
         }
 
-        public User GetByLoginName(string loginName)
-        {
-            return new User(Context, () => Members.FirstOrDefault(u => string.Equals(World.StripClaims(u.LoginName), World.StripClaims(loginName), StringComparison.OrdinalIgnoreCase)));
-        }
-
         private User AddSiteUser(Func<SiteUser> find)
         {
             SiteUser added = null;
@@ -280,11 +262,6 @@ namespace Microsoft.SharePoint.Client
         public User AddUser(User user)
         {
             return AddSiteUser(() => user.UserData);
-        }
-
-        public User Add(UserCreationInformation parameters)
-        {
-            return AddSiteUser(() => User.Ensure(Ctx, parameters.LoginName));
         }
 
         private void RemoveSiteUser(Func<SiteUser> find)
@@ -318,11 +295,6 @@ namespace Microsoft.SharePoint.Client
         public void RemoveById(int id)
         {
             RemoveSiteUser(() => Ctx.SiteData.FindUserById(id));
-        }
-
-        public void RemoveByLoginName(string loginName)
-        {
-            RemoveSiteUser(() => Ctx.SiteData.FindUser(loginName));
         }
     }
 
@@ -382,11 +354,6 @@ namespace Microsoft.SharePoint.Client
         public void RemoveById(int id)
         {
             RemoveGroup(() => Ctx.SiteData.FindGroup(id));
-        }
-
-        public void RemoveByLoginName(string loginName)
-        {
-            RemoveGroup(() => Ctx.SiteData.Groups.FirstOrDefault(g => string.Equals(g.Title, loginName, StringComparison.OrdinalIgnoreCase)));
         }
     }
 }

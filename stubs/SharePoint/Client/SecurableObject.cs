@@ -1,8 +1,7 @@
 // Stand-in for CSOM's SecurableObject: what Web, List and ListItem share (role assignments held or
-// inherited from the parent scope, breaking and resetting the inheritance, effective permissions).
+// inherited from the parent scope, resetting the inheritance, effective permissions).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SharePointWorld;
 using W = SharePointWorld;
 
@@ -37,12 +36,6 @@ namespace Microsoft.SharePoint.Client
                 SecurableObject p = ParentScope;
                 return Scope.HasUniqueRoleAssignments || p == null ? Scope : p.EffectiveScope;
             }
-        }
-
-        /// <summary>The scopes below this one (subwebs, lists, items) whose unique assignments clearSubscopes resets.</summary>
-        internal virtual IEnumerable<ISecurable> SubScopes
-        {
-            get { return Enumerable.Empty<ISecurable>(); }
         }
 
         /// <summary>Object type and ids under which this scope's changes enter the change log.</summary>
@@ -88,31 +81,7 @@ namespace Microsoft.SharePoint.Client
             get { return new RoleAssignmentCollection(this); }
         }
 
-        public virtual void BreakRoleInheritance(bool copyRoleAssignments, bool clearSubscopes)
-        {
-            Ctx.Enqueue(() =>
-            {
-                ISecurable scope = Scope;
-                if (!scope.HasUniqueRoleAssignments)
-                {
-                    scope.RoleAssignments = copyRoleAssignments
-                        ? EffectiveScope.RoleAssignments.Select(a => new W.RoleAssignment { PrincipalId = a.PrincipalId, RoleDefinitions = a.RoleDefinitions.ToList() }).ToList()
-                        : new List<W.RoleAssignment>();
-                    scope.HasUniqueRoleAssignments = true;
-                }
-                if (clearSubscopes)
-                {
-                    foreach (ISecurable sub in SubScopes)
-                    {
-                        sub.HasUniqueRoleAssignments = false;
-                        sub.RoleAssignments = new List<W.RoleAssignment>();
-                    }
-                }
-                LogChange(ChangeObjectType, "ScopeAdd");
-            });
-        }
-
-        public virtual void ResetRoleInheritance()
+        public void ResetRoleInheritance()
         {
             Ctx.Enqueue(() =>
             {
@@ -126,20 +95,12 @@ namespace Microsoft.SharePoint.Client
         internal BasePermissions PermissionsOf(string loginName)
         {
             SiteCollection site = Ctx.SiteData;
-            var permissions = new BasePermissions();
-            foreach (string name in site.PermissionsOf(site.FindUser(loginName), EffectiveScope.RoleAssignments))
-                permissions.Set((PermissionKind)Enum.Parse(typeof(PermissionKind), name));
-            return permissions;
+            return BasePermissions.Of(site.PermissionsOf(site.FindUser(loginName), EffectiveScope.RoleAssignments));
         }
 
         public ClientResult<BasePermissions> GetUserEffectivePermissions(string userName)
         {
             return new ClientResult<BasePermissions>(() => PermissionsOf(userName));
-        }
-
-        public BasePermissions EffectiveBasePermissions
-        {
-            get { return PermissionsOf(Ctx.LoginName); }
         }
     }
 }

@@ -81,18 +81,11 @@ namespace Microsoft.SharePoint.Client
             else High |= 1u << (bit - 32);
         }
 
-        public void Clear(PermissionKind perm)
+        internal static BasePermissions Of(IEnumerable<string> permissionKindNames)
         {
-            if (perm == PermissionKind.FullMask)
-            {
-                Low = 0;
-                High = 0;
-                return;
-            }
-            int bit = (int)perm - 1;
-            if (bit < 0) return;
-            if (bit < 32) Low &= ~(1u << bit);
-            else High &= ~(1u << (bit - 32));
+            var permissions = new BasePermissions();
+            foreach (string name in permissionKindNames) permissions.Set((PermissionKind)Enum.Parse(typeof(PermissionKind), name));
+            return permissions;
         }
 
         public bool Has(PermissionKind perm)
@@ -101,16 +94,6 @@ namespace Microsoft.SharePoint.Client
             if (perm == PermissionKind.FullMask) return Low == uint.MaxValue && High == int.MaxValue;
             int bit = (int)perm - 1;
             return bit < 32 ? (Low & (1u << bit)) != 0 : (High & (1u << (bit - 32))) != 0;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is BasePermissions p && p.Low == Low && p.High == High;
-        }
-
-        public override int GetHashCode()
-        {
-            return (int)(Low ^ High);
         }
     }
 
@@ -157,12 +140,7 @@ namespace Microsoft.SharePoint.Client
 
         public BasePermissions BasePermissions
         {
-            get
-            {
-                var permissions = new BasePermissions();
-                foreach (string name in Data.Permissions) permissions.Set((PermissionKind)Enum.Parse(typeof(PermissionKind), name));
-                return permissions;
-            }
+            get { return BasePermissions.Of(Data.Permissions); }
         }
     }
 
@@ -180,11 +158,6 @@ namespace Microsoft.SharePoint.Client
         public RoleDefinition GetByType(RoleType roleType)
         {
             return new RoleDefinition(Context, () => Ctx.SiteData.RoleDefinitions.FirstOrDefault(r => r.RoleTypeKind == (int)roleType));
-        }
-
-        public RoleDefinition GetById(int id)
-        {
-            return new RoleDefinition(Context, () => Ctx.SiteData.RoleDefinitions.FirstOrDefault(r => r.Id == id));
         }
     }
 
@@ -266,23 +239,11 @@ namespace Microsoft.SharePoint.Client
             this.owner = owner;
         }
 
-        internal override string NotFoundMessage
-        {
-            get { return "Can not find the principal with id: " + PrincipalIdText + "."; }
-        }
-
-        internal string PrincipalIdText { get; set; }
-
         internal void LogChange(string changeType)
         {
             SiteCollection site = Ctx.SiteData;
             int id = Data.PrincipalId;
             owner.LogChange("RoleAssignment", changeType, site.FindGroup(id) != null ? id : 0, site.FindUserById(id) != null ? id : 0);
-        }
-
-        public int PrincipalId
-        {
-            get { return Data.PrincipalId; }
         }
 
         public Principal Member
@@ -304,16 +265,6 @@ namespace Microsoft.SharePoint.Client
                 Ctx.Changed = true;
             });
         }
-
-        public void DeleteObject()
-        {
-            Ctx.Enqueue(() =>
-            {
-                owner.RequireUnique();
-                LogChange("AssignmentDelete");
-                owner.Scope.RoleAssignments.Remove(Data);
-            });
-        }
     }
 
     public class RoleAssignmentCollection : ClientObjectCollection<RoleAssignment>
@@ -324,18 +275,6 @@ namespace Microsoft.SharePoint.Client
             : base(owner.Context, () => owner.EffectiveScope.RoleAssignments.ToList().Select(a => new RoleAssignment(owner, () => a)))
         {
             this.owner = owner;
-        }
-
-        public RoleAssignment GetByPrincipalId(int principalId)
-        {
-            return new RoleAssignment(owner, () => owner.EffectiveScope.RoleAssignments.FirstOrDefault(a => a.PrincipalId == principalId)) { PrincipalIdText = principalId.ToString() };
-        }
-
-        public RoleAssignment GetByPrincipal(Principal principalToFind)
-        {
-            var assignment = new RoleAssignment(owner, () => owner.EffectiveScope.RoleAssignments.FirstOrDefault(a => a.PrincipalId == principalToFind.Id));
-            Ctx.Enqueue(() => assignment.PrincipalIdText = principalToFind.Id.ToString());
-            return assignment;
         }
 
         /// <summary>Gives the principal the bound role definitions here (added to those he already has).</summary>

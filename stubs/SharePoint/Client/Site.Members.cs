@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using SharePointWorld;
-using W = SharePointWorld;
 
 namespace Microsoft.SharePoint.Client
 {
@@ -82,11 +81,7 @@ namespace Microsoft.SharePoint.Client
 
         public ChangeToken CurrentChangeToken
         {
-            get
-            {
-                ChangeEntry last = Data.Changes.LastOrDefault();
-                return ChangeToken.For(Data, last == null ? 0 : last.Number, last == null ? DateTime.UtcNow : last.Time);
-            }
+            get { return ChangeToken.For(Data, Data.Changes.LastOrDefault()); }
         }
 
         /// <summary>The site collection's change-log entries that the query's object and change types select, after the start token and up to the end token.</summary>

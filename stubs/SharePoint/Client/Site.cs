@@ -1,6 +1,5 @@
 // Stand-in for CSOM's Site and Web (see ClientContext.cs).
 using System;
-using System.Linq;
 using SharePointWorld;
 using W = SharePointWorld;
 
@@ -15,11 +14,6 @@ namespace Microsoft.SharePoint.Client
         public Guid Id
         {
             get { return Data.Id; }
-        }
-
-        public string Url
-        {
-            get { return Data.Url; }
         }
     }
 

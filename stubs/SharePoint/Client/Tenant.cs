@@ -13,7 +13,6 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
 {
     public enum PersonalSiteFilter
     {
-        UseServerDefault = 0,
         Include = 1,
         Exclude = 2,
     }
@@ -69,11 +68,6 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
         public string Owner
         {
             get { return W.World.StripClaims(Data.OwnerLogin); }
-        }
-
-        public string Title
-        {
-            get { return Data.RootWeb.Title; }
         }
 
         /// <summary>The root web's template with its configuration, e.g. STS#0.</summary>

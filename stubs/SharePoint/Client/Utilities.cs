@@ -10,7 +10,6 @@ namespace Microsoft.SharePoint.Client.Utilities
     [Flags]
     public enum PrincipalType
     {
-        None = 0,
         User = 1,
         DistributionList = 2,
         SecurityGroup = 4,
@@ -21,11 +20,9 @@ namespace Microsoft.SharePoint.Client.Utilities
     [Flags]
     public enum PrincipalSource
     {
-        None = 0,
         UserInfoList = 1,
         Windows = 2,
         MembershipProvider = 4,
-        RoleProvider = 8,
         All = 15,
     }
 
@@ -35,8 +32,6 @@ namespace Microsoft.SharePoint.Client.Utilities
         public string LoginName { get; set; }
         public string DisplayName { get; set; }
         public string Email { get; set; }
-        public string Department { get; set; }
-        public string JobTitle { get; set; }
         public PrincipalType PrincipalType { get; set; }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for CSOM's Web (see Site.cs): its lists, folders, files and recycle bin.
+// Stand-in for CSOM's Web (see Site.cs): its lists, the user information list, folders and recycle bin.
 using System;
 using System.Linq;
 using SharePointWorld;
@@ -27,12 +27,11 @@ namespace Microsoft.SharePoint.Client
             {
                 Id = NameGuid(site.Id + root),
                 Title = "User Information List",
-                BaseTemplate = 112,
                 Hidden = true,
                 RootFolder = root,
                 Created = site.RootWeb.Created,
             };
-            BasePermissions mask = new List(Context, list).EffectiveBasePermissions;
+            BasePermissions mask = new List(Context, list).PermissionsOf(Ctx.LoginName);
             foreach (SiteUser u in site.Users)
             {
                 var item = new W.ListItem
@@ -71,25 +70,12 @@ namespace Microsoft.SharePoint.Client
             get { return new FolderCollection(Context, () => Data.Lists.Select(l => new FolderData { Web = Data, List = l, Url = l.RootFolder })); }
         }
 
-        public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl)
-        {
-            return new Folder(Context, () => FolderData.Find(Ctx.SiteData, serverRelativeUrl));
-        }
-
-        public File GetFileByServerRelativeUrl(string serverRelativeUrl)
-        {
-            return new File(Context, () => Ctx.SiteData.FindItem(serverRelativeUrl) is W.ListItem i && i.FSObjType == 0 ? i : null,
-                () => Ctx.SiteData.ListOf(Ctx.SiteData.FindItem(serverRelativeUrl)));
-        }
-
         /// <summary>The site collection's recycle bin items that were deleted in this web (not in a subweb).</summary>
         public RecycleBinItemCollection RecycleBin
         {
             get
             {
-                return new RecycleBinItemCollection(Context, () => Ctx.SiteData.RecycleBin.Where(r => Ctx.SiteData.AllWebs()
-                    .Where(w => ("/" + r.DirName + "/").StartsWith(w.ServerRelativeUrl.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
-                    .OrderByDescending(w => w.ServerRelativeUrl.Length).FirstOrDefault() == Data));
+                return new RecycleBinItemCollection(Context, () => Ctx.SiteData.RecycleBinOf(Data));
             }
         }
     }

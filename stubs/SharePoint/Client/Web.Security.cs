@@ -24,26 +24,6 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        internal override IEnumerable<ISecurable> SubScopes
-        {
-            get
-            {
-                var stack = new Stack<W.Web>();
-                stack.Push(Data);
-                while (stack.Count > 0)
-                {
-                    W.Web w = stack.Pop();
-                    if (w != Data) yield return w;
-                    foreach (SPList list in w.Lists)
-                    {
-                        yield return list;
-                        foreach (W.ListItem item in list.Items) yield return item;
-                    }
-                    foreach (W.Web sub in w.Webs) stack.Push(sub);
-                }
-            }
-        }
-
         internal override Guid ChangeWebId
         {
             get { return Data.Id; }
@@ -72,11 +52,6 @@ namespace Microsoft.SharePoint.Client
         public DateTime LastItemModifiedDate
         {
             get { return Data.LastItemModifiedDate; }
-        }
-
-        public string WebTemplate
-        {
-            get { return Data.WebTemplate; }
         }
 
         public uint Language
@@ -186,21 +161,15 @@ namespace Microsoft.SharePoint.Client
 
         public void Update()
         {
-            Ctx.Enqueue(() =>
-            {
-                Ctx.Changed = true;
-                Ctx.World.LogChange(Ctx.SiteData, "Web", "Update", Data.Id);
-            });
+            Ctx.Enqueue(() => LogChange("Web", "Update"));
         }
 
         public void DeleteObject()
         {
             Ctx.Enqueue(() =>
             {
-                W.Web web = Data;
-                Ctx.SiteData.ParentOf(web).Webs.Remove(web);
-                Ctx.Changed = true;
-                Ctx.World.LogChange(Ctx.SiteData, "Web", "DeleteObject", web.Id);
+                Ctx.SiteData.ParentOf(Data).Webs.Remove(Data);
+                LogChange("Web", "DeleteObject");
             });
         }
     }

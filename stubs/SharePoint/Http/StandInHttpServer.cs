@@ -98,8 +98,7 @@ namespace SharePointWorld
             if (authorization == null || !authorization.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase)) return false;
             string pair = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6).Trim()));
             int colon = pair.IndexOf(':');
-            Account account = colon < 0 ? null : world.FindAccount(pair.Substring(0, colon));
-            return account != null && account.Password == pair.Substring(colon + 1);
+            return colon >= 0 && world.Authenticates(pair.Substring(0, colon), pair.Substring(colon + 1));
         }
     }
 }

@@ -64,8 +64,7 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPApplicationPool
     {
-        public string Name { get; set; }
-        public string DisplayName => Name;
+        public string DisplayName { get; set; }
     }
 
     public class SPDeletedSite
@@ -89,7 +88,7 @@ namespace Microsoft.SharePoint.Administration
         public string Name => Data.Name;
         public string DisplayName => Data.Name;
         public string Url => Data.Url;
-        public SPApplicationPool ApplicationPool => new SPApplicationPool { Name = Data.ApplicationPool };
+        public SPApplicationPool ApplicationPool => new SPApplicationPool { DisplayName = Data.ApplicationPool };
         public long Version => Data.Version;
         public bool IsAdministrationWebApplication => Data.IsAdministrationWebApplication;
         public List<SPContentDatabase> ContentDatabases => Data.ContentDatabases.Select(d => new SPContentDatabase(this, d)).ToList();
@@ -125,7 +124,6 @@ namespace Microsoft.SharePoint.Administration
         public SPWebApplication Parent => WebApplication;
         public SPFarm Farm => WebApplication.Farm;
         public Guid Id => Data.Id;
-        public string Name => Data.Name;
         public string DisplayName => Data.Name;
         public long Version => Data.Version;
         public string Status => Data.Status;
@@ -134,7 +132,7 @@ namespace Microsoft.SharePoint.Administration
         public long DiskSizeRequired => Data.DiskSizeRequired;
         public int CurrentSiteCount => Data.Sites.Count;
         public List<SPSite> Sites => Data.Sites.Select(s => new SPSite(this, s)).ToList();
-        public string DatabaseConnectionString => "Data Source=" + Server + ";Initial Catalog=" + Name + ";Integrated Security=True;Enlist=False;Pooling=True;Min Pool Size=0;Max Pool Size=100;Connect Timeout=15";
+        public string DatabaseConnectionString => "Data Source=" + Server + ";Initial Catalog=" + Data.Name + ";Integrated Security=True;Enlist=False;Pooling=True;Min Pool Size=0;Max Pool Size=100;Connect Timeout=15";
         public string LegacyDatabaseConnectionString => DatabaseConnectionString;
         public string NormalizedDataSource => Server;
         public int MaximumSiteCount => Data.MaximumSiteCount;

@@ -49,14 +49,7 @@ namespace Microsoft.SharePoint
         public bool ReadOnly => Data.ReadOnly;
         public SPAudit Audit => audit ?? (audit = new SPAudit(this));
 
-        public string CurrentChangeToken
-        {
-            get
-            {
-                ChangeEntry last = Data.Changes.LastOrDefault();
-                return Client.ChangeToken.For(Data, last == null ? 0 : last.Number, last == null ? DateTime.UtcNow : last.Time).StringValue;
-            }
-        }
+        public string CurrentChangeToken => Client.ChangeToken.For(Data, Data.Changes.LastOrDefault()).StringValue;
 
         public bool TrimAuditLog
         {
@@ -116,9 +109,7 @@ namespace Microsoft.SharePoint
         public int Configuration => Data.Configuration;
 
         /// <summary>The recycle-bin items deleted from this web (not from a web below it).</summary>
-        public List<RecycleBinItem> RecycleBin => Site.Data.RecycleBin.Where(i => Site.Data.AllWebs()
-            .Where(w => ("/" + i.DirName.TrimStart('/') + "/").StartsWith(w.ServerRelativeUrl.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
-            .OrderByDescending(w => w.ServerRelativeUrl.Length).FirstOrDefault() == Data).ToList();
+        public List<RecycleBinItem> RecycleBin => Site.Data.RecycleBinOf(Data).ToList();
 
         /// <summary>The account running the farm's PowerShell: the farm account.</summary>
         public SPUser CurrentUser => new SPUser(Site, Site.Data.FindUser(Site.World.FarmAccount)
@@ -129,12 +120,7 @@ namespace Microsoft.SharePoint
             SiteUser user = Site.Data.FindUser(logonName);
             if (user == null)
             {
-                Account account = Site.World.FindAccount(logonName);
-                if (account == null)
-                    throw new SPException("The user does not exist or is not unique.");
-                user = new SiteUser { Id = Site.Data.NextPrincipalId++, LoginName = account.LoginName, Title = account.Title, Email = account.Email, Created = DateTime.UtcNow };
-                Site.Data.Users.Add(user);
-                Site.World.LogChange(Site.Data, "User", "Add", userId: user.Id);
+                user = Site.Data.AddUser(Site.World, logonName) ?? throw new SPException("The user does not exist or is not unique.");
                 Site.World.Save();
             }
             return new SPUser(Site, user);
@@ -150,9 +136,6 @@ namespace Microsoft.SharePoint
     {
         GenericList = 0,
         DocumentLibrary = 1,
-        DiscussionBoard = 3,
-        Survey = 4,
-        Issue = 5,
     }
 
     public class SPListInfo
@@ -216,11 +199,7 @@ namespace Microsoft.SharePoint
 
     public enum SPAuditEventType
     {
-        CheckOut = 1, CheckIn = 2, View = 3, Delete = 4, Update = 5, ProfileChange = 6, ChildDelete = 7, SchemaChange = 8,
-        Undelete = 10, Workflow = 11, Copy = 12, Move = 13, AuditMaskChange = 14, Search = 15, ChildMove = 16,
-        SecGroupCreate = 30, SecGroupDelete = 31, SecGroupMemberAdd = 32, SecGroupMemberDel = 33, SecRoleDefCreate = 34,
-        SecRoleDefDelete = 35, SecRoleDefModify = 36, SecRoleDefBreakInherit = 37, SecRoleBindUpdate = 38,
-        SecRoleBindInherit = 39, SecRoleBindBreakInherit = 40, EventsDeleted = 50, Custom = 100,
+        View = 3, Update = 5, SecRoleBindUpdate = 38, Custom = 100,
     }
 
     public class SPAudit

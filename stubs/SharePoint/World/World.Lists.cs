@@ -26,9 +26,17 @@ namespace SharePointWorld
             return AllLists().FirstOrDefault(l => l.Items.Contains(item));
         }
 
-        public ListItem FindItem(string serverRelativeUrl)
+        /// <summary>The deepest web at or above the server-relative URL.</summary>
+        public Web WebAt(string url)
         {
-            return AllLists().SelectMany(l => l.Items).FirstOrDefault(i => SameUrl(i.ServerRelativeUrl, serverRelativeUrl));
+            return AllWebs().Where(w => SameUrl(w.ServerRelativeUrl, url) || url.StartsWith(w.ServerRelativeUrl.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(w => w.ServerRelativeUrl.Length).FirstOrDefault();
+        }
+
+        /// <summary>The recycle-bin items deleted in the web (not in a web below it).</summary>
+        public IEnumerable<RecycleBinItem> RecycleBinOf(Web web)
+        {
+            return RecycleBin.Where(r => WebAt("/" + r.DirName.TrimStart('/')) == web);
         }
 
         public static bool SameUrl(string a, string b)
@@ -45,7 +53,6 @@ namespace SharePointWorld
 
     public class ContentTypeInfo
     {
-        public string Id { get; set; }
         public string Name { get; set; }
         public string Group { get; set; }
     }
@@ -56,7 +63,6 @@ namespace SharePointWorld
         public string DocumentTemplateUrl { get; set; }
         public List<string> Fields { get; set; } = new List<string>();
         public bool EnableMinorVersions { get; set; }
-        public int MajorVersionLimit { get; set; }
         public int MajorWithMinorVersionsLimit { get; set; }
         public bool EnableAttachments { get; set; }
         public bool EnableFolderCreation { get; set; }
@@ -68,6 +74,12 @@ namespace SharePointWorld
         public bool IsCatalog { get; set; }
         public bool IsPrivate { get; set; }
         public bool IsSiteAssetsLibrary { get; set; }
+
+        /// <summary>The folder item at the URL.</summary>
+        public ListItem FolderAt(string url)
+        {
+            return Items.FirstOrDefault(i => i.FSObjType == 1 && SiteCollection.SameUrl(i.ServerRelativeUrl, url));
+        }
 
         /// <summary>The items directly in the folder at the given URL.</summary>
         public IEnumerable<ListItem> ChildrenOf(string folderUrl)
@@ -88,7 +100,6 @@ namespace SharePointWorld
         /// <summary>The current version's label; Versions holds the earlier ones.</summary>
         public string VersionLabel { get; set; } = "1.0";
         public string CheckInComment { get; set; }
-        public string CheckedOutByLogin { get; set; }
 
         /// <summary>Field values beyond the standard ones, for items made from other world data (not stored).</summary>
         [JsonIgnore]

@@ -47,6 +47,18 @@ namespace SharePointWorld
             }
         }
 
+        /// <summary>A new site user made from the world's account with that login (null: there is none).</summary>
+        public SiteUser AddUser(World world, string loginName)
+        {
+            Account account = world.FindAccount(loginName);
+            if (account == null) return null;
+            string login = world.TenantOf(this) != null ? "i:0#.f|membership|" + account.LoginName : account.LoginName;
+            var user = new SiteUser { Id = NextPrincipalId++, LoginName = login, Title = account.Title, Email = account.Email, Created = DateTime.UtcNow };
+            Users.Add(user);
+            world.LogChange(this, "User", "Add", userId: user.Id);
+            return user;
+        }
+
         public SiteGroup FindGroup(int id)
         {
             return Groups.FirstOrDefault(g => g.Id == id);

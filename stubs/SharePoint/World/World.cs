@@ -103,6 +103,12 @@ namespace SharePointWorld
                 || string.Equals(a.Email, l, StringComparison.OrdinalIgnoreCase));
         }
 
+        public bool Authenticates(string loginName, string password)
+        {
+            Account account = FindAccount(loginName);
+            return account != null && account.Password == password;
+        }
+
         public static string StripClaims(string loginName)
         {
             if (loginName == null) return null;
@@ -179,8 +185,6 @@ namespace SharePointWorld
     {
         public Guid SiteId { get; set; }
         public Guid WebApplicationId { get; set; }
-        public string Url { get; set; }
-        public DateTime DeletionTime { get; set; }
     }
 
     public partial class SiteCollection
@@ -240,7 +244,6 @@ namespace SharePointWorld
         public int Language { get; set; } = 1033;
         public DateTime Created { get; set; }
         public DateTime LastItemModifiedDate { get; set; }
-        public string AuthorLogin { get; set; }
         public bool HasUniqueRoleAssignments { get; set; }
         public List<RoleAssignment> RoleAssignments { get; set; } = new List<RoleAssignment>();
         public List<Web> Webs { get; set; } = new List<Web>();
@@ -254,7 +257,6 @@ namespace SharePointWorld
         public string Description { get; set; }
         /// <summary>0 generic list, 1 document library (CSOM BaseType).</summary>
         public int BaseType { get; set; }
-        public int BaseTemplate { get; set; } = 100;
         public bool Hidden { get; set; }
         public string RootFolder { get; set; }
         public DateTime Created { get; set; }
@@ -262,7 +264,6 @@ namespace SharePointWorld
         public DateTime LastItemDeletedDate { get; set; }
         public bool EnableVersioning { get; set; }
         public bool HasUniqueRoleAssignments { get; set; }
-        public int NextItemId { get; set; } = 1;
         public List<RoleAssignment> RoleAssignments { get; set; } = new List<RoleAssignment>();
         public List<ListItem> Items { get; set; } = new List<ListItem>();
     }
@@ -284,7 +285,6 @@ namespace SharePointWorld
         public bool HasUniqueRoleAssignments { get; set; }
         public List<RoleAssignment> RoleAssignments { get; set; } = new List<RoleAssignment>();
         public List<FileVersion> Versions { get; set; } = new List<FileVersion>();
-        public List<string> SharedWith { get; set; } = new List<string>();
 
         public string Name
         {
@@ -292,13 +292,9 @@ namespace SharePointWorld
         }
     }
 
+    /// <summary>An earlier version of a file (only their number is read).</summary>
     public class FileVersion
     {
-        public int Id { get; set; }
-        public string VersionLabel { get; set; }
-        public DateTime Created { get; set; }
-        public string CreatedByLogin { get; set; }
-        public long Size { get; set; }
     }
 
     public class RoleAssignment
@@ -353,7 +349,7 @@ namespace SharePointWorld
     {
         public long Number { get; set; }
         public DateTime Time { get; set; }
-        /// <summary>Web, List, Item, File, Folder, Group, User, RoleAssignment, Site.</summary>
+        /// <summary>Web, List, Item, Group, User, RoleAssignment, Site.</summary>
         public string ObjectType { get; set; }
         /// <summary>CSOM ChangeType name: Add, Update, DeleteObject, Rename, MemberAdd, MemberDelete, AssignmentAdd, AssignmentDelete ...</summary>
         public string ChangeType { get; set; }
@@ -382,12 +378,8 @@ namespace SharePointWorld
 
     public class RecycleBinItem
     {
-        public Guid Id { get; set; }
-        public string Title { get; set; }
-        public string ItemType { get; set; }
         public string DirName { get; set; }
         public DateTime DeletedDate { get; set; }
-        public string DeletedByLogin { get; set; }
     }
 
     public class UsageDay
@@ -409,7 +401,6 @@ namespace SharePointWorld
         public string Name { get; set; }
         public string AdminUrl { get; set; }
         public List<SiteCollection> Sites { get; set; } = new List<SiteCollection>();
-        public List<DeletedSite> DeletedSites { get; set; } = new List<DeletedSite>();
         public List<UserProfile> Profiles { get; set; } = new List<UserProfile>();
         public List<UnifiedAuditRecord> AuditRecords { get; set; } = new List<UnifiedAuditRecord>();
     }

@@ -11,20 +11,10 @@ namespace SPMP
         {
             try
             {
-                if (isTopSite || (isCascadeToSubsite && web.HasUniqueRoleAssignments))
-                    copyPermissionsForWeb(context, web, version, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, isTopSite, serverUrl, results, operationId);
-                if (isCascadeToList || isCascadeToListItem)
-                {
-                    IEnumerable<List> lists = context.LoadQuery(web.Lists.Include(l => l.Title, l => l.HasUniqueRoleAssignments));
-                    context.ExecuteQuery();
-                    foreach (List list in lists)
-                    {
-                        if (isCascadeToList && list.HasUniqueRoleAssignments)
-                            copyPermssionForList(context, list, web, serverUrl, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, version, results, operationId);
-                        if (isCascadeToListItem)
-                            copyPermssionForListItems(context, list, web, serverUrl, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, version, results, operationId);
-                    }
-                }
+                permissionsWalk(context, web, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, isTopSite,
+                    () => copyPermissionsForWeb(context, web, version, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, isTopSite, serverUrl, results, operationId),
+                    list => copyPermssionForList(context, list, web, serverUrl, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, version, results, operationId),
+                    list => copyPermssionForListItems(context, list, web, serverUrl, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, version, results, operationId));
             }
             catch (Exception e)
             {
@@ -46,11 +36,15 @@ namespace SPMP
                         result.setobjectType("SharePoint Group");
                         result.setoperationId(operationId);
                         result.setOccured(getCurrentTime());
-                        group.Users.AddUser((User)objUser2);
+                        if (objUser2 != null)
+                            group.Users.AddUser((User)objUser2);
+                        else
+                            group.Users.Remove((User)objUser1);
                         group.Update();
                         context.ExecuteQuery();
                         result.setStatus("Success");
-                        result.setDetails(objUser2.LoginName + " added to Group " + group.Title + " successfully.");
+                        result.setDetails(objUser2 != null ? objUser2.LoginName + " added to Group " + group.Title + " successfully."
+                            : objUser1.LoginName + " removed from Group " + group.Title + " successfully.");
                     }
                     catch (Exception ex)
                     {

@@ -483,9 +483,17 @@ namespace SPMP
 
         public static IEnumerable<RoleAssignment> roleAssignmentsOf(ClientContext ctx, SecurableObject securable)
         {
-            IEnumerable<RoleAssignment> roleAssignments = ctx.LoadQuery(securable.RoleAssignments.Include(r => r.Member, r => r.RoleDefinitionBindings));
-            ctx.ExecuteQuery();
-            return roleAssignments;
+            try
+            {
+                IEnumerable<RoleAssignment> roleAssignments = ctx.LoadQuery(securable.RoleAssignments.Include(r => r.Member, r => r.RoleDefinitionBindings));
+                ctx.ExecuteQuery();
+                return roleAssignments;
+            }
+            catch (Exception e)
+            {
+                log("roleAssignmentsOf Exception : " + e);
+            }
+            return null;
         }
 
         public static void listRoleAssignmentInformationHelper(string url, string farmId, CredentialSharePoint c, List<SPMPListRoleAssignment> results, bool isOnPremise, bool isServerSide)

@@ -94,22 +94,38 @@ namespace SPMP
 
         public static List<ListItem> getAllItems(ClientContext ctx, List list, CamlQuery camlQuery)
         {
-            List<ListItem> items = new List<ListItem>();
-            camlQuery.ViewXml = camlQuery.ViewXml.Replace("</View>", "<RowLimit>1000</RowLimit></View>");
-            do
+            try
             {
-                ListItemCollection page = list.GetItems(camlQuery);
-                ctx.Load(page, p => p.ListItemCollectionPosition, p => p.IncludeWithDefaultProperties(i => i.HasUniqueRoleAssignments));
-                ctx.ExecuteQuery();
-                items.AddRange(page);
-                camlQuery.ListItemCollectionPosition = page.ListItemCollectionPosition;
-            } while (camlQuery.ListItemCollectionPosition != null);
-            return items;
+                List<ListItem> items = new List<ListItem>();
+                camlQuery.ViewXml = camlQuery.ViewXml.Replace("</View>", "<RowLimit>1000</RowLimit></View>");
+                do
+                {
+                    ListItemCollection page = list.GetItems(camlQuery);
+                    ctx.Load(page, p => p.ListItemCollectionPosition, p => p.IncludeWithDefaultProperties(i => i.HasUniqueRoleAssignments));
+                    ctx.ExecuteQuery();
+                    items.AddRange(page);
+                    camlQuery.ListItemCollectionPosition = page.ListItemCollectionPosition;
+                } while (camlQuery.ListItemCollectionPosition != null);
+                return items;
+            }
+            catch (Exception e)
+            {
+                log("getAllItems Exception : " + e);
+            }
+            return null;
         }
 
         public static string userValue(object fieldValue)
         {
-            return fieldValue == null ? null : ((FieldUserValue)fieldValue).LookupValue;
+            try
+            {
+                return fieldValue == null ? null : ((FieldUserValue)fieldValue).LookupValue;
+            }
+            catch (Exception e)
+            {
+                log("userValue Exception : " + e);
+            }
+            return null;
         }
     }
 }

@@ -48,43 +48,36 @@ namespace SPMP
                     }
                 }
 
-                if (isTopSite || (isCascadeToSubsite && web.HasUniqueRoleAssignments))
-                {
-                    if (isGivenDirectly)
-                        checkDirectPermissionsForWeb(ctx, web, version, objUser, isSharePointGroup, isTopSite, serverUrl, checkPermList, operationId);
-                    addGroupRows(web.RoleAssignments, "Site", webUrl, isGivenByGroup ? ctx.Site.RootWeb.Title : "", web.Title, web.HasUniqueRoleAssignments);
-                }
-                if (isCascadeToList || isCascadeToListItem)
-                {
-                    IEnumerable<List> lists = ctx.LoadQuery(web.Lists.Include(l => l.Title, l => l.HasUniqueRoleAssignments, l => l.DefaultViewUrl));
-                    ctx.ExecuteQuery();
-                    foreach (List list in lists)
+                permissionsWalk(ctx, web, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, isTopSite,
+                    () =>
                     {
-                        if (isCascadeToList && list.HasUniqueRoleAssignments)
+                        if (isGivenDirectly)
+                            checkDirectPermissionsForWeb(ctx, web, version, objUser, isSharePointGroup, isTopSite, serverUrl, checkPermList, operationId);
+                        addGroupRows(web.RoleAssignments, "Site", webUrl, isGivenByGroup ? ctx.Site.RootWeb.Title : "", web.Title, web.HasUniqueRoleAssignments);
+                    },
+                    list =>
+                    {
+                        if (isGivenDirectly)
+                            checkDirectPermissionsForList(ctx, list, web, serverUrl, objUser, isSharePointGroup, version, checkPermList, operationId);
+                        addGroupRows(list.RoleAssignments, "List", list.DefaultViewUrl, web.Title, list.Title, list.HasUniqueRoleAssignments);
+                    },
+                    list =>
+                    {
+                        if (isGivenDirectly)
+                            checkDirectPermissionsForListItems(ctx, list, web, serverUrl, objUser, isSharePointGroup, version, checkPermList, operationId);
+                        if (groups.Count != 0)
                         {
-                            if (isGivenDirectly)
-                                checkDirectPermissionsForList(ctx, list, web, serverUrl, objUser, isSharePointGroup, version, checkPermList, operationId);
-                            addGroupRows(list.RoleAssignments, "List", list.DefaultViewUrl, web.Title, list.Title, list.HasUniqueRoleAssignments);
+                            CamlQuery camlQuery = new CamlQuery();
+                            camlQuery.ViewXml = "<View Scope='RecursiveAll' />";
+                            IEnumerable<ListItem> items = ctx.LoadQuery(list.GetItems(camlQuery).Where(i => i.HasUniqueRoleAssignments == true)
+                                .Include(i => i.DisplayName, i => i.HasUniqueRoleAssignments, i => i.ContentType, i => i.ParentList));
+                            ctx.ExecuteQuery();
+                            foreach (ListItem item in items)
+                                addGroupRows(item.RoleAssignments, item.ParentList.BaseType != BaseType.DocumentLibrary ? "List item"
+                                    : item.ContentType.Group.Equals("Document Content Types") ? "Document" : "Folder",
+                                    "-", web.Title, item.DisplayName, item.HasUniqueRoleAssignments);
                         }
-                        if (isCascadeToListItem)
-                        {
-                            if (isGivenDirectly)
-                                checkDirectPermissionsForListItems(ctx, list, web, serverUrl, objUser, isSharePointGroup, version, checkPermList, operationId);
-                            if (groups.Count != 0)
-                            {
-                                CamlQuery camlQuery = new CamlQuery();
-                                camlQuery.ViewXml = "<View Scope='RecursiveAll' />";
-                                IEnumerable<ListItem> items = ctx.LoadQuery(list.GetItems(camlQuery).Where(i => i.HasUniqueRoleAssignments == true)
-                                    .Include(i => i.DisplayName, i => i.HasUniqueRoleAssignments, i => i.ContentType, i => i.ParentList));
-                                ctx.ExecuteQuery();
-                                foreach (ListItem item in items)
-                                    addGroupRows(item.RoleAssignments, item.ParentList.BaseType != BaseType.DocumentLibrary ? "List item"
-                                        : item.ContentType.Group.Equals("Document Content Types") ? "Document" : "Folder",
-                                        "-", web.Title, item.DisplayName, item.HasUniqueRoleAssignments);
-                            }
-                        }
-                    }
-                }
+                    });
             }
             catch (Exception e)
             {
