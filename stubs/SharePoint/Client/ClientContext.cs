@@ -65,11 +65,17 @@ namespace Microsoft.SharePoint.Client
             var actions = pending.ToList();
             pending.Clear();
             try { Authenticate(); } catch { World.Discard(); throw; }
-            foreach (Action action in actions) action();
-            if (Changed)
+            try
             {
-                Changed = false;
-                World.Save();
+                foreach (Action action in actions) action();
+            }
+            finally
+            {
+                if (Changed)
+                {
+                    Changed = false;
+                    World.Save();
+                }
             }
         }
 
