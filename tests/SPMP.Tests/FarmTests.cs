@@ -156,6 +156,10 @@ namespace SPMP.Tests
                 Assert.True(site.TrimAuditLog);
                 Assert.Equal(20, site.AuditLogTrimmingRetention);
                 Assert.Equal(24, work.World.FindSite(Team).AuditFlags);
+
+                Adapter.enableAuditing(Team, Admin, Password, "sp2016", Server, false, true, "Update", "30", true, 8, "Results", "~");
+                Assert.Equal("Success", work.Rows("mgmt/Results", "~").Last()[5]);
+                Assert.Equal((16, true, 30), (work.World.FindSite(Team).AuditFlags, work.World.FindSite(Team).TrimAuditLog, work.World.FindSite(Team).AuditLogTrimmingRetention));
             }
         }
 

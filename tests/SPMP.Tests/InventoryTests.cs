@@ -83,6 +83,17 @@ namespace SPMP.Tests
         }
 
         [Fact]
+        public void userAndPermissions2010JoinsTheLevelsOfEveryBinding()
+        {
+            using (var work = new Work())
+            {
+                Adapter.addPermissions(Legacy, Admin, Pw, "sp2010", false, "CONTOSO\\mlee", false, "Read,Design", false, false, false, 1, "Result", "~");
+                Assert.True(Adapter.syncingSharePointDataOnPremise(Admin, Pw, "UserAndPermissions", Legacy, "cdb", "wa", "farm", "sp2010", false, "~"));
+                Assert.Equal("CONTOSO\\mlee|1856438737919", Cols(work, "UserAndPermissions", PermCols));
+            }
+        }
+
+        [Fact]
         public void syncingSharePointDataSiteCollectionReadsLevel15And14Sites()
         {
             using (var work = new Work())

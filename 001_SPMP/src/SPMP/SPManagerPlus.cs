@@ -722,7 +722,7 @@ namespace SPMP
                         }
                         else
                         {
-                            if ("sp2013".Equals(version) || "online".Equals(version) || "site_15".Equals(version))
+                            if ("sp2013".Equals(version) || "sp2016".Equals(version) || "online".Equals(version) || "site_15".Equals(version))
                             {
                                 runspace = RunspaceFactory.CreateRunspace();
                             }

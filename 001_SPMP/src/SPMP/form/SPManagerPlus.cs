@@ -97,13 +97,13 @@ namespace SPMP
         {
             try
             {
+                var permLevelList = new List<Microsoft.SharePoint.Client.PermissionKind>();
                 foreach (RoleDefinition role in roles)
                 {
                     string[] permLevelArray = Enum.GetNames(typeof(PermissionKind));
-                    var permLevelList = permLevelArray.Select(permLevelName => (Microsoft.SharePoint.Client.PermissionKind)Enum.Parse(typeof(PermissionKind), permLevelName)).Where(plk => role.BasePermissions.Has(plk)).ToList();
-
-                    return permLevelList;
+                    permLevelList = permLevelList.Union(permLevelArray.Select(permLevelName => (Microsoft.SharePoint.Client.PermissionKind)Enum.Parse(typeof(PermissionKind), permLevelName)).Where(plk => role.BasePermissions.Has(plk))).ToList();
                 }
+                return permLevelList;
             }
             catch (Exception e)
             {
