@@ -74,6 +74,10 @@ namespace SPMP.Tests
         {
             using (var w = new Work())
             {
+                Adapter.removePermissions(Team + "/archive", Admin, Pw, V, false, Bob, false, "Contribute", false, false, false, false, 4, R, "~");
+                Has(Rows(w), "4", "Failed", "This operation is not allowed on an object that inherits permissions.");
+                Assert.Equal("Contribute", Roles(Scopes(w)[0], 9));
+
                 Adapter.removePermissions(Team, Admin, Pw, V, false, Bob, false, "Contribute", true, true, true, false, 5, R, "~");
                 Has(Rows(w), Team, Bob, "Site", "Success", "Contribute,  permissions   removed from " + Team + "  successfully.");
                 Assert.Equal(new[] { "", "Read", "" }, new[] { 0, 3, 4 }.Select(i => Roles(Scopes(w)[i], 9)));
@@ -109,6 +113,10 @@ namespace SPMP.Tests
                 Has(rows, Team, Members, "SharePoint Group", "Success", John + " removed from Group " + Members + " successfully.");
                 Assert.Equal("", Roles(Scopes(w)[1], 7));
                 Assert.DoesNotContain(7, Group(w, Members));
+
+                Adapter.movePermissions(Team + "/archive", Admin, Pw, V, false, Bob, false, true, false, false, false, 6, R, "~");
+                Has(Rows(w), Team + "/archive", "6", "Failed", "This operation is not allowed on an object that inherits permissions.");
+                Assert.Equal("Contribute", Roles(Scopes(w)[0], 9));
             }
         }
 
@@ -224,6 +232,10 @@ namespace SPMP.Tests
                 Has(Rows(w), Projects, "-", "Site", "Success", "Inheritance restored for " + Projects + " successfully.");
                 Assert.False(Scopes(w)[1].HasUniqueRoleAssignments);
                 Assert.Equal("[]", Adapter.nonInheritingWebs(Team, Admin, Pw, V, false));
+
+                Adapter.restoreInheritanceForweb(Team, Admin, Pw, V, false, 6, R, "~");
+                Has(Rows(w), Team, "6", "Failed");
+                Assert.Equal("Contribute", Roles(Scopes(w)[0], 9));
             }
         }
 

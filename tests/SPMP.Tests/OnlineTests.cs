@@ -139,7 +139,7 @@ namespace SPMP.Tests
                 {
                     work.World.FindSite(Marketing).Url = site;
                     work.World.Save();
-                    Assert.Equal("15.0.0.4420", Adapter.getSharePointVersion(site));
+                    Assert.Equal("16.0.0.25919", Adapter.getSharePointVersion(site));
                     Assert.Null(Adapter.getSharePointVersion(site.Replace("marketing", "none")));
                     string body = Adapter.doWebRequestCall(site + "/_api/web", User, Password);
                     Assert.Contains("\"Title\":\"Marketing\"", body);
@@ -186,6 +186,7 @@ namespace SPMP.Tests
             {
                 string json = Adapter.syncSharePointOnlineAuditData(User, Password, "2025-03-01", "2025-03-31", "SharePointFileOperation", "ReturnLargeSet", "s1", 100);
                 var records = System.Text.Json.JsonDocument.Parse(json).RootElement.EnumerateArray().ToArray();
+                Assert.Contains("\"CreationDate\":\"\\/Date(1741539600000)\\/\",\"UserIds\":\"jane@contoso.com\"", json);
                 Assert.Equal(new[] { "FileAccessed~tom@contoso.com", "FileUploaded~jane@contoso.com" },
                     records.Select(r => r.GetProperty("Operations").GetString() + "~" + r.GetProperty("UserIds").GetString()));
                 Assert.Null(Adapter.syncSharePointOnlineAuditData(User, "wrong", "2025-03-01", "2025-03-31", "SharePointFileOperation", "ReturnLargeSet", "s2", 100));

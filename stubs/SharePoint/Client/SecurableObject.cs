@@ -85,6 +85,7 @@ namespace Microsoft.SharePoint.Client
         {
             Ctx.Enqueue(() =>
             {
+                if (ParentScope == null) throw new ServerException("The root site of a site collection cannot inherit permissions.");
                 Scope.HasUniqueRoleAssignments = false;
                 Scope.RoleAssignments = new List<W.RoleAssignment>();
                 LogChange(ChangeObjectType, "ScopeDelete");

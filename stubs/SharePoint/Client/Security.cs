@@ -210,6 +210,7 @@ namespace Microsoft.SharePoint.Client
             }
             Ctx.Enqueue(() =>
             {
+                assignment.owner.RequireUnique();
                 assignment.Data.RoleDefinitions.RemoveAll(n => string.Equals(n, roleDefinition.Name, StringComparison.OrdinalIgnoreCase));
                 assignment.LogChange("AssignmentDelete");
             });
@@ -224,6 +225,7 @@ namespace Microsoft.SharePoint.Client
             }
             Ctx.Enqueue(() =>
             {
+                assignment.owner.RequireUnique();
                 assignment.Data.RoleDefinitions.Clear();
                 assignment.LogChange("AssignmentDelete");
             });
@@ -232,7 +234,7 @@ namespace Microsoft.SharePoint.Client
 
     public class RoleAssignment : ClientObject<W.RoleAssignment>
     {
-        private readonly SecurableObject owner;
+        internal readonly SecurableObject owner;
 
         internal RoleAssignment(SecurableObject owner, Func<W.RoleAssignment> resolver) : base(owner.Context, resolver)
         {
@@ -261,6 +263,7 @@ namespace Microsoft.SharePoint.Client
         {
             Ctx.Enqueue(() =>
             {
+                owner.RequireUnique();
                 if (Data.RoleDefinitions.Count == 0) owner.Scope.RoleAssignments.Remove(Data);
                 Ctx.Changed = true;
             });

@@ -1,7 +1,8 @@
 // Stand-in for the HTTP front end of SharePoint web servers, for the calls SPMP makes over plain HTTP
 // (getSharePointVersion, doWebRequestCall): an HttpListener on 127.0.0.1 answering for the world's sites
-// whose URLs point at it. Every answer for a site carries the MicrosoftSharePointTeamServices header;
-// anonymous requests get 401 with a Basic challenge; `<web>/_api/web` answers the web's JSON.
+// whose URLs point at it. Every answer for a site carries the MicrosoftSharePointTeamServices header (the
+// BuildVersion of its farm or tenant); anonymous requests get 401 with a Basic challenge; `<web>/_api/web`
+// answers the web's JSON.
 using System;
 using System.Linq;
 using System.Net;
@@ -70,7 +71,8 @@ namespace SharePointWorld
                 c.Response.StatusCode = 404;
                 return;
             }
-            c.Response.AddHeader("MicrosoftSharePointTeamServices", site.CompatibilityLevel == 14 ? "14.0.0.7015" : "15.0.0.4420");
+            c.Response.AddHeader("MicrosoftSharePointTeamServices", world.TenantOf(site)?.BuildVersion
+                ?? world.Farms.First(f => f.WebApplications.SelectMany(a => a.ContentDatabases).Any(d => d.Sites.Contains(site))).BuildVersion);
             if (!Authenticated(world, c.Request.Headers["Authorization"]))
             {
                 c.Response.StatusCode = 401;

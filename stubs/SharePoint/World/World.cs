@@ -400,6 +400,7 @@ namespace SharePointWorld
     {
         public string Name { get; set; }
         public string AdminUrl { get; set; }
+        public string BuildVersion { get; set; }
         public List<SiteCollection> Sites { get; set; } = new List<SiteCollection>();
         public List<UserProfile> Profiles { get; set; } = new List<UserProfile>();
         public List<UnifiedAuditRecord> AuditRecords { get; set; } = new List<UnifiedAuditRecord>();
