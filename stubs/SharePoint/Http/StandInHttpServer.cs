@@ -71,8 +71,7 @@ namespace SharePointWorld
                 c.Response.StatusCode = 404;
                 return;
             }
-            c.Response.AddHeader("MicrosoftSharePointTeamServices", world.TenantOf(site)?.BuildVersion
-                ?? world.Farms.First(f => f.WebApplications.SelectMany(a => a.ContentDatabases).Any(d => d.Sites.Contains(site))).BuildVersion);
+            c.Response.AddHeader("MicrosoftSharePointTeamServices", world.TenantOf(site)?.BuildVersion ?? world.FarmOf(site).BuildVersion);
             if (!Authenticated(world, c.Request.Headers["Authorization"]))
             {
                 c.Response.StatusCode = 401;

@@ -96,6 +96,11 @@ namespace SharePointWorld
             return Tenants.FirstOrDefault(t => t.Sites.Contains(site));
         }
 
+        public Farm FarmOf(SiteCollection site)
+        {
+            return Farms.FirstOrDefault(f => f.WebApplications.SelectMany(a => a.ContentDatabases).Any(d => d.Sites.Contains(site)));
+        }
+
         public Account FindAccount(string loginName)
         {
             string l = StripClaims(loginName);
