@@ -23,7 +23,6 @@ namespace SPMP
 			StringBuilder message = new StringBuilder();
 			log_mgmt("copying permission for ListItems");
 			string weburl = serverUrl + web.ServerRelativeUrl;
-			string roleDefinitionsAppended = "";
 			try
 			{
 				
@@ -34,6 +33,7 @@ namespace SPMP
 				foreach (var item in itemcol)
 				{
 					StringBuilder obj_mgmt_failure_details = new StringBuilder();
+					string roleDefinitionsAppended = "";
 					log_mgmt("inside foreach for listItem: " + item.DisplayName);
 					ManagementActionResult manageListItemResult = new ManagementActionResult();
 					try
@@ -118,7 +118,7 @@ namespace SPMP
 		context.Load(web);
 		context.Load(oSite);
 		context.ExecuteQuery();
-		string serverUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+		string serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
 		Principal objUser1 = getObjUser(context, user1, isSharePointGroup1,version);
 		movePermissionsHelper(context, web, version, objUser1, isSharePointGroup1, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true, serverUrl,managementActionResult, operationId);
 		if (isCopyGroupMems && (!isSharePointGroup1))
@@ -136,6 +136,7 @@ namespace SPMP
 			}
 		}catch (Exception e)
 		{
+			managementActionResult.Add(new ManagementActionResult { siteUrl = siteUrl, userName = user1, objectType = "Site Collection", operationId = operationId, occured = getCurrentTime(), status = "Failed", details = e.Message });
 			log_mgmt("movePermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
 			return managementActionResult;
 		}
@@ -247,7 +248,6 @@ namespace SPMP
 		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
 		StringBuilder message = new StringBuilder();
 		string weburl = serverUrl + web.ServerRelativeUrl;
-		string roleDefinitionsAppended = "";
 
 		log_mgmt("moving permission for List");
 		try
@@ -259,6 +259,7 @@ namespace SPMP
 			foreach (var item in itemcol)
 			{
 				StringBuilder obj_mgmt_failure_details = new StringBuilder();
+				string roleDefinitionsAppended = "";
 				ManagementActionResult manageListItemResult = new ManagementActionResult();
 				try
 				{

@@ -32,7 +32,7 @@ namespace SPMP
                 ChangeCollection userChanges = getChangesFor("User",client,site,url,startChangeToken,endChangeToken);
                 client.Load(userChanges);
                 client.ExecuteQuery();
-                String serverUrl = url.Replace(webWeb.ServerRelativeUrl, "");
+                String serverUrl = new Uri(url).GetLeftPart(UriPartial.Authority);
 
                 var groupedChanges = (from t in userChanges
                                       where t.ChangeType == ChangeType.DeleteObject

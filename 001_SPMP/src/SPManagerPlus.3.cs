@@ -156,7 +156,7 @@ namespace SPMP
         {
             try
             {
-                ClientContext context = new ClientContext(SiteCollectionUrl);
+                using ClientContext context = new ClientContext(SiteCollectionUrl);
                 SharePointOnlineCredentials scredentials = new SharePointOnlineCredentials(userName, stringToSecureString(password));
                 context.Credentials = scredentials;
                 Microsoft.SharePoint.Client.Site site1 = context.Site;
@@ -175,7 +175,7 @@ namespace SPMP
         {
             try
             {
-                ClientContext context = new ClientContext(SiteCollectionUrl);
+                using ClientContext context = new ClientContext(SiteCollectionUrl);
                 SharePointOnlineCredentials scredentials = new SharePointOnlineCredentials(userName, stringToSecureString(password));
                 context.Credentials = scredentials;
                 Microsoft.SharePoint.Client.Site site1 = context.Site;
@@ -186,7 +186,7 @@ namespace SPMP
             catch (System.Exception e)
             {
                 SPMP.log("testConnectionOnline Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
-                return e.Message;
+                return null;
             }
         }
 

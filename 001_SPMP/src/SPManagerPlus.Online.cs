@@ -40,23 +40,31 @@ namespace SPMP
                     return null;
                 foreach (SiteProperties siteProperties in sites)
                 {
-                    ClientContext ctx = getClientContext(siteProperties.Url, userName, password, false, false);
-                    Site site = ctx.Site;
-                    Web rootWeb = site.RootWeb;
-                    ctx.Load(site, s => s.Id, s => s.CurrentChangeToken);
-                    ctx.Load(rootWeb, w => w.Created);
-                    ctx.ExecuteQuery();
                     String lastChangeToken;
                     changeTokens.TryGetValue(siteProperties.Url, out lastChangeToken);
-                    results.Add(new SPMPSiteCollectionUrl
+                    try
                     {
-                        siteId = site.Id,
-                        siteUrl = siteProperties.Url,
-                        createdTime = rootWeb.Created.Ticks.ToString(),
-                        lastChangeToken = lastChangeToken,
-                        isAlive = true,
-                        currentChangeToken = site.CurrentChangeToken.StringValue
-                    });
+                        using ClientContext ctx = getClientContext(siteProperties.Url, userName, password, false, false);
+                        Site site = ctx.Site;
+                        Web rootWeb = site.RootWeb;
+                        ctx.Load(site, s => s.Id, s => s.CurrentChangeToken);
+                        ctx.Load(rootWeb, w => w.Created);
+                        ctx.ExecuteQuery();
+                        results.Add(new SPMPSiteCollectionUrl
+                        {
+                            siteId = site.Id,
+                            siteUrl = siteProperties.Url,
+                            createdTime = rootWeb.Created.Ticks.ToString(),
+                            lastChangeToken = lastChangeToken,
+                            isAlive = true,
+                            currentChangeToken = site.CurrentChangeToken.StringValue
+                        });
+                    }
+                    catch (Exception e)
+                    {
+                        log("siteCollectionsOnline Url " + siteProperties.Url + " Exception : " + e);
+                        results.Add(new SPMPSiteCollectionUrl { siteUrl = siteProperties.Url, lastChangeToken = lastChangeToken, isAlive = false });
+                    }
                 }
                 return results;
             }

@@ -66,7 +66,7 @@ namespace SPMP
                 result.setoperationId(operationId);
                 result.setOccured(getCurrentTime());
                 // using the client object. create the group as required.
-                ClientContext clientContext = getClientContext(siteUrl, userName, password, isServerSide, isOnPremise);
+                using ClientContext clientContext = getClientContext(siteUrl, userName, password, isServerSide, isOnPremise);
 
                 Site site = clientContext.Site;
                 Web web = clientContext.Web;
@@ -157,7 +157,7 @@ namespace SPMP
 
                 var websAll = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => w.HasUniqueRoleAssignments);
                 context.ExecuteQuery();
-                var baseUrl = siteUrl.Replace(rootweb.ServerRelativeUrl, "");
+                var baseUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 foreach (Web web in websAll)
                 {
                     //verify if the relevant site has unique permissions
@@ -178,7 +178,7 @@ namespace SPMP
                             soloWeb.setSiteUrl(web.Url);
                         }
                         soloWeb.setSiteName(web.Title);
-                        soloWeb.setIsInherited(web.HasUniqueRoleAssignments);
+                        soloWeb.setIsInherited(!web.HasUniqueRoleAssignments);
                         nonInheritingWebs.Add(soloWeb);
                     }
                 }

@@ -34,12 +34,12 @@ namespace SPMP.Tests
         }
 
         [Fact]
-        public void getO365SiteCollectionIdAndAddSiteCollectionOnlineGiveTheIdOrTheError()
+        public void getO365SiteCollectionIdGivesTheIdOrNothingAndAddSiteCollectionOnlineTheIdOrTheError()
         {
             using (new Work())
             {
                 Assert.Equal(MarketingId, Adapter.getO365SiteCollectionId(Marketing, OnlineAdmin, Password));
-                Assert.Contains("(401) Unauthorized", Adapter.getO365SiteCollectionId(Marketing, OnlineAdmin, "wrong"));
+                Assert.Null(Adapter.getO365SiteCollectionId(Marketing, OnlineAdmin, "wrong"));
                 Assert.Equal("success:site_collection_id: " + MarketingId, Adapter.addSiteCollectionOnline(Marketing, OnlineAdmin, Password));
                 Assert.Contains("(404) Not Found", Adapter.addSiteCollectionOnline("https://contoso.sharepoint.com/sites/none", OnlineAdmin, Password));
             }
@@ -60,10 +60,12 @@ namespace SPMP.Tests
         [Fact]
         public void SharePointSiteActivitiesCountsWebsCreatedAndChangedAndRecycledOnTheDay()
         {
-            using (new Work())
+            using (var work = new Work())
             {
-                Assert.Equal("1;3;2", Adapter.SharePointSiteActivities(Team, 10, 3, 2025, Admin, Password, "sp2013", false));
-                Assert.Equal("0;0;1", Adapter.SharePointSiteActivities(Team, 20, 2, 2025, Admin, Password, "sp2013", true));
+                work.World.FindSite(Team).RecycleBin.Add(new SharePointWorld.RecycleBinItem { DirName = "sites/team", ItemType = "Web", DeletedDate = new System.DateTime(2025, 3, 10, 12, 0, 0) });
+                work.World.Save();
+                Assert.Equal("1;3;1", Adapter.SharePointSiteActivities(Team, 10, 3, 2025, Admin, Password, "sp2013", false));
+                Assert.Equal("0;0;0", Adapter.SharePointSiteActivities(Team, 20, 2, 2025, Admin, Password, "sp2013", true));
                 Assert.Null(Adapter.SharePointSiteActivities(Team, 10, 3, 2025, Admin, "wrong", "sp2013", false));
             }
         }

@@ -11,6 +11,7 @@ namespace SPMP.Tests
     public class InventoryTests
     {
         private const string Team = "http://sp2013.contoso.local/sites/team", Legacy = "http://sp2013.contoso.local/sites/legacy", Admin = "CONTOSO\\spadmin", Pw = "P@ssw0rd";
+        private const string Root = "https://contoso-admin.sharepoint.com";
         private const string TeamGroups = "Team Site Owners|CONTOSO\\spadmin;Team Site Visitors|CONTOSO\\bjones,CONTOSO\\Domain Users;Team Site Members|CONTOSO\\jdoe,CONTOSO\\asmith";
         private const string SiteCols = "title,websCount,listsCount,documentLibrariesCount,storageSize", WebCols = "title,parentWeb,documentLibrariesCount,hasUniqueRoleAssignments";
         private const string LibCols = "title,parentWebTitle,itemCount", FileCols = "name,authorLoginName,versionsCount", PermCols = "userLoginName,userPermissionEncoding";
@@ -79,6 +80,32 @@ namespace SPMP.Tests
             {
                 Assert.True(Adapter.syncingSharePointDataOnPremise(Admin, Pw, table, url, "cdb", "wa", "farm", version, false, "~"));
                 Assert.Equal(Sorted(expected.Split(';')), Cols(work, table, columns));
+            }
+        }
+
+        [Fact]
+        public void syncingSharePointDataOnPremiseSkipsTheWebsWhosePermissionsTheAccountMayNotRead()
+        {
+            using (var work = new Work())
+            {
+                work.World.FindSite(Team).AllWebs().First(w => w.Title == "Projects").RoleAssignments.First(a => a.PrincipalId == 7).RoleDefinitions[0] = "Full Control";
+                work.World.Save();
+                Assert.True(Adapter.syncingSharePointDataOnPremise("CONTOSO\\jdoe", Pw, "RoleAssignments", Team, "cdb", "wa", "farm", "sp2013", false, "~"));
+                Assert.Equal("Projects|3;Projects|4;Projects|7", Cols(work, "RoleAssignments", "webTitle,memberId"));
+            }
+        }
+
+        [Fact]
+        public void jobsOnARootSiteCollectionWriteWholeWebUrls()
+        {
+            using (var work = new Work())
+            {
+                Assert.True(Adapter.syncingSharePointDataOnPremise(Admin, Pw, "UserAndPermissions", Root, "cdb", "wa", "farm", "sp2010", false, "~"));
+                Assert.Equal(Root + "/", Cols(work, "UserAndPermissions", "url"));
+                string start = Token(Root);
+                Change(Root, c => c.Web.EnsureUser("jane@contoso.com"));
+                Adapter.syncingSPMPUser(Root, Admin, Pw, "Users", "cdb", "wa", "farm", "sp2010", false, start, "", "~");
+                Assert.Equal(Root + "/;" + Root + "/", Cols(work, "Users", "webUrl"));
             }
         }
 

@@ -14,6 +14,8 @@ namespace SPMP.Tests
         private const string Admin = "CONTOSO\\spadmin", Pw = "P@ssw0rd", V = "sp2013";
         private const string Mary = "CONTOSO\\mlee", Bob = "CONTOSO\\bjones", John = "CONTOSO\\jdoe", Alice = "CONTOSO\\asmith", Nobody = "CONTOSO\\nobody";
         private const string Members = "Team Site Members", R = "Result";
+        // The admin center: a root site collection, its root web's server-relative URL "/".
+        private const string Root = "https://contoso-admin.sharepoint.com", RootAdmin = "admin@contoso.onmicrosoft.com", Jane = "jane@contoso.com";
 
         private static string[][] Rows(Work w) => w.Rows("mgmt/" + R, "~");
 
@@ -66,6 +68,8 @@ namespace SPMP.Tests
                 Adapter.addPermissions(Team, Admin, Pw, V, false, Nobody, false, "Design", false, false, false, 6, R, "~");
                 Has(Rows(w), Team, "6", "Failed");
                 Assert.Contains("The user does not exist or is not unique.", w.Log());
+                Adapter.addPermissions(Root, RootAdmin, Pw, "online", false, Jane, false, "Read", false, false, false, 7, R, "~");
+                Has(Rows(w), Root + "/", "7", "Success", "Read, permissions assigned to " + Root + "/ successfully.");
             }
         }
 
@@ -85,6 +89,8 @@ namespace SPMP.Tests
                 Adapter.removePermissions(Team, Admin, Pw, V, false, Bob, false, "", true, true, true, true, 6, R, "~");
                 Has(Rows(w), Team, Bob, "Document", "Success");
                 Assert.Equal("", Roles(Scopes(w)[3], 9));
+                Adapter.removePermissions(Root, RootAdmin, Pw, "online", false, RootAdmin, false, "Full Control", false, false, false, false, 7, R, "~");
+                Has(Rows(w), Root + "/", "7", "Success");
             }
         }
 
@@ -99,6 +105,11 @@ namespace SPMP.Tests
                 Has(rows, Team, "Team Site Visitors", "SharePoint Group", "Success", Mary + " added to Group Team Site Visitors successfully.");
                 Assert.Equal(new[] { "Contribute", "Read", "Contribute" }, new[] { 0, 3, 4 }.Select(i => Roles(Scopes(w)[i], Id(w, Mary))));
                 Assert.Contains(Id(w, Mary), Group(w, "Team Site Visitors"));
+
+                Adapter.copyPermissions(Team, Admin, "wrong", V, false, Bob, false, Mary, false, true, true, true, true, 6, R, "~");
+                Has(Rows(w), Team, Mary, "Site Collection", "6", "Failed", "The remote server returned an error: (401) Unauthorized.");
+                Adapter.copyPermissions(Root, RootAdmin, Pw, "online", false, RootAdmin, false, Jane, false, false, false, false, false, 7, R, "~");
+                Has(Rows(w), Root + "/", "7", "Success");
             }
         }
 
@@ -117,6 +128,11 @@ namespace SPMP.Tests
                 Adapter.movePermissions(Team + "/archive", Admin, Pw, V, false, Bob, false, true, false, false, false, 6, R, "~");
                 Has(Rows(w), Team + "/archive", "6", "Failed", "This operation is not allowed on an object that inherits permissions.");
                 Assert.Equal("Contribute", Roles(Scopes(w)[0], 9));
+
+                Adapter.movePermissions(Team, Admin, "wrong", V, false, Bob, false, true, false, false, true, 7, R, "~");
+                Has(Rows(w), Team, Bob, "Site Collection", "7", "Failed", "The remote server returned an error: (401) Unauthorized.");
+                Adapter.movePermissions(Root, RootAdmin, Pw, "online", false, RootAdmin, false, false, false, false, false, 8, R, "~");
+                Has(Rows(w), Root + "/", "8", "Success");
             }
         }
 
@@ -131,10 +147,16 @@ namespace SPMP.Tests
                 Has(rows, "List", "Tasks", "directly", "Edit");
                 Assert.Equal("", rows.Single(r => r[5] == "Projects" && r[7] == "directly")[8]);
                 Assert.DoesNotContain(rows, r => r[7] == "Team Site Visitors");
+                Assert.All(rows, r => Assert.Equal("False", r[6]));
 
                 rows = Check(w, "Team Site Visitors", true, false, true);
                 Has(rows, "Site", "Team Site", "directly", "Read");
                 Has(rows, "Projects", "directly", "Read");
+
+                Adapter.checkPermissions(Team, Admin, "wrong", V, false, Alice, false, true, true, true, true, true, 8, "Check", "~");
+                Has(w.Rows("mgmt/Check", "~"), "Site Collection", Team, "8", "Error!  The remote server returned an error: (401) Unauthorized.");
+                Adapter.checkPermissions(Root, RootAdmin, Pw, "online", false, RootAdmin, false, false, false, false, true, false, 9, "Check", "~");
+                Has(w.Rows("mgmt/Check", "~"), "Site", Root + "/", "9", "Full Control");
             }
         }
 
@@ -227,7 +249,7 @@ namespace SPMP.Tests
             using (var w = new Work())
             {
                 Assert.Equal("[{\"id\":\"0a9f4bf8-3a97-56c3-a14a-b73026de4725\",\"siteCollectionUrl\":\"" + Team + "\",\"siteUrl\":\"" + Projects
-                    + "\",\"siteName\":\"Projects\",\"isInherited\":true}]", Adapter.nonInheritingWebs(Team, Admin, Pw, V, false));
+                    + "\",\"siteName\":\"Projects\",\"isInherited\":false}]", Adapter.nonInheritingWebs(Team, Admin, Pw, V, false));
                 Adapter.restoreInheritanceForweb(Projects, Admin, Pw, V, false, 5, R, "~");
                 Has(Rows(w), Projects, "-", "Site", "Success", "Inheritance restored for " + Projects + " successfully.");
                 Assert.False(Scopes(w)[1].HasUniqueRoleAssignments);
@@ -236,6 +258,10 @@ namespace SPMP.Tests
                 Adapter.restoreInheritanceForweb(Team, Admin, Pw, V, false, 6, R, "~");
                 Has(Rows(w), Team, "6", "Failed");
                 Assert.Equal("Contribute", Roles(Scopes(w)[0], 9));
+
+                Site(w, Root).RootWeb.Webs.Add(new Web { Id = System.Guid.NewGuid(), Title = "Reports", ServerRelativeUrl = "/reports", HasUniqueRoleAssignments = true });
+                w.World.Save();
+                Assert.Contains("\"siteUrl\":\"" + Root + "/reports\"", Adapter.nonInheritingWebs(Root, Admin, Pw, "sp2010", false));
             }
         }
 

@@ -81,6 +81,10 @@ namespace SPMP.Tests
                 Assert.Equal(new[] { MarketingId, Marketing }, site.Skip(3).Take(2));
                 Assert.Equal(new[] { "last", "True", MarketingToken }, site.Skip(6));
                 Assert.Empty(Rows(work, "SiteCollectionsUrl", () => Adapter.siteCollectionsOnline(AdminUrl, User, "wrong", json, "SiteCollectionsUrl", "~")));
+                work.World.FindSite(Marketing).LockState = "NoAccess";
+                work.World.Save();
+                site = Assert.Single(Rows(work, "SiteCollectionsUrl", () => Adapter.siteCollectionsOnline(AdminUrl, User, Password, json, "SiteCollectionsUrl", "~")));
+                Assert.Equal(new[] { Marketing, "", "last", "False" }, site.Skip(4).Take(4));
             }
         }
 

@@ -342,7 +342,7 @@ namespace SPMP
                         "		 $prop.farmId = $temp.WebApplication.Farm.Id\n" +
                         "		 $prop.siteId = $temp.Id \n" +
                         "		 $prop.siteUrl = $temp.Url\n" +
-                        "		 $prop.auditEventMask = convertToString((New-Object Microsoft.SharePoint.SPSite($temp.Url)).Audit.AuditFlags.value__)\n" +
+                        "		 $prop.auditEventMask = convertToString($temp.Audit.AuditFlags.value__)\n" +
                         "		 $prop.currentChangeToken = convertToString($temp.CurrentChangeToken) \n" +
                         "	 }\n" +
                         "	 Catch\n" +

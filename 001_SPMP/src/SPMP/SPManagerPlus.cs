@@ -581,6 +581,7 @@ namespace SPMP
                     }
                     catch (Exception powerShellException)
                     {
+                        log_mgmt("addSiteCollectionAdministrator PowerShell Exception \n Message : " + powerShellException.Message + " \n Stacktrace : " + powerShellException.StackTrace);
                         actionResult.setSiteUrl(siteUrl);
                         actionResult.setUserName(user);
                         actionResult.setobjectType("Site Collection");
@@ -759,6 +760,7 @@ namespace SPMP
                     }
                     catch (Exception powerShellException)
                     {
+                        log_mgmt("enableAuditing PowerShell Exception \n Message : " + powerShellException.Message + " \n Stacktrace : " + powerShellException.StackTrace);
                         actionResult.setSiteUrl(siteUrl);
                         actionResult.setUserName("-");
                         actionResult.setobjectType("Site Collection");
@@ -832,7 +834,7 @@ namespace SPMP
                     log_mgmt("in for loop" + i);
                     audiMask.Append("[Microsoft.SharePoint.SPAuditMaskType]");
                     audiMask.Append(quotePowerShellString(events[i]));
-                    audiMask.Append(" -bxor ");
+                    audiMask.Append(" -bor ");
                 }
                 audiMask.Append("[Microsoft.SharePoint.SPAuditMaskType]");
                 audiMask.Append(quotePowerShellString(events[i]));

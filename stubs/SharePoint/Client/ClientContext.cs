@@ -14,6 +14,7 @@ namespace Microsoft.SharePoint.Client
     public class ClientRuntimeContext : IDisposable
     {
         private readonly List<Action> pending = new List<Action>();
+        private bool disposed;
         internal bool Changed;
 
         public string Url { get; protected set; }
@@ -57,11 +58,13 @@ namespace Microsoft.SharePoint.Client
 
         public IEnumerable<T> LoadQuery<T>(IEnumerable<T> clientObjects) where T : ClientObject
         {
+            Enqueue(() => clientObjects.ToList());
             return clientObjects;
         }
 
         public virtual void ExecuteQuery()
         {
+            if (disposed) throw new ObjectDisposedException(GetType().Name);
             var actions = pending.ToList();
             pending.Clear();
             try { Authenticate(); } catch { World.Discard(); throw; }
@@ -81,6 +84,7 @@ namespace Microsoft.SharePoint.Client
 
         public void Dispose()
         {
+            disposed = true;
         }
     }
 
@@ -116,6 +120,7 @@ namespace Microsoft.SharePoint.Client
         {
             SiteCollection s = SiteData;
             base.Authenticate();
+            if (s.LockState == "NoAccess") throw new WebException("The remote server returned an error: (403) Forbidden.");
         }
 
         public Web Web

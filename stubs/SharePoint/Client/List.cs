@@ -150,7 +150,7 @@ namespace Microsoft.SharePoint.Client
             {
                 SPList list = Data;
                 LogChange("List", "DeleteObject");
-                RecycleBinItemCollection.Recycle(Ctx, SiteCollection.ParentUrl(list.RootFolder));
+                RecycleBinItemCollection.Recycle(Ctx, SiteCollection.ParentUrl(list.RootFolder), RecycleBinItemType.List);
                 WebData.Lists.Remove(list);
             });
         }

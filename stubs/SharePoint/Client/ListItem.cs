@@ -159,7 +159,7 @@ namespace Microsoft.SharePoint.Client
                 W.ListItem d = Data;
                 SPList l = ListData;
                 LogChange("Item", "DeleteObject");
-                RecycleBinItemCollection.Recycle(Ctx, SiteCollection.ParentUrl(d.ServerRelativeUrl));
+                RecycleBinItemCollection.Recycle(Ctx, SiteCollection.ParentUrl(d.ServerRelativeUrl), RecycleBinItemType.ListItem);
                 foreach (W.ListItem gone in l.DescendantsOf(d.ServerRelativeUrl).ToList()) l.Items.Remove(gone);
                 l.Items.Remove(d);
                 l.LastItemDeletedDate = DateTime.UtcNow;

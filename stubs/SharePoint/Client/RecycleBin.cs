@@ -15,7 +15,11 @@ namespace Microsoft.SharePoint.Client
         }
 
         public DateTime DeletedDate { get { return Data.DeletedDate; } }
+
+        public RecycleBinItemType ItemType { get { return Enum.TryParse(Data.ItemType, out RecycleBinItemType t) ? t : RecycleBinItemType.None; } }
     }
+
+    public enum RecycleBinItemType { None = 0, ListItem = 3, List = 4, Web = 10 }
 
     public class RecycleBinItemCollection : ClientObjectCollection<RecycleBinItem>
     {
@@ -25,9 +29,9 @@ namespace Microsoft.SharePoint.Client
         }
 
         /// <summary>Puts a deleted object into the site collection's recycle bin.</summary>
-        internal static void Recycle(ClientContext ctx, string parentUrl)
+        internal static void Recycle(ClientContext ctx, string parentUrl, RecycleBinItemType itemType)
         {
-            ctx.SiteData.RecycleBin.Add(new W.RecycleBinItem { DirName = parentUrl.TrimStart('/'), DeletedDate = DateTime.UtcNow });
+            ctx.SiteData.RecycleBin.Add(new W.RecycleBinItem { DirName = parentUrl.TrimStart('/'), ItemType = itemType.ToString(), DeletedDate = DateTime.UtcNow });
         }
     }
 

@@ -2,6 +2,7 @@
 // inherited from the parent scope, resetting the inheritance, effective permissions).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SharePointWorld;
 using W = SharePointWorld;
 
@@ -69,6 +70,21 @@ namespace Microsoft.SharePoint.Client
         internal void RequireUnique()
         {
             if (!Scope.HasUniqueRoleAssignments) throw new ServerException("This operation is not allowed on an object that inherits permissions.");
+        }
+
+        /// <summary>The role assignments in force here, as the caller may read them: a site user who lacks EnumeratePermissions
+        /// here is refused (the stand-in keeps no site membership, so a login that is no site user is not).</summary>
+        internal List<W.RoleAssignment> ReadableRoleAssignments
+        {
+            get
+            {
+                SiteCollection site = Ctx.SiteData;
+                SiteUser caller = Ctx.Credentials == null ? null : site.FindUser(Ctx.LoginName);
+                var permissions = caller == null ? null : site.PermissionsOf(caller, EffectiveScope.RoleAssignments).ToList();
+                if (permissions != null && !permissions.Contains("FullMask") && !permissions.Contains("EnumeratePermissions"))
+                    throw new ServerException("Access denied. You do not have permission to perform this action or access this resource.");
+                return EffectiveScope.RoleAssignments.ToList();
+            }
         }
 
         public bool HasUniqueRoleAssignments

@@ -275,7 +275,7 @@ namespace Microsoft.SharePoint.Client
         private readonly SecurableObject owner;
 
         internal RoleAssignmentCollection(SecurableObject owner)
-            : base(owner.Context, () => owner.EffectiveScope.RoleAssignments.ToList().Select(a => new RoleAssignment(owner, () => a)))
+            : base(owner.Context, () => owner.ReadableRoleAssignments.Select(a => new RoleAssignment(owner, () => a)))
         {
             this.owner = owner;
         }

@@ -198,6 +198,8 @@ namespace SharePointWorld
         public string Url { get; set; }
         public int CompatibilityLevel { get; set; } = 15;
         public bool ReadOnly { get; set; }
+        /// <summary>"NoAccess": the site is locked and answers every request with (403) Forbidden.</summary>
+        public string LockState { get; set; }
         public bool IsOneDrive { get; set; }
         public string OwnerLogin { get; set; }
         public long Storage { get; set; }
@@ -384,6 +386,8 @@ namespace SharePointWorld
     public class RecycleBinItem
     {
         public string DirName { get; set; }
+        /// <summary>A name of CSOM's RecycleBinItemType: "List", "ListItem", "Web" ...</summary>
+        public string ItemType { get; set; }
         public DateTime DeletedDate { get; set; }
     }
 

@@ -305,7 +305,7 @@ namespace SPMP
                 context.Load(site);
                 context.ExecuteQuery();
 
-                string serverUrl = siteUrl.Replace(topWeb.ServerRelativeUrl, "");
+                string serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 Principal objUser1 = getObjUser(context, user1, isSharePointGroup1, version);
                 Principal objUser2 = getObjUser(context, user2, isSharePointGroup2, version);
 
@@ -341,6 +341,7 @@ namespace SPMP
             }
             catch (Exception ex)
             {
+                resultList.Add(new ManagementActionResult { siteUrl = siteUrl, userName = user2, objectType = "Site Collection", operationId = operationId, occured = getCurrentTime(), status = "Failed", details = ex.Message });
                 log_mgmt("copyPermissions Exception \n Message : " + ex.Message + " \n Stacktrace : " + ex.StackTrace);
                 return resultList;
             }

@@ -30,7 +30,7 @@ namespace SPMP
                 context.Load(web);
                 context.Load(site);
                 context.ExecuteQuery();
-                String serverUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+                String serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 Principal objUser = getObjUser(context, user, isSharePointGroup, version);
                 addPermissionsHelper(context, web, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true,
                   serverUrl, ltvMgmResult, operationId);
@@ -244,7 +244,7 @@ namespace SPMP
                 context.Load(web);
                 context.Load(site);
                 context.ExecuteQuery();
-                String serverUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+                String serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 Principal objUser = getObjUser(context, user, isSharePointGroup, version);
                 removePermissionsHelper(context, web, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true,
                   isRemoveAllPerms, serverUrl, ltvMgmResult, operationId);

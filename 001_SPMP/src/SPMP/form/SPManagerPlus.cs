@@ -37,7 +37,7 @@ namespace SPMP
                     RoleAssignmentCollection roleAssignments = context.Web.RoleAssignments;
                     context.Load(roleAssignments);
                     context.ExecuteQuery();
-                    string firstUrl = siteUrl.Replace(web.ServerRelativeUrl, "");
+                    string firstUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                     foreach (RoleAssignment roleAssignment in roleAssignments)
                     {
                         context.Load(roleAssignment, r => r.Member, r => r.RoleDefinitionBindings);
@@ -117,7 +117,6 @@ namespace SPMP
         {  try
             {
                 var users = new List<User>();
-                using (c)
                 {
                     GroupCollection groups = c.Web.SiteGroups;
 
@@ -171,7 +170,6 @@ namespace SPMP
         {
             try
             {
-                using (ctx)
                 {
                     var roleDef = ctx.Web.RoleDefinitions.GetByType(type);
                     ctx.Load(roleDef);
@@ -249,7 +247,7 @@ namespace SPMP
 
                     var newlyCreated = from p in context.Site.myAllWebs(t => t.Created) where p.Created > @from && p.Created < to select p;
                     var uniquePermissioned = from p in  context.Site.myAllWebs(t => t.LastItemModifiedDate) where p.LastItemModifiedDate > @from && p.LastItemModifiedDate < to select p;
-                    var recycledBin = context.LoadQuery(siteCollection.RecycleBin.Where(t => t.DeletedDate >= from && t.DeletedDate <= to));
+                    var recycledBin = context.LoadQuery(siteCollection.RecycleBin.Where(t => t.ItemType == RecycleBinItemType.Web && t.DeletedDate >= from && t.DeletedDate <= to));
 
                     context.ExecuteQuery();
                     var str = new StringBuilder();
@@ -267,7 +265,7 @@ namespace SPMP
             try
             {
                 SPMP.log("Entered testSiteCollectionConnection to test connection for : " + SiteCollectionUrl+" Username "+userName);
-                ClientContext c = new ClientContext(SiteCollectionUrl);
+                using ClientContext c = new ClientContext(SiteCollectionUrl);
                 c.Credentials = new NetworkCredential(getUserAlone(userName), password, getDomainAlone(userName));
                 
                 Microsoft.SharePoint.Client.Site site = c.Site;

@@ -493,7 +493,7 @@ namespace SPMP
             {
                 log("roleAssignmentsOf Exception : " + e);
             }
-            return null;
+            return Enumerable.Empty<RoleAssignment>();
         }
 
         public static void listRoleAssignmentInformationHelper(string url, string farmId, CredentialSharePoint c, List<SPMPListRoleAssignment> results, bool isOnPremise, bool isServerSide)

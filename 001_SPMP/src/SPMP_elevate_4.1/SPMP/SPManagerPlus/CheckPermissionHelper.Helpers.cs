@@ -53,13 +53,13 @@ namespace SPMP
                     {
                         if (isGivenDirectly)
                             checkDirectPermissionsForWeb(ctx, web, version, objUser, isSharePointGroup, isTopSite, serverUrl, checkPermList, operationId);
-                        addGroupRows(web.RoleAssignments, "Site", webUrl, isGivenByGroup ? ctx.Site.RootWeb.Title : "", web.Title, web.HasUniqueRoleAssignments);
+                        addGroupRows(web.RoleAssignments, "Site", webUrl, isGivenByGroup ? ctx.Site.RootWeb.Title : "", web.Title, !web.HasUniqueRoleAssignments);
                     },
                     list =>
                     {
                         if (isGivenDirectly)
                             checkDirectPermissionsForList(ctx, list, web, serverUrl, objUser, isSharePointGroup, version, checkPermList, operationId);
-                        addGroupRows(list.RoleAssignments, "List", list.DefaultViewUrl, web.Title, list.Title, list.HasUniqueRoleAssignments);
+                        addGroupRows(list.RoleAssignments, "List", list.DefaultViewUrl, web.Title, list.Title, !list.HasUniqueRoleAssignments);
                     },
                     list =>
                     {
@@ -75,7 +75,7 @@ namespace SPMP
                             foreach (ListItem item in items)
                                 addGroupRows(item.RoleAssignments, item.ParentList.BaseType != BaseType.DocumentLibrary ? "List item"
                                     : item.ContentType.Group.Equals("Document Content Types") ? "Document" : "Folder",
-                                    "-", web.Title, item.DisplayName, item.HasUniqueRoleAssignments);
+                                    "-", web.Title, item.DisplayName, !item.HasUniqueRoleAssignments);
                         }
                     });
             }

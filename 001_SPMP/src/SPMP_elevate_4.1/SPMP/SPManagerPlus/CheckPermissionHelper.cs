@@ -35,7 +35,7 @@ namespace SPMP
                 ctx.Load(topSite);
                 //execute query for loading web, site object
                 ctx.ExecuteQuery();
-                string serverUrl = siteUrl.Replace(topWeb.ServerRelativeUrl, "");
+                string serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 //End -Load client object to be used later
                 //get user Object from group or username
                 var objUser = getObjUser(ctx, user, isSharePointGroup, version);
@@ -59,6 +59,7 @@ namespace SPMP
             }
             catch (Exception e)
             {
+                outputObjList.Add(new SPMPCheckPermission { objectType = "Site Collection", objectUrl = siteUrl, operationId = operationId, siteUrl = siteUrl, siteName = "-", objectTitle = "-", givenBy = "-", permissions = "Error!  " + e.Message });
                 SPMP.log_mgmt("checkPermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
                 return outputObjList;
             }
@@ -100,7 +101,7 @@ namespace SPMP
                 checkPerm.setSiteUrl(webUrl);
                 checkPerm.setSiteName(site.RootWeb.Title);
                 checkPerm.setobjectTitle(web.Title);
-                checkPerm.setIsInherited(web.HasUniqueRoleAssignments);
+                checkPerm.setIsInherited(!web.HasUniqueRoleAssignments);
                 if (collRoleAssignmentsForWeb.ToList().Count != 0)
                 {
                     RoleDefinitionBindingCollection collRoleDefinitionsForWeb = collRoleAssignmentsForWeb.FirstOrDefault().RoleDefinitionBindings;
@@ -161,7 +162,7 @@ namespace SPMP
                 checkPerm.setSiteUrl(webUrl);
                 checkPerm.setSiteName(web.Title);
                 checkPerm.setobjectTitle(list.Title);
-                checkPerm.setIsInherited(list.HasUniqueRoleAssignments);
+                checkPerm.setIsInherited(!list.HasUniqueRoleAssignments);
                 if (collRoleAssignmentsForList.ToList().Count != 0)
                 {
                     RoleDefinitionBindingCollection collRoleDefinitionsForList = collRoleAssignmentsForList.FirstOrDefault().RoleDefinitionBindings;
@@ -244,7 +245,7 @@ namespace SPMP
                         checkPermListItem.setSiteUrl(webUrl);
                         checkPermListItem.setSiteName(web.Title);
                         checkPermListItem.setobjectTitle(listItem.DisplayName);
-                        checkPermListItem.setIsInherited(listItem.HasUniqueRoleAssignments);
+                        checkPermListItem.setIsInherited(!listItem.HasUniqueRoleAssignments);
 
 
                         var collRoleAssignmentsListItem = context.LoadQuery(listItem.RoleAssignments.Where(roleAssg => roleAssg.Member.Id == objUser.Id));
