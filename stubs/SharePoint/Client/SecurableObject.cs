@@ -78,10 +78,7 @@ namespace Microsoft.SharePoint.Client
         {
             get
             {
-                SiteCollection site = Ctx.SiteData;
-                SiteUser caller = Ctx.Credentials == null ? null : site.FindUser(Ctx.LoginName);
-                var permissions = caller == null ? null : site.PermissionsOf(caller, EffectiveScope.RoleAssignments).ToList();
-                if (permissions != null && !permissions.Contains("FullMask") && !permissions.Contains("EnumeratePermissions"))
+                if (Ctx.Credentials != null && Ctx.SiteData.FindUser(Ctx.LoginName) != null && !PermissionsOf(Ctx.LoginName).Has(PermissionKind.EnumeratePermissions))
                     throw new ServerException("Access denied. You do not have permission to perform this action or access this resource.");
                 return EffectiveScope.RoleAssignments.ToList();
             }
