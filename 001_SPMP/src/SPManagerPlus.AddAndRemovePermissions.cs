@@ -18,7 +18,7 @@ namespace SPMP
               Boolean isSharePointGroup, string permissionLevels, Boolean isCascadeToSubsite, Boolean isCascadeToList, Boolean isCascadeToListItem, Int64 operationId)
         {
 
-            List<ManagementActionResult> ltvMgmResult = new List<ManagementActionResult>();
+            List<ManagementActionResult> managementActionResult = new List<ManagementActionResult>();
             ManagementActionResult spmpResult = new ManagementActionResult();
             bool isOnPremise = true;
             try
@@ -33,7 +33,7 @@ namespace SPMP
                 String serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 Principal objUser = getObjUser(context, user, isSharePointGroup, version);
                 addPermissionsHelper(context, web, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true,
-                  serverUrl, ltvMgmResult, operationId);
+                  serverUrl, managementActionResult, operationId);
 
                 if (isCascadeToSubsite == true || isCascadeToList == true || isCascadeToListItem == true)
                 {
@@ -42,10 +42,10 @@ namespace SPMP
                     foreach (Web subsite in subsites)
                     {
                         addPermissionsHelper(context, subsite, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, false,
-                 serverUrl, ltvMgmResult, operationId);
+                 serverUrl, managementActionResult, operationId);
                     }
                 }
-                return ltvMgmResult;
+                return managementActionResult;
             }
             catch (Exception e)
             {
@@ -56,26 +56,26 @@ namespace SPMP
                 spmpResult.setobjectType("Site Collection");
                 spmpResult.setStatus("Failed");
                 spmpResult.setDetails(e.Message);
-                ltvMgmResult.Add(spmpResult);
+                managementActionResult.Add(spmpResult);
                 log_mgmt("addPermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
-                return ltvMgmResult;
+                return managementActionResult;
             }
         }
 
         public static void addPermissionToWeb(ClientContext context, Web web, string version, Principal objUser,
          bool isSharePointGroup, string permLevels, bool isTopSite, string serverUrl, List<ManagementActionResult> spmpResult, Int64 operationId)
         {
-            ManagementActionResult tvResult = new ManagementActionResult();
+            ManagementActionResult result = new ManagementActionResult();
             StringBuilder detailsMsg = new StringBuilder();
             String siteUrl = serverUrl + web.ServerRelativeUrl;
             try
             {
 
-                tvResult.setoperationId(operationId);
-                tvResult.setOccured(getCurrentTime());
-                tvResult.setSiteUrl(siteUrl);
-                tvResult.setUserName(objUser.LoginName);
-                tvResult.setobjectType("Site");
+                result.setoperationId(operationId);
+                result.setOccured(getCurrentTime());
+                result.setSiteUrl(siteUrl);
+                result.setUserName(objUser.LoginName);
+                result.setobjectType("Site");
                 RoleDefinitionBindingCollection collRoleDefinitionBinding = new RoleDefinitionBindingCollection(context);
                 log_mgmt("add to site" + siteUrl);
                 string[] permissionLevels = permLevels.Split(',');
@@ -90,15 +90,15 @@ namespace SPMP
                 detailsMsg.Append(" permissions assigned to ");
                 detailsMsg.Append(siteUrl);
                 detailsMsg.Append(" successfully.");
-                tvResult.setStatus("Success");
-                tvResult.setDetails(detailsMsg.ToString());
-                spmpResult.Add(tvResult);
+                result.setStatus("Success");
+                result.setDetails(detailsMsg.ToString());
+                spmpResult.Add(result);
             }
             catch (Exception e)
             {
-                tvResult.setStatus("Failed");
-                tvResult.setDetails(e.Message);
-                spmpResult.Add(tvResult);
+                result.setStatus("Failed");
+                result.setDetails(e.Message);
+                spmpResult.Add(result);
                 log_mgmt("addPermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
 
 
@@ -107,16 +107,16 @@ namespace SPMP
         public static void addPermissionToList(ClientContext context, List list, Web web, string serverUrl, Principal objUser,
          bool isSharePointGroup, string version, string permLevels, List<ManagementActionResult> spmpResult, Int64 operationId)
         {
-            ManagementActionResult tvResult = new ManagementActionResult();
+            ManagementActionResult result = new ManagementActionResult();
             StringBuilder detailsMsg = new StringBuilder();
             String siteUrl = serverUrl + web.ServerRelativeUrl;
             try
             {
-                tvResult.setoperationId(operationId);
-                tvResult.setOccured(getCurrentTime());
-                tvResult.setSiteUrl(siteUrl);
-                tvResult.setUserName(objUser.LoginName);
-                tvResult.setobjectType("List");
+                result.setoperationId(operationId);
+                result.setOccured(getCurrentTime());
+                result.setSiteUrl(siteUrl);
+                result.setUserName(objUser.LoginName);
+                result.setobjectType("List");
                 RoleDefinitionBindingCollection collRoleDefinitionBinding = new RoleDefinitionBindingCollection(context);
                 log_mgmt("adding to List: " + list.Title);
                 string[] permissionLevels = permLevels.Split(',');
@@ -132,15 +132,15 @@ namespace SPMP
                 detailsMsg.Append(" sucessfully.");
                 list.RoleAssignments.Add(objUser, collRoleDefinitionBinding);
                 context.ExecuteQuery();
-                tvResult.setStatus("Success");
-                tvResult.setDetails(detailsMsg.ToString());
-                spmpResult.Add(tvResult);
+                result.setStatus("Success");
+                result.setDetails(detailsMsg.ToString());
+                spmpResult.Add(result);
             }
             catch (Exception e)
             {
-                tvResult.setStatus("Failed");
-                tvResult.setDetails(e.Message);
-                spmpResult.Add(tvResult);
+                result.setStatus("Failed");
+                result.setDetails(e.Message);
+                spmpResult.Add(result);
                 log_mgmt("addPermissionTo List Exception: " + e.Message + "stack trace:" + e.StackTrace);
 
             }
@@ -148,7 +148,7 @@ namespace SPMP
         public static void addPermissionToListItems(ClientContext context, List list, Web web, string serverUrl, Principal objUser,
          bool isSharePointGroup, string version, string permLevels, List<ManagementActionResult> spmpResult, Int64 operationId)
         {
-            ManagementActionResult tvResult = new ManagementActionResult();
+            ManagementActionResult result = new ManagementActionResult();
             StringBuilder detailsMsg = new StringBuilder();
             String siteUrl = serverUrl + web.ServerRelativeUrl;
             try
@@ -172,26 +172,26 @@ namespace SPMP
                 foreach (ListItem item in items)
                 {
                     StringBuilder detailsItemMsg = new StringBuilder();
-                    ManagementActionResult tvItemResult = new ManagementActionResult();
+                    ManagementActionResult itemResult = new ManagementActionResult();
                     try
                     {
-                        tvItemResult.setSiteUrl(siteUrl);
-                        tvItemResult.setUserName(objUser.LoginName);
-                        tvItemResult.setoperationId(operationId);
-                        tvItemResult.setOccured(getCurrentTime());
+                        itemResult.setSiteUrl(siteUrl);
+                        itemResult.setUserName(objUser.LoginName);
+                        itemResult.setoperationId(operationId);
+                        itemResult.setOccured(getCurrentTime());
                         if (item.ParentList.BaseType != BaseType.DocumentLibrary)
                         {
-                            tvItemResult.setobjectType("List item");
+                            itemResult.setobjectType("List item");
                         }
                         else
                         {
                             if (item.ContentType.Group.Equals("Document Content Types"))
                             {
-                                tvItemResult.setobjectType("Document");
+                                itemResult.setobjectType("Document");
                             }
                             else
                             {
-                                tvItemResult.setobjectType("Folder");
+                                itemResult.setobjectType("Folder");
                             }
                         }
                         detailsItemMsg.Append(detailsMsg.ToString());
@@ -200,15 +200,15 @@ namespace SPMP
                         detailsItemMsg.Append(" sucessfully.");
                         item.RoleAssignments.Add(objUser, collRoleDefinitionBinding);
                         context.ExecuteQuery();
-                        tvItemResult.setStatus("Success");
-                        tvItemResult.setDetails(detailsItemMsg.ToString());
-                        spmpResult.Add(tvItemResult);
+                        itemResult.setStatus("Success");
+                        itemResult.setDetails(detailsItemMsg.ToString());
+                        spmpResult.Add(itemResult);
                     }
                     catch (Exception e)
                     {
-                        tvItemResult.setStatus("Failed");
-                        tvItemResult.setDetails(e.Message);
-                        spmpResult.Add(tvItemResult);
+                        itemResult.setStatus("Failed");
+                        itemResult.setDetails(e.Message);
+                        spmpResult.Add(itemResult);
                         log("addPermissionTo ListItem Exception: " + e.Message + "stack trace:" + e.StackTrace);
                     }
                 }
@@ -216,13 +216,13 @@ namespace SPMP
             catch (Exception e)
             {
 
-                tvResult.setSiteUrl(context.Url);
-                tvResult.setOccured(getCurrentTime());
-                tvResult.setoperationId((Int32)operationId);
-                tvResult.setobjectType("List Item Collection");
-                tvResult.setStatus("Failed");
-                tvResult.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
-                spmpResult.Add(tvResult);
+                result.setSiteUrl(context.Url);
+                result.setOccured(getCurrentTime());
+                result.setoperationId((Int32)operationId);
+                result.setobjectType("List Item Collection");
+                result.setStatus("Failed");
+                result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
+                spmpResult.Add(result);
                 log("addPermissions ListItem Collection Exception: " + e.Message + " stack trace: " + e.StackTrace);
             }
         }
@@ -231,7 +231,7 @@ namespace SPMP
           Boolean isRemoveAllPerms, Int64 operationId)
         {
 
-            List<ManagementActionResult> ltvMgmResult = new List<ManagementActionResult>();
+            List<ManagementActionResult> managementActionResult = new List<ManagementActionResult>();
             ManagementActionResult spmpResult = new ManagementActionResult();
             bool isOnPremise = true;
 
@@ -247,7 +247,7 @@ namespace SPMP
                 String serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                 Principal objUser = getObjUser(context, user, isSharePointGroup, version);
                 removePermissionsHelper(context, web, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, true,
-                  isRemoveAllPerms, serverUrl, ltvMgmResult, operationId);
+                  isRemoveAllPerms, serverUrl, managementActionResult, operationId);
 
                 if (isCascadeToSubsite == true || isCascadeToList == true || isCascadeToListItem == true)
                 {
@@ -256,11 +256,11 @@ namespace SPMP
                     foreach (Web subsite in subsites)
                     {
                         removePermissionsHelper(context, subsite, version, objUser, isSharePointGroup, permissionLevels, isCascadeToSubsite, isCascadeToList, isCascadeToListItem,
-                         false, isRemoveAllPerms, serverUrl, ltvMgmResult, operationId);
+                         false, isRemoveAllPerms, serverUrl, managementActionResult, operationId);
                     }
                 }
                 log_mgmt("Removing permissions finished");
-                return ltvMgmResult;
+                return managementActionResult;
             }
             catch (Exception e)
             {
@@ -271,9 +271,9 @@ namespace SPMP
                 spmpResult.setobjectType("Site Collection");
                 spmpResult.setStatus("Failed");
                 spmpResult.setDetails(e.Message);
-                ltvMgmResult.Add(spmpResult);
+                managementActionResult.Add(spmpResult);
                 log_mgmt("removePermissions Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
-                return ltvMgmResult;
+                return managementActionResult;
             }
         }
     }

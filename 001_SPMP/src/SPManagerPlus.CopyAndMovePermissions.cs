@@ -19,7 +19,7 @@ namespace SPMP
     {
 		public static void copyPermssionForListItems(ClientContext context, List list, Web web, string serverUrl, Principal objUser1, Boolean isSharePointGroup1, Principal objUser2, Boolean isSharePointGroup2, String version, List<ManagementActionResult> managementActionResult, long operationId)
 		{
-			ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+			ManagementActionResult result = new ManagementActionResult();
 			StringBuilder message = new StringBuilder();
 			log_mgmt("copying permission for ListItems");
 			string weburl = serverUrl + web.ServerRelativeUrl;
@@ -32,7 +32,7 @@ namespace SPMP
 				context.ExecuteQuery();
 				foreach (var item in itemcol)
 				{
-					StringBuilder obj_mgmt_failure_details = new StringBuilder();
+					StringBuilder messageForListItem = new StringBuilder();
 					string roleDefinitionsAppended = "";
 					log_mgmt("inside foreach for listItem: " + item.DisplayName);
 					ManagementActionResult manageListItemResult = new ManagementActionResult();
@@ -69,14 +69,14 @@ namespace SPMP
 							context.ExecuteQuery();
 							roleDefinitionsAppended = getRoleDefinitionsAppended(roleDefinitions);
 						}
-						obj_mgmt_failure_details.Append(roleDefinitionsAppended);
-						obj_mgmt_failure_details.Append("  permissions copied to ListItem ");
-						obj_mgmt_failure_details.Append(item.DisplayName.ToString());
-						obj_mgmt_failure_details.Append(" from ");
-						obj_mgmt_failure_details.Append(objUser1.LoginName);
-						obj_mgmt_failure_details.Append(" sucessfully.");
+						messageForListItem.Append(roleDefinitionsAppended);
+						messageForListItem.Append("  permissions copied to ListItem ");
+						messageForListItem.Append(item.DisplayName.ToString());
+						messageForListItem.Append(" from ");
+						messageForListItem.Append(objUser1.LoginName);
+						messageForListItem.Append(" sucessfully.");
 						manageListItemResult.setStatus("Success");
-						manageListItemResult.setDetails(obj_mgmt_failure_details.ToString());
+						manageListItemResult.setDetails(messageForListItem.ToString());
 						managementActionResult.Add(manageListItemResult);
 					}
 					catch (Exception e)
@@ -93,13 +93,13 @@ namespace SPMP
 			}
 			catch (Exception e)
 			{
-				obj_mag_action_result.setSiteUrl(context.Url);
-				obj_mag_action_result.setoperationId(operationId);
-				obj_mag_action_result.setOccured(getCurrentTime());
-				obj_mag_action_result.setobjectType("List Item Collection");
-				obj_mag_action_result.setStatus("Failed");
-				obj_mag_action_result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
-				managementActionResult.Add(obj_mag_action_result);
+				result.setSiteUrl(context.Url);
+				result.setoperationId(operationId);
+				result.setOccured(getCurrentTime());
+				result.setobjectType("List Item Collection");
+				result.setStatus("Failed");
+				result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
+				managementActionResult.Add(result);
 				log_mgmt("copyPermissionsForList ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
 			}
 		}
@@ -146,18 +146,18 @@ namespace SPMP
 	public static void movePermissionsForWeb(ClientContext context, Web web, String version, Principal objUser1, Boolean isSharepointGroup1, Boolean isTopSite, String serverUrl, List<ManagementActionResult> managementActionResult, long operationId)
 	{
 
-		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+		ManagementActionResult result = new ManagementActionResult();
 		StringBuilder message = new StringBuilder();
 		string weburl = serverUrl + web.ServerRelativeUrl;
 		string roleDefinitionsAppended = "";
 		log_mgmt("moving permission for web:" + weburl);
 		try
 		{
-			obj_mag_action_result.setSiteUrl(weburl);
-			obj_mag_action_result.setUserName(objUser1.LoginName);
-			obj_mag_action_result.setobjectType("Site");
-			obj_mag_action_result.setoperationId(operationId);
-			obj_mag_action_result.setOccured(getCurrentTime());
+			result.setSiteUrl(weburl);
+			result.setUserName(objUser1.LoginName);
+			result.setobjectType("Site");
+			result.setoperationId(operationId);
+			result.setOccured(getCurrentTime());
 			log_mgmt("principals received");
 			log_mgmt("id1:" + objUser1.Id + "  " + objUser1.LoginName);
 			var roleAssignments = context.LoadQuery(web.RoleAssignments.Where(roleAssg => (roleAssg.Member.Id == objUser1.Id)));
@@ -181,15 +181,15 @@ namespace SPMP
 			message.Append("  permissions moved from ");
 			message.Append(objUser1.LoginName);
 			message.Append(" successfully.");
-			obj_mag_action_result.setStatus("Success");
-			obj_mag_action_result.setDetails(message.ToString());
-			managementActionResult.Add(obj_mag_action_result);
+			result.setStatus("Success");
+			result.setDetails(message.ToString());
+			managementActionResult.Add(result);
 		}
 		catch (Exception e)
 		{
-			obj_mag_action_result.setStatus("Failed");
-			obj_mag_action_result.setDetails(e.Message);
-			managementActionResult.Add(obj_mag_action_result);
+			result.setStatus("Failed");
+			result.setDetails(e.Message);
+			managementActionResult.Add(result);
 			log_mgmt("movePermissionsForWeb ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
 		}
 
@@ -198,18 +198,18 @@ namespace SPMP
 
 	public static void movePermssionForList(ClientContext context, List list, Web web, String serverUrl, Principal objUser1, Boolean isSharePointGroup1, String version, List<ManagementActionResult> managementActionResult, long operationId)
 	{
-		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+		ManagementActionResult result = new ManagementActionResult();
 		StringBuilder message = new StringBuilder();
 		log_mgmt("moving permission for List");
 		string weburl = serverUrl + web.ServerRelativeUrl;
 		string roleDefinitionsAppended = "";
 		try
 		{
-			obj_mag_action_result.setSiteUrl(weburl);
-			obj_mag_action_result.setUserName(objUser1.LoginName);
-			obj_mag_action_result.setobjectType("List");
-			obj_mag_action_result.setoperationId(operationId);
-			obj_mag_action_result.setOccured(getCurrentTime());
+			result.setSiteUrl(weburl);
+			result.setUserName(objUser1.LoginName);
+			result.setobjectType("List");
+			result.setoperationId(operationId);
+			result.setOccured(getCurrentTime());
 			var roleAssignments = context.LoadQuery(list.RoleAssignments.Where(roleAssg => (roleAssg.Member.Id == objUser1.Id)));
 			context.ExecuteQuery();
 			RoleDefinitionBindingCollection roleDefinitions = new RoleDefinitionBindingCollection(context);
@@ -230,22 +230,22 @@ namespace SPMP
 			message.Append("  permissions moved from List ");
 			message.Append(list.Title.ToString());
 			message.Append(" sucessfully.");
-			obj_mag_action_result.setStatus("Success");
-			obj_mag_action_result.setDetails(message.ToString());
-			managementActionResult.Add(obj_mag_action_result);
+			result.setStatus("Success");
+			result.setDetails(message.ToString());
+			managementActionResult.Add(result);
 		}
 		catch (Exception e)
 		{
-			obj_mag_action_result.setStatus("Failed");
-			obj_mag_action_result.setDetails(e.Message);
-			managementActionResult.Add(obj_mag_action_result);
+			result.setStatus("Failed");
+			result.setDetails(e.Message);
+			managementActionResult.Add(result);
 			log_mgmt("movePermissionsForList ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
 		}
 	}
 
 	public static void movePermssionForListItems(ClientContext context, List list, Web web, String serverUrl, Principal objUser1, Boolean isSharePointGroup1, String version, List<ManagementActionResult> managementActionResult, long operationId)
 	{
-		ManagementActionResult obj_mag_action_result = new ManagementActionResult();
+		ManagementActionResult result = new ManagementActionResult();
 		StringBuilder message = new StringBuilder();
 		string weburl = serverUrl + web.ServerRelativeUrl;
 
@@ -258,7 +258,7 @@ namespace SPMP
 			context.ExecuteQuery();
 			foreach (var item in itemcol)
 			{
-				StringBuilder obj_mgmt_failure_details = new StringBuilder();
+				StringBuilder messageForListItem = new StringBuilder();
 				string roleDefinitionsAppended = "";
 				ManagementActionResult manageListItemResult = new ManagementActionResult();
 				try
@@ -298,12 +298,12 @@ namespace SPMP
 						item.Update();
 						context.ExecuteQuery();
 					}
-					obj_mgmt_failure_details.Append(roleDefinitionsAppended);
-					obj_mgmt_failure_details.Append("  permissions moved from ListItem ");
-					obj_mgmt_failure_details.Append(item.DisplayName.ToString());
-					obj_mgmt_failure_details.Append(" sucessfully.");
+					messageForListItem.Append(roleDefinitionsAppended);
+					messageForListItem.Append("  permissions moved from ListItem ");
+					messageForListItem.Append(item.DisplayName.ToString());
+					messageForListItem.Append(" sucessfully.");
 					manageListItemResult.setStatus("Success");
-					manageListItemResult.setDetails(obj_mgmt_failure_details.ToString());
+					manageListItemResult.setDetails(messageForListItem.ToString());
 					managementActionResult.Add(manageListItemResult);
 				}
 				catch (Exception e)
@@ -320,13 +320,13 @@ namespace SPMP
 		}
 		catch (Exception e)
 		{
-			obj_mag_action_result.setSiteUrl(context.Url);
-			obj_mag_action_result.setoperationId(operationId);
-			obj_mag_action_result.setOccured(getCurrentTime());
-			obj_mag_action_result.setobjectType("List Item Collection");
-			obj_mag_action_result.setStatus("Failed");
-			obj_mag_action_result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
-			managementActionResult.Add(obj_mag_action_result);
+			result.setSiteUrl(context.Url);
+			result.setoperationId(operationId);
+			result.setOccured(getCurrentTime());
+			result.setobjectType("List Item Collection");
+			result.setStatus("Failed");
+			result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
+			managementActionResult.Add(result);
 			log_mgmt("copyPermissionsForList ExceptionForWeb \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace);
 		}
 	}

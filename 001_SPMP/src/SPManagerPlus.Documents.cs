@@ -110,12 +110,12 @@ namespace SPMP
                 cq.ChangeTokenStart = new ChangeToken() { StringValue = startChangeToken };
                 if (!String.IsNullOrEmpty(endChangeToken))
                     cq.ChangeTokenEnd = new ChangeToken() { StringValue = endChangeToken };
-                ChangeCollection dd = s.GetChanges(cq);
-                ctx.Load(dd);
+                ChangeCollection changes = s.GetChanges(cq);
+                ctx.Load(changes);
                 ctx.ExecuteQuery();
-                List<ChangeItem> deletedItemIDs = dd.OfType<ChangeItem>().Where(t => t.ChangeType == ChangeType.DeleteObject)
+                List<ChangeItem> deletedItemIDs = changes.OfType<ChangeItem>().Where(t => t.ChangeType == ChangeType.DeleteObject)
                     .GroupBy(t => t.UniqueId).Select(g => g.First()).ToList();
-                List<ChangeItem> changedItems = dd.OfType<ChangeItem>().Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)
+                List<ChangeItem> changedItems = changes.OfType<ChangeItem>().Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)
                     .GroupBy(t => t.UniqueId).Select(g => g.First()).Where(t => !deletedItemIDs.Any(d => d.UniqueId == t.UniqueId)).ToList();
                 foreach (ChangeItem t in changedItems)
                 {

@@ -29,7 +29,7 @@ namespace SPMP
             try
             {
                 log("Entered syncingSharePointDataSiteCollection to get " + baseTableToFill + " for sitecollection : " + siteUrl);
-                bool isOnline = true;
+                bool isOnPremise = true;
 
                 CredentialSharePoint credentialSharePoint = new CredentialSharePoint();
                 credentialSharePoint.setUserName(userName);
@@ -38,82 +38,82 @@ namespace SPMP
                 {
                     List<SPMPSite> siteCollectionModelList = new List<SPMPSite>();
                     if (compatibility.Contains("15"))
-                        siteInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, siteCollectionModelList, isOnline, isServerSide);
+                        siteInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, siteCollectionModelList, isOnPremise, isServerSide);
                     else
-                        siteInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, siteCollectionModelList, isOnline, isServerSide);
+                        siteInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, siteCollectionModelList, isOnPremise, isServerSide);
                     return siteCollectionModelList;
                 }
                 else if (baseTableToFill.Equals("Sites"))
                 {
                     List<SPMPWeb> webModelList = new List<SPMPWeb>();
                     if (compatibility.Contains("15"))
-                        webInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, webModelList, true, isOnline, isServerSide);
+                        webInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, webModelList, true, isOnPremise, isServerSide);
                     else
-                        webInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, webModelList, true, isOnline, isServerSide);
+                        webInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, webModelList, true, isOnPremise, isServerSide);
                     return webModelList;
                 }
                 else if (baseTableToFill.Equals("Lists"))
                 {
                     List<SPMPList> listModelList = new List<SPMPList>();
                     if (compatibility.Contains("15"))
-                        listInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, false, isOnline, isServerSide);
+                        listInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, false, isOnPremise, isServerSide);
                     else
-                        listInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, false, isOnline, isServerSide);
+                        listInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, false, isOnPremise, isServerSide);
                     return listModelList;
                 }
                 else if (baseTableToFill.Equals("DocumentLibraries"))
                 {
                     List<SPMPList> listModelList = new List<SPMPList>();
                     if (compatibility.Contains("15"))
-                        listInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, true, isOnline, isServerSide);
+                        listInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, true, isOnPremise, isServerSide);
                     else
-                        listInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, true, isOnline, isServerSide);
+                        listInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, listModelList, true, isOnPremise, isServerSide);
                     return listModelList;
                 }
                 else if (baseTableToFill.Equals("Groups")||baseTableToFill.Equals("MgmtGroups"))
                 {
                     List<SPMPGroup> groupModelList = new List<SPMPGroup>();
                     if (compatibility.Contains("15"))
-                        groupInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, groupModelList, isOnline, isServerSide);
+                        groupInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, groupModelList, isOnPremise, isServerSide);
                     else
-                        groupInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, groupModelList, isOnline, isServerSide);
+                        groupInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, groupModelList, isOnPremise, isServerSide);
                     return groupModelList;
                 }
                 else if (baseTableToFill.Equals("Users"))
                 {
                     List<SPMPUser> userModelList = new List<SPMPUser>();
                     if (compatibility.Contains("15"))
-                        userInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, userModelList, isOnline, isServerSide);
+                        userInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, userModelList, isOnPremise, isServerSide);
                     else
-                        userInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, userModelList, isOnline, isServerSide);
+                        userInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, userModelList, isOnPremise, isServerSide);
                     return userModelList;
                 }
                 else if (baseTableToFill.Equals("Folders"))
                 {
                     List<SPMPFolder> folderModelList = new List<SPMPFolder>();
-                    folderInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, folderModelList, isOnline, isServerSide);
+                    folderInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, folderModelList, isOnPremise, isServerSide);
                     return folderModelList;
                 }
                 else if (baseTableToFill.Equals("Files"))
                 {
-                    List<SPMPFile> ifileModelList = new List<SPMPFile>();
+                    List<SPMPFile> fileModelList = new List<SPMPFile>();
                     if(compatibility.Contains("15"))
-                        fileInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, ifileModelList, isOnline, isServerSide);
+                        fileInformationHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, fileModelList, isOnPremise, isServerSide);
                     else
-                    fileInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, ifileModelList, isOnline, isServerSide);
-                    return ifileModelList;
+                    fileInformationHelper2010(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, fileModelList, isOnPremise, isServerSide);
+                    return fileModelList;
                 }
                 else if (baseTableToFill.Equals("RoleDefinitions"))
                 {
                     List<SPMPRoleDefinition> roleDefinitionModelList = new List<SPMPRoleDefinition>();
-                    siteRoleDefinitionsAndPermissionsHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, roleDefinitionModelList,  isOnline, isServerSide);
+                    siteRoleDefinitionsAndPermissionsHelper(siteUrl, contentDatabaseId, webAppId, farmId, credentialSharePoint, roleDefinitionModelList,  isOnPremise, isServerSide);
                     return roleDefinitionModelList;
                 }
                 else if (baseTableToFill.Equals("RoleAssignments"))
                 {
                     List<SPMPRoleAssignment> roleAssignmentModelList = new List<SPMPRoleAssignment>();
                     siteRoleAssignmentsAndMemberHelper(siteUrl, contentDatabaseId, webAppId, farmId,
-                        credentialSharePoint, roleAssignmentModelList, isOnline, isServerSide,null,null); 
+                        credentialSharePoint, roleAssignmentModelList, isOnPremise, isServerSide,null,null); 
                     return roleAssignmentModelList;
                 }
                 else if (baseTableToFill.Equals("UserAndPermissions"))
@@ -121,25 +121,25 @@ namespace SPMP
                     List<SPMPUserPermissions> userPermissionsList = new List<SPMPUserPermissions>();
                     if(compatibility.Contains("15"))
                         userPermissions2013(siteUrl, contentDatabaseId, webAppId, farmId,
-                        credentialSharePoint, userPermissionsList, isOnline, isServerSide);
+                        credentialSharePoint, userPermissionsList, isOnPremise, isServerSide);
                     else
                         userPermissions2010(siteUrl, contentDatabaseId, webAppId, farmId,
-                        credentialSharePoint, userPermissionsList, isOnline, isServerSide);
+                        credentialSharePoint, userPermissionsList, isOnPremise, isServerSide);
                     return userPermissionsList;
                 }
                 else if (baseTableToFill.Equals("ListRoleAssignments"))
                 {
                     List<SPMPListRoleAssignment> listRoleAssignsList = new List<SPMPListRoleAssignment>();
-                    listRoleAssignmentInformationHelper(siteUrl, farmId, credentialSharePoint, listRoleAssignsList,  isOnline, isServerSide);
+                    listRoleAssignmentInformationHelper(siteUrl, farmId, credentialSharePoint, listRoleAssignsList,  isOnPremise, isServerSide);
                     return listRoleAssignsList;
                 }
                 else if (baseTableToFill.Equals("SPMPUserAndGroup"))
                 {
                     List<SPMPUserAndGroup> userAndGroupList = new List<SPMPUserAndGroup>();
                     if (compatibility.Contains("15"))
-                        userAndGroupInformationHelper(siteUrl, farmId, credentialSharePoint, userAndGroupList, isOnline, isServerSide);
+                        userAndGroupInformationHelper(siteUrl, farmId, credentialSharePoint, userAndGroupList, isOnPremise, isServerSide);
                     else
-                        userAndGroupInformationHelper2010(siteUrl, farmId, credentialSharePoint, userAndGroupList, isOnline, isServerSide);
+                        userAndGroupInformationHelper2010(siteUrl, farmId, credentialSharePoint, userAndGroupList, isOnPremise, isServerSide);
                     return userAndGroupList;
                 }
                 return null;
@@ -159,10 +159,10 @@ namespace SPMP
                 using ClientContext context = new ClientContext(SiteCollectionUrl);
                 SharePointOnlineCredentials scredentials = new SharePointOnlineCredentials(userName, stringToSecureString(password));
                 context.Credentials = scredentials;
-                Microsoft.SharePoint.Client.Site site1 = context.Site;
-                context.Load(site1);
+                Microsoft.SharePoint.Client.Site site = context.Site;
+                context.Load(site);
                 context.ExecuteQuery();
-                    return "success:site_collection_id: " + site1.Id;
+                    return "success:site_collection_id: " + site.Id;
             }
             catch (System.Exception e)
             {
@@ -178,10 +178,10 @@ namespace SPMP
                 using ClientContext context = new ClientContext(SiteCollectionUrl);
                 SharePointOnlineCredentials scredentials = new SharePointOnlineCredentials(userName, stringToSecureString(password));
                 context.Credentials = scredentials;
-                Microsoft.SharePoint.Client.Site site1 = context.Site;
-                context.Load(site1);
+                Microsoft.SharePoint.Client.Site site = context.Site;
+                context.Load(site);
                 context.ExecuteQuery();
-                return site1.Id.ToString();
+                return site.Id.ToString();
             }
             catch (System.Exception e)
             {
@@ -250,7 +250,7 @@ namespace SPMP
 
         public static List<Web> getWebByIDs(List<Guid> guids, ClientContext ctx, params Expression<Func<Web, object>>[] retrievals)
         {
-            List<Web> ws = new List<Web>();
+            List<Web> webs = new List<Web>();
             try
             {
                 Microsoft.SharePoint.Client.Site site = ctx.Site;
@@ -259,9 +259,9 @@ namespace SPMP
                     Web w = site.OpenWebById(id);
                     ctx.Load(w, retrievals);
                     ctx.ExecuteQuery();
-                    ws.Add(w);
+                    webs.Add(w);
                 }
-                return ws;
+                return webs;
             }
             catch (System.Exception e)
             {
@@ -272,7 +272,7 @@ namespace SPMP
 
         public static List<Group> getGroupByIDs(List<int> ids, ClientContext ctx, params Expression<Func<Group, object>>[] retrievals)
         {
-            List<Group> ws = new List<Group>();
+            List<Group> groups = new List<Group>();
             try
             {
                 Microsoft.SharePoint.Client.Site site = ctx.Site;
@@ -282,9 +282,9 @@ namespace SPMP
                     Group g = web.SiteGroups.GetById(id);
                     ctx.Load(g, retrievals);
                     ctx.ExecuteQuery();
-                    ws.Add(g);
+                    groups.Add(g);
                 }
-                return ws;
+                return groups;
             }
             catch (System.Exception e)
             {
@@ -295,7 +295,7 @@ namespace SPMP
 
         public static List<User> getUserByIDs(List<int> ids, ClientContext ctx, params Expression<Func<User, object>>[] retrievals)
         {
-            List<User> ws = new List<User>();
+            List<User> users = new List<User>();
             try
             {
                 Microsoft.SharePoint.Client.Site site = ctx.Site;
@@ -305,9 +305,9 @@ namespace SPMP
                     User u = web.SiteUsers.GetById(id);
                     ctx.Load(u, retrievals);
                     ctx.ExecuteQuery();
-                    ws.Add(u);
+                    users.Add(u);
                 }
-                return ws;
+                return users;
             }
             catch (System.Exception e)
             {

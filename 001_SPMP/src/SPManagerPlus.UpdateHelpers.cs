@@ -34,12 +34,12 @@ namespace SPMP
                 ClientContext clientContext = getClientContext(url, c.getUserName(), c.getPassword(), isServerSide, isOnPremise);
                 Site s = clientContext.Site;
                 clientContext.Load(s, n => n.Id, n => n.RootWeb.Id);
-                ChangeCollection dd = getChangesFor("Web", clientContext, s, url, startChangeToken, endChangeToken);
-                clientContext.Load(dd);
+                ChangeCollection changes = getChangesFor("Web", clientContext, s, url, startChangeToken, endChangeToken);
+                clientContext.Load(changes);
                 clientContext.ExecuteQuery();
-                List<ChangeWeb> deletedItemIDs = dd.OfType<ChangeWeb>().Where(t => t.ChangeType == ChangeType.DeleteObject)
+                List<ChangeWeb> deletedItemIDs = changes.OfType<ChangeWeb>().Where(t => t.ChangeType == ChangeType.DeleteObject)
                     .GroupBy(t => t.WebId).Select(g => g.First()).ToList();
-                List<Guid> changedItemIDs = dd.OfType<ChangeWeb>().Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)
+                List<Guid> changedItemIDs = changes.OfType<ChangeWeb>().Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)
                     .Select(t => t.WebId).Distinct().Where(id => !deletedItemIDs.Any(d => d.WebId == id)).ToList();
                 webRows(s, getWebByIDs(changedItemIDs, clientContext, webRetrievals(is2010)), url, contentDatabaseId, webAppId, farmId, results, isOnPremise, is2010);
                 List<SPMPDeletedWeb> deletedItemsList = deletedItemIDs.Select(d => new SPMPDeletedWeb { webId = d.WebId, siteId = s.Id, farmId = farmId }).ToList();
@@ -73,12 +73,12 @@ namespace SPMP
                 ClientContext clientContext = getClientContext(url, c.getUserName(), c.getPassword(), isServerSide, isOnPremise);
                 Site s = clientContext.Site;
                 clientContext.Load(s, n => n.Id);
-                ChangeCollection dd = getChangesFor("List", clientContext, s, url, startChangeToken, endChangeToken);
-                clientContext.Load(dd);
+                ChangeCollection changes = getChangesFor("List", clientContext, s, url, startChangeToken, endChangeToken);
+                clientContext.Load(changes);
                 clientContext.ExecuteQuery();
-                List<ChangeList> deletedItemIDs = dd.OfType<ChangeList>().Where(t => t.ChangeType == ChangeType.DeleteObject)
+                List<ChangeList> deletedItemIDs = changes.OfType<ChangeList>().Where(t => t.ChangeType == ChangeType.DeleteObject)
                     .GroupBy(t => t.ListId).Select(g => g.First()).ToList();
-                List<ChangeList> changedItems = dd.OfType<ChangeList>().Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)
+                List<ChangeList> changedItems = changes.OfType<ChangeList>().Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)
                     .GroupBy(t => t.ListId).Select(g => g.First()).Where(t => !deletedItemIDs.Any(d => d.ListId == t.ListId)).ToList();
                 foreach (Web w in getWebByIDs(changedItems.Select(t => t.WebId).Distinct().ToList(), clientContext, w => w.Id, w => w.Title, w => w.ServerRelativeUrl))
                     foreach (ChangeList t in changedItems.Where(t => t.WebId == w.Id))
@@ -110,12 +110,12 @@ namespace SPMP
                 clientContext.Load(s, n => n.Id);
                 Web rootWeb = s.RootWeb;
                 clientContext.Load(rootWeb, w => w.Id, w => w.ServerRelativeUrl, w => w.Title);
-                ChangeCollection dd = getChangesFor("Group", clientContext, s, url, startChangeToken, endChangeToken);
-                clientContext.Load(dd);
+                ChangeCollection changes = getChangesFor("Group", clientContext, s, url, startChangeToken, endChangeToken);
+                clientContext.Load(changes);
                 clientContext.ExecuteQuery();
-                List<ChangeGroup> deletedItemIDs = dd.OfType<ChangeGroup>().Where(t => t.ChangeType == ChangeType.DeleteObject)
+                List<ChangeGroup> deletedItemIDs = changes.OfType<ChangeGroup>().Where(t => t.ChangeType == ChangeType.DeleteObject)
                     .GroupBy(t => t.GroupId).Select(g => g.First()).ToList();
-                List<int> changedItemIDs = dd.OfType<ChangeGroup>()
+                List<int> changedItemIDs = changes.OfType<ChangeGroup>()
                     .Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update || t.ChangeType == ChangeType.MemberAdd || t.ChangeType == ChangeType.MemberDelete)
                     .Select(t => t.GroupId).Distinct().Where(id => !deletedItemIDs.Any(d => d.GroupId == id)).ToList();
                 foreach (Group d in getGroupByIDs(changedItemIDs, clientContext, groupRetrievals(true)))

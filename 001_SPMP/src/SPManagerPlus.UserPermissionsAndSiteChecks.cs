@@ -37,7 +37,7 @@ namespace SPMP
                     RoleAssignmentCollection roleAssignments = context.Web.RoleAssignments;
                     context.Load(roleAssignments);
                     context.ExecuteQuery();
-                    string firstUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
+                    string serverUrl = new Uri(siteUrl).GetLeftPart(UriPartial.Authority);
                     foreach (RoleAssignment roleAssignment in roleAssignments)
                     {
                         context.Load(roleAssignment, r => r.Member, r => r.RoleDefinitionBindings);
@@ -56,7 +56,7 @@ namespace SPMP
                             sps.setUserTitle(roleAssignment.Member.Title);
                             sps.setUserPermissionEncoding(SPMP.basePermissions(listToBasePermissionsConverter(myGetUserEffectivePermissions(roleAssignment.RoleDefinitionBindings))));
                             sps.setOnPremise(isOnPremise);
-                            sps.setUrl(firstUrl + web.ServerRelativeUrl);
+                            sps.setUrl(serverUrl + web.ServerRelativeUrl);
 
                             results.Add(sps);
                         }
@@ -77,12 +77,12 @@ namespace SPMP
         {
             try
             {
-                BasePermissions base1 = new BasePermissions();
+                BasePermissions permissions = new BasePermissions();
                 foreach (PermissionKind listItem in list)
                 {
-                    base1.Set(listItem);
+                    permissions.Set(listItem);
                 }
-                return base1;
+                return permissions;
                 
             }
             catch (Exception e) { SPMP.log("listToBasePermissionsConverter Exception \n Message : " + e.Message + " \n Stacktrace : " + e.StackTrace); }
@@ -204,9 +204,9 @@ namespace SPMP
                 }
 
             }
-            catch (Exception sp)
+            catch (Exception ex)
             {
-                Console.WriteLine(sp.Message);
+                Console.WriteLine(ex.Message);
             }
         }
 

@@ -27,8 +27,8 @@ namespace SPMP
                 Site site = client.Site;
                 client.Load(site, s => s.Id);
                
-                Web webWeb = site.RootWeb;
-                client.Load(webWeb,w=>w.Id,w=>w.ServerRelativeUrl,w=>w.Title);
+                Web rootWeb = site.RootWeb;
+                client.Load(rootWeb,w=>w.Id,w=>w.ServerRelativeUrl,w=>w.Title);
                 ChangeCollection userChanges = getChangesFor("User",client,site,url,startChangeToken,endChangeToken);
                 client.Load(userChanges);
                 client.ExecuteQuery();
@@ -55,9 +55,9 @@ namespace SPMP
                         contentDatabaseId = contentDatabaseId,
                         webApplicationId = webAppId,
                         farmId = farmId,
-                        webTitle = webWeb.Title,
-                        webUrl = serverUrl + webWeb.ServerRelativeUrl,
-                        webId = webWeb.Id,
+                        webTitle = rootWeb.Title,
+                        webUrl = serverUrl + rootWeb.ServerRelativeUrl,
+                        webId = rootWeb.Id,
                         userId = user.Id,
                         siteId = site.Id,
                         email = user.Email,
@@ -71,12 +71,12 @@ namespace SPMP
                     results.Add(spmpUser);
                 }
                 List<SPMPDeletedUser> deletedUsers = new List<SPMPDeletedUser>();
-                foreach (var changes in groupedChanges)
+                foreach (var deletedUser in groupedChanges)
                 {
                     SPMPDeletedUser user = new SPMPDeletedUser()
                     {
-                        userId = changes.UserId,
-                        siteId = changes.SiteId,
+                        userId = deletedUser.UserId,
+                        siteId = deletedUser.SiteId,
                         farmId = farmId
                     };
                     deletedUsers.Add(user);

@@ -181,22 +181,22 @@ namespace SPMP
                 clientContext.Load(s, n => n.Id);
                 Web rootWeb = s.RootWeb;
                 clientContext.Load(rootWeb,w => w.Id,w => w.Url,w => w.Title);
-                ChangeCollection dd = getChangesFor("Group", clientContext, s, url, startChangeToken, endChangeToken);
-                clientContext.Load(dd);
+                ChangeCollection changes = getChangesFor("Group", clientContext, s, url, startChangeToken, endChangeToken);
+                clientContext.Load(changes);
                 clientContext.ExecuteQuery();
-                List<ChangeGroup> deletedItemIDs = (from x in dd
+                List<ChangeGroup> deletedItemIDs = (from x in changes
                                                     select x as ChangeGroup into t
                                                     where t.ChangeType == ChangeType.DeleteObject
                                                     group t by t.GroupId into g
                                                     select g.First()).ToList<ChangeGroup>();
 
-                distinctGroupIdsToDelete = (from x in dd
+                distinctGroupIdsToDelete = (from x in changes
                                             select x as ChangeGroup into t
                                             where t.ChangeType == ChangeType.DeleteObject
                                             group t by t.GroupId into g
                                             select g.First() into x
                                             select x.GroupId).ToList<int>();
-                List<int> changedItemIDs = (from x in dd
+                List<int> changedItemIDs = (from x in changes
                                             select x as ChangeGroup into t
                                             where ((t.ChangeType == ChangeType.Add) || (t.ChangeType == ChangeType.Update)) || ((t.ChangeType == ChangeType.MemberAdd) || (t.ChangeType == ChangeType.MemberDelete))
                                             group t by t.GroupId into g

@@ -177,9 +177,9 @@ namespace SPMPAdapter
         {
             try
             {
-                Assembly assembly1 = null;
-                assembly1 = Assembly.LoadFrom(assemblyPath);
-                Type type = assembly1.GetType(nameSpace);
+                Assembly assembly = null;
+                assembly = Assembly.LoadFrom(assemblyPath);
+                Type type = assembly.GetType(nameSpace);
                 return type;
             }
             catch (Exception e)
@@ -402,7 +402,7 @@ namespace SPMPAdapter
         public static bool syncingSharePointDataOnPremise(string userName, string password, string baseTableToFill,
             string siteUrl, string contentDatabaseId, string webAppId, string farmId, string version, bool isServerSide, string columnSeparator)
         {
-            bool result1 = false;
+            bool written = false;
             try
             {
                 String methodName = MethodBase.GetCurrentMethod().Name;
@@ -415,14 +415,14 @@ namespace SPMPAdapter
 
                 object result = invokeMethodAdapter(spmpAssembly, methodName, theTypes, theParams);
                 if (result != null)
-                    result1 = fileWrite(result, baseTableToFill, columnSeparator);
+                    written = fileWrite(result, baseTableToFill, columnSeparator);
 
             }
             catch (Exception e)
             {
                 Adapter.log("Adapter syncingSharePointDataOnPremise Exception " + e);
             }
-            return result1;
+            return written;
         }
 
         public static void addPermissions(string siteUrl, string userName, string password, string version, bool isServerSide,
