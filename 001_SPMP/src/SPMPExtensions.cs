@@ -203,7 +203,7 @@ namespace SPMP
                     isReadOnly = SPMPCommonFunctions.toBoolean(s.ReadOnly),
                     requiredDesignerVersion = SPMPCommonFunctions.toString(null),
                     title = SPMPCommonFunctions.toString(s.RootWeb.Title),
-                    createdDateAndTime = ConvertToMilliseconds((DateTime)s.RootWeb.Created),
+                    createdDateAndTime = ConvertToMilliseconds(s.RootWeb.Created),
                     url = siteUrl,
                     storageSize = SPMPCommonFunctions.toLong(s.Usage.Storage),
                     websCount = SPMPCommonFunctions.toInt(counts.websCount),

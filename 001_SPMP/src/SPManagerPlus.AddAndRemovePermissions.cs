@@ -37,7 +37,7 @@ namespace SPMP
 
                 if (isCascadeToSubsite == true || isCascadeToList == true || isCascadeToListItem == true)
                 {
-                    List<Web> subsites = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => (Object)w.HasUniqueRoleAssignments);
+                    List<Web> subsites = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => w.HasUniqueRoleAssignments);
                     context.ExecuteQuery();
                     foreach (Web subsite in subsites)
                     {
@@ -218,7 +218,7 @@ namespace SPMP
 
                 result.setSiteUrl(context.Url);
                 result.setOccured(getCurrentTime());
-                result.setoperationId((Int32)operationId);
+                result.setoperationId(operationId);
                 result.setobjectType("List Item Collection");
                 result.setStatus("Failed");
                 result.setDetails("Failed to load items in List " + list.Title + " error: " + e.Message);
@@ -251,7 +251,7 @@ namespace SPMP
 
                 if (isCascadeToSubsite == true || isCascadeToList == true || isCascadeToListItem == true)
                 {
-                    List<Web> subsites = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => (Object)w.HasUniqueRoleAssignments);
+                    List<Web> subsites = site.myAllWebsExcludeSite(w => w.Id, w => w.Title, w => w.ServerRelativeUrl, w => w.HasUniqueRoleAssignments);
                     context.ExecuteQuery();
                     foreach (Web subsite in subsites)
                     {

@@ -90,23 +90,22 @@ namespace SPMP
               mycontext.ExecuteQuery();
               var deletedUsers = userChanges
               .Select(x => x as ChangeUser)
-              .Where(t => (int)t.ChangeType == 3)                   /// nur Benutzer, die im Zeitraum gelöscht wurden
+              .Where(t => t.ChangeType == ChangeType.DeleteObject)                   /// nur Benutzer, die im Zeitraum gelöscht wurden
               .GroupBy(u => u.UserId)
               .Select(x => x.First()).ToList();
               // alle (distinct) IDs der zu löschenden Benutzer
               List<int> distinctUserIdsToDelete = userChanges
               .Select(x => x as ChangeUser)
-              .Where(t => (int)t.ChangeType == 3)                   /// nur Benutzer, die im Zeitraum gelöscht wurden
+              .Where(t => t.ChangeType == ChangeType.DeleteObject)                   /// nur Benutzer, die im Zeitraum gelöscht wurden
               .GroupBy(u => u.UserId)
               .Select(x => x.First())
               .Select(u => u.UserId)
               .ToList();
 
               // Get created or updated data (IDs)
-              Microsoft.SharePoint.Client.ChangeCollection entityChanges = userChanges;
-              var createdOrUpdatedEntities = entityChanges
+              var createdOrUpdatedEntities = userChanges
                 .Select(x => x as ChangeUser)
-                .Where(t => (int)t.ChangeType == 1 || (int)t.ChangeType == 2)    /// nur Benutzer, die im Zeitraum erstellt oder geupdated wurden
+                .Where(t => t.ChangeType == ChangeType.Add || t.ChangeType == ChangeType.Update)    /// nur Benutzer, die im Zeitraum erstellt oder geupdated wurden
                 .GroupBy(u => u.UserId)
                 .Select(x => x.First())
                 .Select(u => u.UserId)

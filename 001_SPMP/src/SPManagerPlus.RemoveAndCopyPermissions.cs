@@ -317,12 +317,12 @@ namespace SPMP
                 if (isCascadeToSubsite || isCascadeToList || isCascadeToListItem)
                 {
                     List<Web> webCollection = site.myAllWebsExcludeSite(
-                    w => w.Id,w => w.Title,w => w.ServerRelativeUrl,w => (bool)w.HasUniqueRoleAssignments);
+                    w => w.Id,w => w.Title,w => w.ServerRelativeUrl,w => w.HasUniqueRoleAssignments);
 
                     context.ExecuteQuery();
                     foreach (Web web in webCollection)
                     {
-                        log_mgmt("inside web collection: "); log(web.Title + "---" + (bool)web.HasUniqueRoleAssignments);
+                        log_mgmt("inside web collection: "); log(web.Title + "---" + web.HasUniqueRoleAssignments);
 
                         copyPermissionsHelper(context, web, version, objUser1, isSharePointGroup1, objUser2, isSharePointGroup2, isCascadeToSubsite, isCascadeToList, isCascadeToListItem, false, serverUrl, resultList, operationId);
                     }

@@ -235,9 +235,7 @@ namespace SPMP
                     cq.ChangeTokenEnd = startToken;
                 }
 
-                ChangeCollection cols = site.GetChanges(cq);
-
-                return cols;
+                return site.GetChanges(cq);
             }
             catch (System.Exception e)
             {

@@ -177,10 +177,8 @@ namespace SPMPAdapter
         {
             try
             {
-                Assembly assembly = null;
-                assembly = Assembly.LoadFrom(assemblyPath);
-                Type type = assembly.GetType(nameSpace);
-                return type;
+                Assembly assembly = Assembly.LoadFrom(assemblyPath);
+                return assembly.GetType(nameSpace);
             }
             catch (Exception e)
             {
@@ -198,8 +196,7 @@ namespace SPMPAdapter
 
                 if (mit != null)
                 {
-                    object a = mit.Invoke(spmpAssembly, myParams);
-                    return a;
+                    return mit.Invoke(spmpAssembly, myParams);
                 }
                 else
                 {
