@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SPMP.Tests
 {
-    /// <summary>The farm's PowerShell jobs (issue 5), run as on the farm server itself (isServerSide = true).</summary>
+    /// <summary>The farm's PowerShell jobs, run as on the farm server itself (isServerSide = true).</summary>
     public class FarmTests
     {
         private const string Admin = "CONTOSO\\spadmin";
