@@ -17,8 +17,8 @@ namespace SPMPAdapter
             StreamWriter swLog = null;
             try
             {
-                string dateTime = "sharepoint_spmp_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
-                swLog = File.AppendText(@"../logs/" + dateTime);
+                string logFileName = "sharepoint_spmp_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+                swLog = File.AppendText(@"../logs/" + logFileName);
                 swLog.WriteLine(DateTime.Now + ":" + message);
             }
             catch (Exception e)
@@ -38,8 +38,8 @@ namespace SPMPAdapter
             StreamWriter swLog = null;
             try
             {
-                string dateTime = "sharepoint_mgmt_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
-                swLog = File.AppendText(@"../logs/" + dateTime);
+                string logFileName = "sharepoint_mgmt_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+                swLog = File.AppendText(@"../logs/" + logFileName);
                 swLog.WriteLine(DateTime.Now + ":" + message);
             }
             catch (Exception e)
